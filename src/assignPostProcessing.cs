@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class assignPostProcessing : MonoBehaviour
+{
+    void Awake()
+    {
+    }
+}

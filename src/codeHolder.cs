@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class codeHolder : MonoBehaviour
+{
+    //This class isnt being used
+    void CodeHolder()
+    {
+    }
+}
