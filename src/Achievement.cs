@@ -28,7 +28,7 @@ public class Achievement
     /// <summary>
     /// Progress is clamped to 0..valueRequiredForCompletion, so 7 of 5 stores 5 and -2 stores 0.
     /// </summary>
-    public void SetCurrentValue(int value, bool loadFromFile)
+    public void SetCurrentValue(int value, bool loadFromFile = false)
     {
         // Only acts on the crossing from incomplete to complete, so repeat calls at full value do
         // nothing.

@@ -407,7 +407,7 @@ public class AimingIndicator : MonoBehaviour
         }
     }
 
-    public void UpdateAmmoRadial(float currentCapacityPercent, int maxCapacity)
+    public void UpdateAmmoRadial(float currentCapacityPercent, int maxCapacity = 1)
     {
         // The max-count image is tiled, so raising pixelsPerUnitMultiplier by capacity draws one
         // segment per bullet.

@@ -68,7 +68,7 @@ public class AmmoBot : HelperBot {
                 // we are fully charged - leave dock    
                 launcher.DispensePackage(this);
                 ToggleIsDocked(false, false);
-                SetCurrentTarget(new BotTargetPriority(interactableToUsePackageOn.botTarget, (int)BotTargetPriority.Priority.target));
+                SetCurrentTarget(new BotTargetPriority(interactableToUsePackageOn.botTarget, 1));
             }
         }
         else if(!isDocked)
@@ -98,7 +98,7 @@ public class AmmoBot : HelperBot {
                     Interactable interactableToUsePackageOn = packageModule.FindInteractableToUsePackageOn(Package.Type.ammo);
                     if (interactableToUsePackageOn)
                     {
-                        SetCurrentTarget(new BotTargetPriority(interactableToUsePackageOn.botTarget, (int)BotTargetPriority.Priority.target));
+                        SetCurrentTarget(new BotTargetPriority(interactableToUsePackageOn.botTarget, 1));
                         return;
                     }
                 }

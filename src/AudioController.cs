@@ -365,7 +365,7 @@ public class AudioController : MonoBehaviour
    #region
 
 
-   public EventInstance AssignLoopInstance(Transform transformToAttach, string soundLoopEvent, EventInstance instance, Ship.Type originShipType, bool playOnAssign)   //Does NOT stop sound
+   public EventInstance AssignLoopInstance(Transform transformToAttach, string soundLoopEvent, EventInstance instance, Ship.Type originShipType = Ship.Type.none, bool playOnAssign = false)   //Does NOT stop sound
    {
       // An empty event path returns the given instance unchanged.
       if (soundLoopEvent != "")
@@ -411,7 +411,7 @@ public class AudioController : MonoBehaviour
    /// An empty path plays nothing. The sound gets an origin parameter only when originShipType is
    /// not none.
    /// </summary>
-   public void PlayOneShot(string sound, Transform origin, Ship.Type originShipType)
+   public void PlayOneShot(string sound, Transform origin, Ship.Type originShipType = Ship.Type.none)
    {
       if (sound != "")
       {
@@ -473,7 +473,7 @@ public class AudioController : MonoBehaviour
 
       instance.start();
    }
-   public void StopLoop(EventInstance instance, bool releaseOnStop)
+   public void StopLoop(EventInstance instance, bool releaseOnStop = false)
    {
       // ALLOWFADEOUT lets the event's fade-out play. Without a release, the same instance can be
       // started again.

@@ -48,7 +48,7 @@ public class BombDisposalBot : HelperBot
             BotTarget incinerator = packageModule.FindInteractableToUsePackageOn(Package.Type.bomb).botTarget;
             if(incinerator != null)
             {
-                SetCurrentTarget(new BotTargetPriority(incinerator, (int)BotTargetPriority.Priority.target));
+                SetCurrentTarget(new BotTargetPriority(incinerator, 1));
                 return;
             }
         }
@@ -61,7 +61,7 @@ public class BombDisposalBot : HelperBot
             BotTarget targetBot = FindBombToPickUp();
             if (targetBot)
             {
-                SetCurrentTarget(new BotTargetPriority(targetBot, (int)BotTargetPriority.Priority.target));
+                SetCurrentTarget(new BotTargetPriority(targetBot, 1));
                 return;
             }
         }

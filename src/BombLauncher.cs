@@ -32,7 +32,7 @@ public class BombLauncher : Gun
         base.Update();
         if (chargeRadial.gameObject.activeInHierarchy)
         {
-            if (state == State.active || state == State.inUse)
+            if (state == State.idle || state == State.inUse)
             {
                 if (currentChargePercent < 1f)
                 {

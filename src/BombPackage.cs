@@ -106,9 +106,9 @@ public class BombPackage : Package
         if (!photonView.IsMine)
             return;
 
-        // On a scrapper ship whose bounce controller asks for it, the bomb is bounced instead of
+        // On the player ship, if its bounce controller asks for it, the bomb is bounced instead of
         // starting to charge, and no state RPC goes out.
-        if (toState == BombState.charging && ship != null && ship.shipType == ShipType.scrapper && ship.bombBounceController && ship.bombBounceController.nextBombShouldBounce)
+        if (toState == BombState.charging && ship != null && ship.shipType == Ship.Type.playerShip && ship.bombBounceController && ship.bombBounceController.nextBombShouldBounce)
         {
             ship.bombBounceController.BounceBomb(this);
             return;
@@ -130,7 +130,7 @@ public class BombPackage : Package
                 StopFlashCoroutine();
                 currentChargePercent = 0f;
                 canBePickedUp = false;
-                // The ship is refreshed from the current parent so that later scrapper and
+                // The ship is refreshed from the current parent so that later player-ship and
                 // incinerator checks use the ship the bomb now sits on.
                 ship = GetComponentInParent<Ship>();
                 break;
@@ -219,13 +219,13 @@ public class BombPackage : Package
 
             flashingMesh.sharedMaterials = new Material[1] { alarmMeshMat };
 
-            // The sound and the pulse play only on scrapper ships, and the sound is skipped when
+            // The sound and the pulse play only on the player ship, and the sound is skipped when
             // no event is set.
-            if (ship && ship.shipType == ShipType.scrapper)
+            if (ship && ship.shipType == Ship.Type.playerShip)
             {
                 if (chargingSound != "")
                 {
-                    AudioController.I.PlayOneShot(chargingSound, transform, ShipType.scrapper);
+                    AudioController.I.PlayOneShot(chargingSound, transform, Ship.Type.playerShip);
                 }
                 if(radiusParticlePulse)
                 {

@@ -178,7 +178,7 @@ public class Bot : Character, IPunObservable, IInRoomCallbacks
 
         float sectorModifier = GameController.I.sectorC.list.moveSpeedMod.GetModifierPercent();
         // Ships of the Base type keep their speed whatever the sector modifier is.
-        if (sectorModifier != 1 && ship.shipType != ShipStatus.Type.Base) {
+        if (sectorModifier != 1 && ship.shipType != Ship.Type.playerShip) {
             ai.maxSpeed *= sectorModifier;
         }
     }
@@ -201,7 +201,7 @@ public class Bot : Character, IPunObservable, IInRoomCallbacks
 
         // Stop following a package target once it's gone or no longer on the floor
         if (favoriteTarget != null && favoriteTarget.package) {
-            if (favoriteTarget.gameObject.activeInHierarchy == false || favoriteTarget.package.floorCheck.state != FloorCheck.State.OnFloor) {
+            if (favoriteTarget.gameObject.activeInHierarchy == false || favoriteTarget.package.floorCheck.state != FloorCheck.State.onFloor) {
                 delegationModule.RemoveDelegationTarget();
             }
         }

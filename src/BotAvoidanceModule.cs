@@ -25,7 +25,7 @@ public class BotAvoidanceModule : MonoBehaviour
     private void Update()
     {
         // If on the floor, check for obstacles and move slightly to avoid them
-        if (checkForObstacles && floorCheck && floorCheck.state == FloorCheck.State.OnFloor && Physics.Raycast(transform.position + transform.up, transform.forward, out ray, avoidanceDistance, layersToCheck, QueryTriggerInteraction.Ignore)) {
+        if (checkForObstacles && floorCheck && floorCheck.state == FloorCheck.State.onFloor && Physics.Raycast(transform.position + transform.up, transform.forward, out ray, avoidanceDistance, layersToCheck, QueryTriggerInteraction.Ignore)) {
             transform.position += transform.right * avoidanceMoveSpeed * Time.deltaTime;
         }
     }

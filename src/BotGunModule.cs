@@ -83,7 +83,7 @@ public class BotGunModule : MonoBehaviourPun
                 //If charge-to-fire gun, charge it up until it's ready to fire and then let master client rpc fire
                 if (gun && gun.chargeToFire && gun.CheckIfCanFireOrCharge())
                 {
-                    if (gun.chargeToFire.state == GunChargeToFire.State.off)
+                    if (gun.chargeToFire.state == GunChargeToFire.State.idle)
                     {
                         gun.chargeToFire.ChangeChargeState(GunChargeToFire.State.charging);
                     }
@@ -247,7 +247,7 @@ public class BotGunModule : MonoBehaviourPun
                     if (droneMovement)
                     {
                         //Return the drone if it has a connection to this bot's ship
-                        if (droneMovement.droneType == DroneMovement.Type.attack || droneMovement.droneType == DroneMovement.Type.fireDrone)
+                        if (droneMovement.droneType == DroneMovement.Type.attackDrone || droneMovement.droneType == DroneMovement.Type.fireDrone)
                         {
                             if (droneMovement.targetShip == bot.ship)
                             {
@@ -414,7 +414,7 @@ public class BotGunModule : MonoBehaviourPun
             }
 
             BossFlip bossFlip = targetShip.GetComponent<BossFlip>();
-            if (bossFlip && bossFlip.currentFlipState == BossFlip.FlipState.flippedForShields)
+            if (bossFlip && bossFlip.currentFlipState == BossFlip.FlipState.shielded)
             {
                 return true;
             }
@@ -696,7 +696,7 @@ public class BotGunModule : MonoBehaviourPun
     public bool RequiresAmmo(Interactable target)
     {
         //If instantly reload gun (e.g. laser) or not active, ignore, otherwise check for manual reload
-        if (target.state != Interactable.State.off && target.state != Interactable.State.inUse)
+        if (target.state != Interactable.State.idle && target.state != Interactable.State.inUse)
         {
             return false;
         }
@@ -741,7 +741,7 @@ public class BotGunModule : MonoBehaviourPun
         }
 
         //If there's nothing to needing to aim at, don't move to shoot it
-        if (gun.state == Interactable.State.off && !HasSomethingToAimAt())
+        if (gun.state == Interactable.State.idle && !HasSomethingToAimAt())
         {
             bot.ChangeCharacterState(Character.State.idle, false);
             return;

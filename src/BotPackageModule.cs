@@ -158,14 +158,14 @@ public class BotPackageModule : MonoBehaviour
 
                 break;
             }
-            case Package.Type.cannonball:
+            case Package.Type.ammo:
             {
                 Gun gun = interactable as Gun;
                 if (gun != null && gun.manualReload && bot.gunModule && bot.gunModule.RequiresAmmo(gun))
                 {
                     // A gun is only reloaded when it is free or being used, not when broken or
                     // locked.
-                    if (gun.state == Interactable.State.unlocked 
+                    if (gun.state == Interactable.State.idle 
                         || gun.state == Interactable.State.inUse)
                     {
                         return true;
@@ -202,7 +202,7 @@ public class BotPackageModule : MonoBehaviour
                     {
                         // A spacesuit can only be returned to an unlocked spacesuit dispenser; any
                         // other dispenser type is rejected.
-                        if (dispenser.state == Interactable.State.unlocked)
+                        if (dispenser.state == Interactable.State.idle)
                         {
                             return true;
                         }

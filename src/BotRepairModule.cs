@@ -123,7 +123,7 @@ public class BotRepairModule : MonoBehaviour
                     {
                         // Partially damaged items count only while their repair countdown is
                         // running and nobody is using or repairing them.
-                        if (target.interactableHealth.interactable.state == Interactable.State.unlocked || target.interactableHealth.interactable.state == Interactable.State.unusable)
+                        if (target.interactableHealth.interactable.state == Interactable.State.idle || target.interactableHealth.interactable.state == Interactable.State.unusable)
                         {
                             return true;
                         }

@@ -56,7 +56,7 @@ public class BotTarget : MonoBehaviourPun
             return false;
         }
         
-        if(interactable.state != Interactable.State.unlocked)
+        if(interactable.state != Interactable.State.idle)
         {
             return false;
         }
@@ -70,7 +70,7 @@ public class BotTarget : MonoBehaviourPun
     }
 
     // returns whether a bot can repair this target
-    public virtual bool CanBeRepaired(Bot bot, bool requireToolbox)
+    public virtual bool CanBeRepaired(Bot bot, bool requireToolbox = true)
     {
         // Broken items are accepted before any other check, even inactive, burning or unhealthy
         // ones, and even when a toolbox is required. This check also reads interactable before its
@@ -125,7 +125,7 @@ public class BotTarget : MonoBehaviourPun
     }
 
     // returns whether a bot can extinguish fires on this target
-    public virtual bool CanBeExtinguished(Bot bot, bool requireExtinguisher)
+    public virtual bool CanBeExtinguished(Bot bot, bool requireExtinguisher = true)
     {
         if (interactable == null || !interactable.gameObject.activeInHierarchy || interactable.interactableHealth == null || interactable.interactableHealth.interactableFire == null)
         {
@@ -159,7 +159,7 @@ public class BotTarget : MonoBehaviourPun
         
         // Packages can only be picked up while they rest on the ground, so ones in mid-air or
         // being carried are skipped.
-        if (package.floorCheck.state == FloorCheck.State.onGround && package.canBePickedUp)
+        if (package.floorCheck.state == FloorCheck.State.onFloor && package.canBePickedUp)
         {
             return true;
         }

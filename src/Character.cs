@@ -180,7 +180,7 @@ public class Character : MonoBehaviourPun
     /// </summary>
     /// <param name="toState"></param>
     /// <param name="localPlayerOnly"></param>
-    public void ChangeCharacterState(State toState, bool localPlayerOnly)
+    public void ChangeCharacterState(State toState, bool localPlayerOnly = false)
     {
         // The state is sent as a byte so it can travel as an RPC argument; the enum must stay
         // within 256 values.

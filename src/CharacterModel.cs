@@ -170,7 +170,7 @@ public class CharacterModel : MonoBehaviour
         Destroy(gameObject);
     }
 
-    public void ChangePackageCarryingPos(bool torso)
+    public void ChangePackageCarryingPos(bool torso = true)
     {
         if (torso)
         {

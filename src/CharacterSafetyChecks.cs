@@ -13,7 +13,7 @@ public class CharacterSafetyChecks : MonoBehaviourPun
 
     void Update()
     {
-        // Only the owner corrects its character, and the changes are not synced (sync: false).
+        // Only the owner corrects its character, and the changes are not synced (localPlayerOnly: true).
         if (photonView.IsMine && character != null)
         {
             // If you're using an interactable, but there is no interactableBeingUsed, you get set to idle
@@ -23,7 +23,7 @@ public class CharacterSafetyChecks : MonoBehaviourPun
                 if (character.interactableBeingUsed == null)
                 {
                     Debug.LogError("SAFETY: Character using null interactable, setting to idle: " + gameObject);
-                    character.ChangeCharacterState(Character.State.idle, sync: false);
+                    character.ChangeCharacterState(Character.State.idle, localPlayerOnly: true);
                     // Return so that the medbed check doesn't run on a state we just replaced.
                     return;
                 }
@@ -43,7 +43,7 @@ public class CharacterSafetyChecks : MonoBehaviourPun
                     // The teleport happens before the state change, so the character is out of the
                     // bed when it becomes idle.
                     character.ship.medbed.TeleportCharacter(character, character.ship.medbed.characterExitPosition);
-                    character.ChangeCharacterState(Character.State.idle, sync:false);
+                    character.ChangeCharacterState(Character.State.idle, localPlayerOnly: true);
                 }
             }
         }

@@ -147,7 +147,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
     /// Handles one Rewired player per frame: Interact joins, confirms or starts; Cancel backs out
     /// one step; otherwise the horizontal axis scrolls characters.
     /// </summary>
-    void ProcessButtonInputs(Player rewiredPlayer)
+    void ProcessButtonInputs(Rewired.Player rewiredPlayer)
     {
         // Check if player is already assigned to a panel
         CharacterSelectionPanel panelOfPlayer = GetPanelAssignedToPlayer(rewiredPlayer);
@@ -243,7 +243,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
     /// Input while resuming a save: characters are fixed, so unassigned players claim a panel with
     /// the Dialogue1-3 and Skip buttons, which map to panels 0-3.
     /// </summary>
-    void ProcessButtonInputsForLoadedGame(Player rewiredPlayer)
+    void ProcessButtonInputsForLoadedGame(Rewired.Player rewiredPlayer)
     {
         CharacterSelectionPanel panelOfPlayer = GetPanelAssignedToPlayer(rewiredPlayer);
 
@@ -330,7 +330,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
     /// </summary>
     public void ProcessClickForLoadedGame(int panelID)
     {
-        Player mousePlayer = null;
+        Rewired.Player mousePlayer = null;
         for (int i=0; i<ReInput.players.allPlayerCount; i++)
         {
             if (ReInput.players.GetPlayer(i).controllers.hasMouse)
@@ -369,7 +369,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
     /// A raycast hit on any UI element counts as being over a button, but only when the mouse was
     /// the player's last active controller.
     /// </summary>
-    bool CheckIfMouseOverButton(Player rewiredPlayer)
+    bool CheckIfMouseOverButton(Rewired.Player rewiredPlayer)
     {
         // If prompts were triggered by keyboard and mouse is over a button, don't process the panel functions
         if (rewiredPlayer.controllers.GetLastActiveController().type == ControllerType.Mouse)
@@ -391,7 +391,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
     /// every local Rewired player resolves to the same panel. Offline, it is matched by the
     /// assigned Rewired player, and the panel must also show its join or info panel.
     /// </summary>
-    CharacterSelectionPanel GetPanelAssignedToPlayer(Player rewiredPlayer)
+    CharacterSelectionPanel GetPanelAssignedToPlayer(Rewired.Player rewiredPlayer)
     {
         if (NetworkingController.I.isConnected)
         {
@@ -464,7 +464,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
         // Remove panels that had players relying on a disconnected controller
         for (int i=0; i<characterSelectionPanels.Length; i++)
         {
-            Player player = characterSelectionPanels[i].assignedRewiredPlayer;
+            Rewired.Player player = characterSelectionPanels[i].assignedRewiredPlayer;
 
             // If no panel, we have nothing to remove
             if (player == null)
@@ -792,7 +792,7 @@ public class CharacterSelectRoom : MonoBehaviourPun
         }
 
         CharacterSelectController.CharacterName[] loadedCharacters = SaveController.I.autosaveController.currentData.players;
-        AutosaveController.PlayerExperienceLevel[] loadedExperienceLevels = SaveController.I.autosaveController.currentData.playerExperienceStats;
+        PlayerExperience[] loadedExperienceLevels = SaveController.I.autosaveController.currentData.playerExperienceStats;
         if (loadedCharacters != null && loadedCharacters.Length > 0)
         {
             for (int i = 0; i < loadedCharacters.Length; i++)

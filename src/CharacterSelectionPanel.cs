@@ -81,7 +81,7 @@ public class CharacterSelectionPanel : MonoBehaviourPun
     }
 
     //This should not be called from online clients trying to change their input type, hosts only (no Rewired player parameter)
-    public void ChangeState(State toState, Player rewiredPlayer, CharacterSelectController.CharacterName characterToShow, string playerName, int playerPrestigeLevel, bool syncAcrossPlayers)
+    public void ChangeState(State toState, Player rewiredPlayer, CharacterSelectController.CharacterName characterToShow = CharacterSelectController.CharacterName.bob, string playerName = "", int playerPrestigeLevel = 0, bool syncAcrossPlayers = true)
     {
         // Leaving the station is ignored while the info panel forbids changing character, so a
         // locked player cannot be unassigned.

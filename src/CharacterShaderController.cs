@@ -64,7 +64,7 @@ public class CharacterShaderController : MonoBehaviour
 
     #region Disolve + Freeze
 
-    public void ToggleDissolve(bool dissolveOut)
+    public void ToggleDissolve(bool dissolveOut = true)
     {
         // if we are already transitioning, stop for now
         if (changeShaderCo != null)
@@ -237,7 +237,7 @@ public class CharacterShaderController : MonoBehaviour
         }
     }
 
-    public void ToggleFreeze(bool freeze)
+    public void ToggleFreeze(bool freeze = true)
     {
         // if we are already transitioning, stop for now
         if (changeShaderCo != null)

@@ -17,7 +17,7 @@ public class CooldownMod : Mod
 
                 if (thisInteractable && thisInteractable.gameObject.activeInHierarchy)
                 {
-                    if (thisInteractable.state == Interactable.State.ready || thisInteractable.state == Interactable.State.unusable)
+                    if (thisInteractable.state == Interactable.State.idle || thisInteractable.state == Interactable.State.unusable)
                     {
                         if (thisInteractable.interactableUpgrade && thisInteractable.interactableUpgrade.canBeUpgraded && thisInteractable.interactableUpgrade.canUpgradeCooldown && thisInteractable.currentChargePercent < 1)
                         {

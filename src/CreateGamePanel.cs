@@ -425,7 +425,7 @@ public class CreateGamePanel : MonoBehaviourPunCallbacks
 
         // populate all the room's custom values
         string captainName = PhotonNetwork.LocalPlayer.NickName;
-        byte typeShip = (byte)Type.main;
+        byte typeShip = (byte)Type.playerShip;
         byte difficulty = (byte)GetDifficulty();
         string scenarioName = ScenarioController.I.currentScenario.abbreviationKey;
         object[] customScenario = null;

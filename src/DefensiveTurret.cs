@@ -70,7 +70,7 @@ public class DefensiveTurret : Interactable
         // Store whether the turret is rotating towards a target
         bool rotatingTowardsTarget = false;
         // Turret needs to be on, but will continue to track even after max capacity
-        if (state == State.functional || state == State.unusable)
+        if (state == State.idle || state == State.unusable)
         {
             // Continue to aim at target projectile, if there is one and the last shot has finished displaying
             if (currentChargePercent >= 1 && lineCoroutine == null)

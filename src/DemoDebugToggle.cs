@@ -21,6 +21,6 @@ public class DemoDebugToggle : MonoBehaviour
 	public void CompletePrologue()
 	{
 		// Marks the prologue complete in memory only, so debug use does not persist to disk.
-		AchievementController.I.list.demoPrologueComplete.SetCurrentValue(AchievementController.I.list.demoPrologueComplete.valueRequiredForCompletion, saveToDisk: false);
+		AchievementController.I.list.demoPrologueComplete.SetCurrentValue(AchievementController.I.list.demoPrologueComplete.valueRequiredForCompletion, loadFromFile: true);
 	}
 }

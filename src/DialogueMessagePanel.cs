@@ -35,7 +35,7 @@ public class DialogueMessagePanel : MonoBehaviour
     /// An empty customSpeakerName or customMessage means the localization key is used instead. A
     /// custom name is written straight to the TMP text, so nameText.key is left unchanged.
     /// </summary>
-    public void UpdateMessage(string messageKey, CharacterSelectController.CharacterName speaker, string customMessage, string customSpeakerName)
+    public void UpdateMessage(string messageKey, CharacterSelectController.CharacterName speaker, string customMessage = "", string customSpeakerName = "")
     {
 	    if(nameText)
 	    { 

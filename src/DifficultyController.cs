@@ -200,7 +200,7 @@ public class DifficultyController : MonoBehaviour
             {
                 if(dispenser.ship)
                 {
-                    if(dispenser.ship.shipType == Ship.Type.player)
+                    if(dispenser.ship.shipType == Ship.Type.playerShip)
                     {
                         if(dispenser.packageType == Package.Type.ammo)
                         {

@@ -79,7 +79,7 @@ public class Dispenser : Interactable
     {
         bool playerCanInteract = base.PlayerCanInteract(player);
 
-        if (playerCanInteract && state == State.functional)
+        if (playerCanInteract && state == State.idle)
         {
             // If player is not carrying toolbox
             if (!player.packageBeingCarried || player.packageBeingCarried.packageType != Package.Type.toolbox)
@@ -98,7 +98,7 @@ public class Dispenser : Interactable
         }
 
         // Player is allowed to interact if holding section package regardless
-        if (state == State.functional && player.packageBeingCarried && player.packageBeingCarried.packageType == packageType)
+        if (state == State.idle && player.packageBeingCarried && player.packageBeingCarried.packageType == packageType)
         {
             // This overrides the earlier checks, so a player carrying this dispenser's package
             // type can always return it while the dispenser works.

@@ -97,7 +97,7 @@ public class DispenserBotTarget : BotTarget
             if (GameController.I.missionC.currentMission && GameController.I.missionC.currentMission.type == Mission.Type.survival)
             {
                 // They should place toolboxes in random places on the ship, like the other damage
-                if (ship && ship.shipType == Ship.ShipType.player1)
+                if (ship && ship.shipType == Ship.Type.playerShip)
                 {
                     return true;
                 }

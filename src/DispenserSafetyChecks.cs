@@ -26,7 +26,7 @@ public class DispenserSafetyChecks : MonoBehaviour
             return;
         }
 
-        if (dispenser.state == Interactable.State.functional)
+        if (dispenser.state == Interactable.State.idle)
         {
             timer += Time.deltaTime;
         }
@@ -45,7 +45,7 @@ public class DispenserSafetyChecks : MonoBehaviour
 
     private void SafetyTick()
     {
-        if (GameController.I.variables == null || dispenser.ship == null || dispenser.ship.shipType != Ship.ShipType.player1)
+        if (GameController.I.variables == null || dispenser.ship == null || dispenser.ship.shipType != Ship.Type.playerShip)
         {
             return;
         }

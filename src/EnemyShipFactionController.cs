@@ -8,8 +8,8 @@ public class EnemyShipFactionController : MonoBehaviour
 
     public ShipFaction.Faction GetEnemyFaction()
 	{
-        // The random value means no override; the procedural result is always the same faction.
-        if (overrideFaction != ShipFaction.Faction.random)
+        // none means no override; the procedural result is always the same faction.
+        if (overrideFaction != ShipFaction.Faction.none)
 		{
             return overrideFaction;
 		}

@@ -251,7 +251,7 @@ public class GameOverPanel : MonoBehaviourPunCallbacks {
         }
     }
 
-    public override void OnPlayerLeftRoom(Player otherPlayer) {
+    public override void OnPlayerLeftRoom(Photon.Realtime.Player otherPlayer) {
         // This is called if a player left once the game is over and in the game over panel
         UpdatePlayAgainVoteCountFromEvent(-1, otherPlayer.ActorNumber);
         Debug.Log(otherPlayer.NickName + " OnPlayerLeftRoom");

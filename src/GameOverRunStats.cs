@@ -110,7 +110,7 @@ public class GameOverRunStats : MonoBehaviour
         float progressThisRun = CalculateProgressThisRun();
         // Progress is recorded per difficulty; a value already in the list is not added again, so
         // runs ending at exactly the same progress count once.
-        if (GameController.I.difficultyC.currentDifficulty == DifficultyController.Difficulty.casual)
+        if (GameController.I.difficultyC.currentDifficulty == DifficultyController.Difficulty.easy)
         {
             if (!data.easyPreviousRunProgress.Contains(progressThisRun))
             {

@@ -251,7 +251,7 @@ public class Gun : Interactable, IPunObservable
             float totalDamageMultiplier = 1f;
             if (ship)
             {
-                if (ship.shipType == GameController.ShipType.player)
+                if (ship.shipType == Ship.Type.playerShip)
                 {
                     totalDamageMultiplier *= ScenarioController.I.currentScenario.playerDamage;
                 }
@@ -543,7 +543,7 @@ public class Gun : Interactable, IPunObservable
     {
         firingEvent.Invoke();
 
-        if (!continuousFire || continuousFire.firingType != GunContinuousFire.FiringType.beam)
+        if (!continuousFire || continuousFire.firingType != GunContinuousFire.ContinuousFireType.beam)
         {
             if (anim != null)
             {
@@ -571,7 +571,7 @@ public class Gun : Interactable, IPunObservable
         }
         if (recoil)
         {
-            if (continuousFire && continuousFire.firingType == GunContinuousFire.FiringType.beam)
+            if (continuousFire && continuousFire.firingType == GunContinuousFire.ContinuousFireType.beam)
             {
                 recoil.ToggleContinuousRecoil(true);
             }
@@ -730,7 +730,7 @@ public class Gun : Interactable, IPunObservable
         }
         if (manualReload)
         {
-            if (!continuousFire || continuousFire.firingType != GunContinuousFire.FiringType.beam)
+            if (!continuousFire || continuousFire.firingType != GunContinuousFire.ContinuousFireType.beam)
             {
                 // Beams are excluded from bullet use here, so a beam costs no bullet when it is
                 // activated.

@@ -71,9 +71,9 @@ public class GunManualReload : MonoBehaviourPun
         bool valid = false;
 
         //If player interacts with gun while it's not active yet, allow them to place sticksam into it (or just interact with it)
-        if (gun.state == Interactable.State.inUse || gun.state == Interactable.State.notInUse)
+        if (gun.state == Interactable.State.inUse || gun.state == Interactable.State.idle)
         {
-            if (character.packageBeingCarried && character.packageBeingCarried.packageType == Package.PackageType.bullets)
+            if (character.packageBeingCarried && character.packageBeingCarried.packageType == Package.Type.ammo)
             {
 
                 // A reload is accepted when bullets or the continuous charge are below full.

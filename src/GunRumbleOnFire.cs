@@ -34,7 +34,7 @@ public class GunRumbleOnFire : MonoBehaviour
 	public void ShakeAndRumble()
 	{
 		// The camera only shakes for guns on the player's ship.
-		if(shakeCameraOnFire && gun.ship.shipType == Ship.Type.player)
+		if(shakeCameraOnFire && gun.ship.shipType == Ship.Type.playerShip)
 		{
 			GameController.I.variables.cam.ShakeCamera(CameraController.ShakeType.small);
 		}
@@ -60,7 +60,7 @@ public class GunRumbleOnFire : MonoBehaviour
 		{
 			// The 20 second duration lasts longer than a burst, so the rumble is expected to be
 			// stopped explicitly.
-			player.input.RumbleController(rumbleIntensity, rumbleDuration, duration:20f);
+			player.input.RumbleController(rumbleIntensity, rumbleDuration, customDuration: 20f);
 		}
 		else player.input.StopRumble();
 	}

@@ -55,7 +55,7 @@ public class HelperBot : Bot, IPunObservable
             interactableBeingUsed.Deactivate();
         }
 
-        SetCurrentTarget(new BotTargetPriority(launcher.botTarget, (int)BotTargetPriority.Priority.target));
+        SetCurrentTarget(new BotTargetPriority(launcher.botTarget, 1));
     }
 
     public virtual void ResetToDock(bool refillBattery)

@@ -130,7 +130,7 @@ public class Hover : MonoBehaviour {
         }
     }
 
-    public void ToggleHovering(bool on, bool resetHover) {
+    public void ToggleHovering(bool on, bool resetHover = false) {
         if (on == true && currentlyHovering == false) {
             // Resetting recentres the hover on the current position and rerolls the random
             // distance and speed.

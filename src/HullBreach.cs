@@ -298,7 +298,7 @@ public class HullBreach : Interactable
                     if(floorCheck)
                     {
                         // Only include objects NOT on the floor:
-                        if(floorCheck.state == FloorCheck.State.notOnFloor)
+                        if(floorCheck.state == FloorCheck.State.inSpace)
                             rbsNearby.Add(rbs[i]);
                     }
                 }

@@ -94,7 +94,7 @@ public class HullHealthSlider : MonoBehaviour
 	/// Sets bar maximums first so the values that follow are measured against the new max. Running
 	/// slides are stopped so two coroutines never fight over one bar.
 	/// </summary>
-	public void UpdateSliders(ShipHealth shipHealth, bool gradual)
+	public void UpdateSliders(ShipHealth shipHealth, bool gradual = true)
 	{
 		if (shipHealth == null)
 			Debug.LogError("Health slider has no ship");

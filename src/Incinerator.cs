@@ -43,7 +43,7 @@ public class Incinerator : Interactable
         // Call base to change local state to toState
         base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
 
-        if(toStateIndex == (byte)State.interactableInUse)
+        if(toStateIndex == (byte)State.inUse)
         {
             Character character = null;
             if (characterPhotonViewId >= 0)

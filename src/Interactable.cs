@@ -616,7 +616,7 @@ public abstract class Interactable : MonoBehaviourPun
 				}
 				else if ((bool)component.input && component.input.inspectHold && component.packageBeingCarried == null && interactableUpgrade.canBeUpgraded && ((interactableUpgrade.playerUpgradingInteractable == null && interactableUpgrade.playerInspectingInteractable == null) || interactableUpgrade.playerInspectingInteractable == component))
 				{
-					interactableUpgrade.ToggleUpgradePanel(on: true, component, inspect: true);
+					interactableUpgrade.ToggleUpgradePanel(on: true, component, inspectOnly: true);
 				}
 			}
 		}

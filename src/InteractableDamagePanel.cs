@@ -20,7 +20,7 @@ public class InteractableDamagePanel : MonoBehaviour
         cam = Camera.main;
     }
 
-    public void ShowNumber(float number, Vector3 worldSpacePosition, Gun projectilesGun)
+    public void ShowNumber(float number, Vector3 worldSpacePosition, Gun projectilesGun = null)
     {
         if (projectilesGun)
         {

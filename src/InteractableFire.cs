@@ -327,7 +327,7 @@ public class InteractableFire : MonoBehaviour
     /// Only the owner of the interactable's PhotonView extinguishes. It sets the state, applies it
     /// locally, then broadcasts. A null character is sent as -1.
     /// </summary>
-    public void ExtinguishFireOrPreFire(CharacterMissionStats characterWhoExtinguishedFire, bool resetRepairTimer, bool fullyRepairInteractable)
+    public void ExtinguishFireOrPreFire(CharacterMissionStats characterWhoExtinguishedFire = null, bool resetRepairTimer = false, bool fullyRepairInteractable = false)
     {
         if (!health.interactable.photonView.IsMine)
         {

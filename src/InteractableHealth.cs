@@ -270,7 +270,7 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
         }
 	}
 
-    public void TakeDamage(float damage, bool enableCriticalHitVulnerability, bool blockedByArmor, Gun projectilesGun)
+    public void TakeDamage(float damage, bool enableCriticalHitVulnerability, bool blockedByArmor, Gun projectilesGun = null)
     {
 		if (!interactable.photonView.IsMine)
         {
@@ -330,7 +330,7 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 			//Sets conditions to check whether the interactable can have its hull damage repaired.
 			//First condition is whether the ship type that can be repaired at all: The player's ship can always
 			//recover this damage. If the ship is under enemy control, this is controlled at the GameController level.
-			if (interactable.ship.shipType != Ship.ShipType.player && !GameController.I.enemyShipsHaveRepairableHealth)
+			if (interactable.ship.shipType != Ship.Type.playerShip && !GameController.I.enemyShipsHaveRepairableHealth)
 			{
 				damageIsRepairable = false;
 			}
@@ -668,7 +668,7 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 			interactable.ship.health.RepairDamage(repairAmount, true);
 
 			//Mission statistics for damage repaired (for player ship repairs only)
-			if (interactable.ship && interactable.ship.shipType == Ship.ShipType.player)
+			if (interactable.ship && interactable.ship.shipType == Ship.Type.playerShip)
 			{
 				GameController.I.missionC.hullDamageRepaired += repairAmount;
 			}
@@ -735,7 +735,7 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 		}
 	}
 
-	public void CompleteRepair(bool repairHullDamage, bool showRepairFX, int specificRepairAmount, Character repairingCharacter)
+	public void CompleteRepair(bool repairHullDamage, bool showRepairFX, int specificRepairAmount = 0, Character repairingCharacter = null)
 	{
 		//Convert the repairing character to its photon ID, or -1 if there is none
 		int characterPhotonID = -1;

@@ -117,7 +117,7 @@ public class InteractableHealthPanel : MonoBehaviour
         }        
     }
 
-    public void ToggleHealthPanel(bool on, bool fadeOutAfterDelay)
+    public void ToggleHealthPanel(bool on, bool fadeOutAfterDelay = false)
     {
         // Only one fade runs at a time. A new toggle replaces the old fade instead of layering a
         // second one on top.
@@ -237,7 +237,7 @@ public class InteractableHealthPanel : MonoBehaviour
     /// Multiple things can trigger slider countdown
     /// ship being boarded, ship destroyed, diver being repaired
     /// </summary>
-    public void UpdateTextAndSliders(bool startRepairCountdown, bool completeRepairCoroutine, bool showRepairBar, bool scrollNumbers)
+    public void UpdateTextAndSliders(bool startRepairCountdown, bool completeRepairCoroutine, bool showRepairBar, bool scrollNumbers = false)
     {
         // First update numbers even if we aren't activating the health panel, so that numbers are accurate for next time panel is activated
         if (interactable)
@@ -408,7 +408,7 @@ public class InteractableHealthPanel : MonoBehaviour
 
         // Panel growth applies only to main ships. The damage is compared with the hull health
         // that is still repairable, meaning max hull minus grey damage.
-        if (toNumber > 0 && growPanelBasedOnDamage && interactable.ship.shipType == Ship.ShipType.main)
+        if (toNumber > 0 && growPanelBasedOnDamage && interactable.ship.shipType == Ship.Type.playerShip)
         {
             // determine max repairable based on max health
             float shipMaxRepairable = interactable.ship.health.maxHullHealth - interactable.ship.health.currentGreyDamage;

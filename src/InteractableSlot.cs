@@ -86,7 +86,7 @@ public class InteractableSlot : MonoBehaviourPun
         player.packageBeingCarried.DropAndDestroy();
     }
 
-    public void PutInteractableInSlot(ShopItem item, InteractableStats stats, bool playPurchaseVisuals)
+    public void PutInteractableInSlot(ShopItem item, InteractableStats stats, bool playPurchaseVisuals = false)
     {
         string itemName = item.interactablePrefab.name;
         object[] interactableStatData = null;
@@ -209,7 +209,7 @@ public class InteractableSlot : MonoBehaviourPun
         //Set stats (e.g. if the player traded it in to the store)
         if(stats != null && newInteractable.interactableUpgrade)
         {
-            Interactable.Type type = (Interactable.Type)((byte)stats[0]);
+            InteractableSlot.Type type = (InteractableSlot.Type)((byte)stats[0]);
             Upgrade.Rarity rarity = (Upgrade.Rarity)((byte)stats[1]);
             string variation = (string)stats[2];
             int maxHealth = (int)stats[3];
@@ -303,7 +303,7 @@ public class InteractableSlot : MonoBehaviourPun
             {
                 characterUsingObjectID = oldInteractable.characterUsingObject.photonView.ViewID;
             }
-            oldInteractable.photonView.RPC("ChangeInteractableStateSynced", RpcTarget.All, characterUsingObjectID, (byte)Interactable.State.destroyed);
+            oldInteractable.photonView.RPC("ChangeInteractableStateSynced", RpcTarget.All, characterUsingObjectID, (byte)Interactable.State.unusable);
             PhotonNetwork.Destroy(oldInteractable.gameObject);
 
             yield return new WaitForSeconds(0.5f);
@@ -324,7 +324,7 @@ public class InteractableSlot : MonoBehaviourPun
                 {
                     charID = oldInteractable.characterUsingObject.photonView.ViewID;
                 }
-                oldInteractable.photonView.RPC("ChangeInteractableStateSynced", RpcTarget.All, charID, (byte)Interactable.State.destroyed);
+                oldInteractable.photonView.RPC("ChangeInteractableStateSynced", RpcTarget.All, charID, (byte)Interactable.State.unusable);
                 PhotonNetwork.Destroy(oldInteractable.gameObject);
             }
         }

@@ -19,7 +19,7 @@ public class InteractableStats : ScriptableObject
 	public float damage = 1f;
 
 	// Check database to find the interactable stats and create an instance version with random variance for script
-	public static InteractableStats CreateInteractableStatsInstance(string prefabName, Upgrade.Rarity rarity, bool randomVariance)
+	public static InteractableStats CreateInteractableStatsInstance(string prefabName, Upgrade.Rarity rarity, bool randomVariance = true)
 	{
 		// This is a new runtime instance, so changing it never alters a ScriptableObject asset.
 		InteractableStats statsInstance = ScriptableObject.CreateInstance<InteractableStats>();

@@ -67,7 +67,7 @@ public class ItemCollectionManager : MonoBehaviour {
 		scoreboard.UpdateCollectedVsTarget(totalItemsCollected, targetItemCount);
 	}
 	
-	public void UpdateItemCounts(int itemCountIncrement, PlayerController player, GameObject itemToMarkAsCollected) {
+	public void UpdateItemCounts(int itemCountIncrement, PlayerController player, GameObject itemToMarkAsCollected = null) {
 		if (collectionMissionEnded) {
 			return;
 		}

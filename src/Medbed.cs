@@ -68,7 +68,7 @@ public class Medbed : Interactable {
 	[PunRPC] public override void ChangeInteractableStateSynced (int characterPhotonViewId, byte toStateIndex) {
 		base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
 
-		if (toStateIndex == (byte)InteractableState.active) {
+		if (toStateIndex == (byte)State.inUse) {
 			Character sourceCharacter = null;
 			if (characterPhotonViewId >= 0) {
 				sourceCharacter = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();

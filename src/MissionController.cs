@@ -303,7 +303,7 @@ public class MissionController : MonoBehaviour
         }
     }
 
-    public void StartMission (Mission mission, bool showBriefing)
+    public void StartMission (Mission mission, bool showBriefing = true)
     {
         if (!PhotonNetwork.IsMasterClient)
         {
@@ -333,7 +333,7 @@ public class MissionController : MonoBehaviour
             variables.hud.playerHull.gameObject.SetActive(false);
             variables.hud.playerPanels[0].transform.parent.gameObject.SetActive(false);
 
-            foreach (Player player in GameController.I.variables.players)
+            foreach (PlayerController player in GameController.I.variables.players)
             {
                 if (player != null)
                 {
@@ -561,19 +561,19 @@ public class MissionController : MonoBehaviour
     {
         if (mission.type == Mission.Type.combat || mission.type == Mission.Type.combat_challenging)
         {
-            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDModeSynced.gyroNeutral);
+            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDMode.combat);
         }
         else if (mission.type == Mission.Type.survival)
         {
-            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDModeSynced.clock);
+            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDMode.survival);
         }
         else if (mission.type == Mission.Type.minigame)
         {
-            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDModeSynced.minigame);
+            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDMode.minigame);
         }
         else
         {
-            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDModeSynced.defaultPanels);
+            variables.hud.ChangeHUDModeSynced((int)HUDController.HUDMode.none);
         }
     }
 
@@ -808,11 +808,11 @@ public class MissionController : MonoBehaviour
         {
             if (variables.captainsChair)
             {
-                // The chair is not switched to travelling while players are already navigating the
+                // The chair is not switched again while players are already navigating the
                 // map, so reopening the map keeps that mode.
                 if (variables.captainsChair.mode != CaptainsChair.Mode.navigatingMap)
                 {
-                    variables.captainsChair.ChangeModeSynced((int)CaptainsChair.Mode.travelling);
+                    variables.captainsChair.ChangeModeSynced((int)CaptainsChair.Mode.navigatingMap);
                 }
             }
 

@@ -360,7 +360,7 @@ public class OxygenMeter : MonoBehaviour
 
 		if (oxygenOn == false)
 		{
-			if (shipHealth.ship.shipType == Ship.Type.ship)
+			if (shipHealth.ship.shipType == Ship.Type.playerShip)
 			{
 				bool gameShouldEnd = true;
 

@@ -371,7 +371,7 @@ public class Package : MonoBehaviourPun
     /// <summary>
     /// A null character or dispenser is sent as -1 so that a view ID can cross the network.
     /// </summary>
-    public virtual void Pickup(Character character, Dispenser collectedFromDispenser)
+    public virtual void Pickup(Character character, Dispenser collectedFromDispenser = null)
     {
         int characterID = -1;
         if(character != null)
@@ -489,7 +489,7 @@ public class Package : MonoBehaviourPun
         }
     }
 
-    public void Drop( PlayerController playerDropping, Vector3 customDropPosition, bool throwOverShoulder )
+    public void Drop( PlayerController playerDropping, Vector3 customDropPosition, bool throwOverShoulder = false )
     {
         int playerPhotonID = -1;
         if (playerDropping != null)

@@ -36,8 +36,8 @@ public class PackageSafetyChecks : MonoBehaviour
     private void DestroyPackageOnMissionComplete()
     {
         if (!PhotonNetwork.IsMasterClient || !destroyOnMissionComplete) return;
-        // Packages on a ship of type me are kept; ones with no ship or another ship are destroyed.
-        if (package != null && (package.ship == null || package.ship.shipType != Ship.Type.me))
+        // Packages on the player ship are kept; ones with no ship or another ship are destroyed.
+        if (package != null && (package.ship == null || package.ship.shipType != Ship.Type.playerShip))
         {
             Debug.LogError("SAFETY: Package not destroyed, destroying on mission complete: " + gameObject);
             // Ownership moves to the master client first, since only the master runs this.

@@ -251,7 +251,7 @@ public class PlayerController : Character
         // Returns to idle only if still sprinting, so a state entered meanwhile is kept.
         if(characterState == State.sprinting_playerOnly)
         {
-            ChangeCharacterState(State.idle, changeTimer: false); // Don't save a timer if it was enabled, otherwise players will only be able to sprint once!
+            ChangeCharacterState(State.idle, localPlayerOnly: false);
         }
 
         yield return new WaitForSeconds(sprintCooldown);
@@ -274,7 +274,7 @@ public class PlayerController : Character
         if(otherPlayer.packageBeingCarried)
         {
             // The package drops at the victim's drop point, not at the slapper.
-            otherPlayer.packageBeingCarried.Drop(otherPlayer, otherPlayer.packageDropPosition.position, netDropping:false); 
+            otherPlayer.packageBeingCarried.Drop(otherPlayer, otherPlayer.packageDropPosition.position, throwOverShoulder: false); 
         }
     }
     #endregion
@@ -323,7 +323,7 @@ public class PlayerController : Character
                CheckIfAllPlayersDead())
             {
                 // All players are dead, so end the game earlier than usual
-                GameController.I.EndGame(gameWasWon: false);
+                GameController.I.EndGame(gameIsComplete: false);
             }
         }
     }
@@ -487,7 +487,7 @@ public class PlayerController : Character
         }
     }
 
-    public void ToggleInteractionHighlight(bool on, Transform newHighlightPosition, bool playerIsUsingObject)
+    public void ToggleInteractionHighlight(bool on, Transform newHighlightPosition, bool playerIsUsingObject = false)
     {
         // Switching targets stops the old effect so it restarts at the new position.
         if(newHighlightPosition != highlightPosition) // If we're transitioning between two different highlight positions, temporarily ignore the old one

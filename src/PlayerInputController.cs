@@ -434,7 +434,7 @@ public class PlayerInputController : MonoBehaviour
     /// A customDuration above zero overrides the preset duration; pass zero or less to use the
     /// preset.
     /// </summary>
-    public void RumbleController(RumbleIntensity rumbleIntensity, RumbleDuration rumbleDuration, float customDuration)
+    public void RumbleController(RumbleIntensity rumbleIntensity, RumbleDuration rumbleDuration, float customDuration = 0f)
     {
         if (SettingsController.I.rumbleControllers == false)
             return;

@@ -184,7 +184,7 @@ public class PlayerLevelUpPanel : MonoBehaviour {
     /// </summary>
     bool PlayerNotDoingAnything() {
         //Make sure that the player isn't doing anything when they are leveling up
-        if (player.characterState == Character.State.none || player.characterState == Character.State.walking) {
+        if (player.characterState == Character.State.idle || player.characterState == Character.State.walking) {
             if (player.packageBeingCarried == null && player.primaryNearbyPackage == null && player.primaryNearbyInteractable == null && player.primaryNearbyInteractableSlot == null) {
                 return true;
             }

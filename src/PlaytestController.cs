@@ -26,7 +26,7 @@ public class PlaytestController : MonoBehaviour
 
     [Header("Player Wallets")]
     [SerializeField]
-    private int startingPlayerBalance;
+    public int startingPlayerBalance;
 
     [Header("Character Selection")]
     public bool enableJeevesForSinglePlayer = true;

@@ -482,9 +482,9 @@ public class Projectile : MonoBehaviour
                     AudioController.I.PlayOneShot(criticalHitSound, transform, targetShip.shipType);
                 }
 
-                // Critical hits pass isLocal false so they do not mark the target vulnerable
+                // Critical hits pass enableCriticalHitVulnerability false so they do not mark the target vulnerable
                 // again.
-                targetInteractable.TakeDamage(criticalHitDamage, isLocal: false, isPredicted: true, gunThatFiredProjectile);
+                targetInteractable.TakeDamage(criticalHitDamage, enableCriticalHitVulnerability: false, blockedByArmor: true, gunThatFiredProjectile);
             }
             else
             {
@@ -520,7 +520,7 @@ public class Projectile : MonoBehaviour
         }
         else if (targetShip)// Only do damage to ship if no interactable
         {
-            targetShip.health.TakeShipDamage(damage, isLocal: false, isPredicted: true, gunThatFiredProjectile);
+            targetShip.health.TakeShipDamage(damage, damageIsRepairable: false, canShakeCamera: true, gunThatFiredProjectile);
             targetShip.health.ShowDamageNumbers(damage, targetPosWorldSpace, gunThatFiredProjectile);
 
             StunNearbyCharacters();
@@ -567,9 +567,9 @@ public class Projectile : MonoBehaviour
             }
         }
 
-        if (targetShip.shipType == Ship.Type.player)
+        if (targetShip.shipType == Ship.Type.playerShip)
         {
-            for (int i = 0; i < GameController.I.variables.players.Count; i++)
+            for (int i = 0; i < GameController.I.variables.players.Length; i++)
             {
                 if (GameController.I.variables.players[i] != null)
                 {
@@ -629,7 +629,7 @@ public class Projectile : MonoBehaviour
 
             if (hits <= 0)
             {
-                targetShip.health.TakeShipDamage(damage, isLocal: false, isPredicted: true, gunThatFiredProjectile);
+                targetShip.health.TakeShipDamage(damage, damageIsRepairable: false, canShakeCamera: true, gunThatFiredProjectile);
                 targetShip.health.ShowDamageNumbers(damage, targetPosWorldSpace, gunThatFiredProjectile);
             }
         }

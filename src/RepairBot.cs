@@ -40,7 +40,7 @@ public class RepairBot : HelperBot
                 // bot sets off.
                 launcher.DispensePackage(this);
                 ToggleIsDocked(false, false);
-                SetCurrentTarget(new BotTargetPriority(target, (int)BotTargetPriority.Priority.target));
+                SetCurrentTarget(new BotTargetPriority(target, 1));
             }
             return;
         }
@@ -63,7 +63,7 @@ public class RepairBot : HelperBot
                 BotTarget nextTarget = FindPotentialTarget();
                 if (nextTarget)
                 {
-                    SetCurrentTarget(new BotTargetPriority(nextTarget, (int)BotTargetPriority.Priority.target));
+                    SetCurrentTarget(new BotTargetPriority(nextTarget, 1));
                     return;
                 }
                 else if(currentTarget != launcher.botTarget)

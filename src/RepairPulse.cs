@@ -41,7 +41,7 @@ public class RepairPulse : Interactable
     {
         base.Update();
 
-        if (state == State.cooldown)
+        if (state == State.idle)
         {
             // Filling from 0 to 1 takes the upgrade's cooldown in seconds, e.g. cooldown 20 adds
             // 0.05 per second.

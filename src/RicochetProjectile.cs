@@ -177,7 +177,7 @@ public class RicochetProjectile : Projectile
                     // ricochet hit.
                     dmg *= ricochetDamagePercent;
                 }
-                targetInteractable.TakeDamage(dmg, isLocal: false, isPredicted: true, gunThatFiredProjectile);
+                targetInteractable.TakeDamage(dmg, enableCriticalHitVulnerability: false, blockedByArmor: true, gunThatFiredProjectile);
             }
             else
             {
@@ -207,7 +207,7 @@ public class RicochetProjectile : Projectile
         {
             // Hull damage is not scaled, but this branch only runs when no part was targeted,
             // which is never the case for a ricochet.
-            targetShip.health.TakeShipDamage(damage, isLocal: false, isPredicted: true, gunThatFiredProjectile);
+            targetShip.health.TakeShipDamage(damage, damageIsRepairable: false, canShakeCamera: true, gunThatFiredProjectile);
             targetShip.health.ShowDamageNumbers(damage, targetPosWorldSpace, gunThatFiredProjectile);
 
             StunNearbyCharacters();

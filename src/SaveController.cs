@@ -669,7 +669,7 @@ public class SaveController : MonoBehaviour
     /// A null scenario falls back to this component's defaultScenario. A null settings object
     /// writes to the default save file.
     /// </summary>
-    public void SaveScenario(Scenario scenario, ES3Settings customSaveFile)
+    public void SaveScenario(Scenario scenario, ES3Settings customSaveFile = null)
     {
         if (scenario == null)
         {

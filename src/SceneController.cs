@@ -35,7 +35,7 @@ public class SceneController : MonoBehaviour
         }
     }
 
-    public void StartSceneTransition(bool fadeInNewScene, string toScene, bool syncAcrossPlayers)
+    public void StartSceneTransition(bool fadeInNewScene, string toScene, bool syncAcrossPlayers = false)
     {
         // Stopping the previous fade first keeps two coroutines from writing alpha on the same
         // frame.

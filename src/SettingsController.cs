@@ -129,7 +129,7 @@ public class SettingsController : MonoBehaviour
 	/// justHideTemporarily only fades the panels through their CanvasGroup (0.6 visible, 0 hidden)
 	/// and keeps them active; otherwise panels are enabled or deactivated.
 	/// </summary>
-	public void TogglePlayerNames(bool on, bool justHideTemporarily)
+	public void TogglePlayerNames(bool on, bool justHideTemporarily = false)
 	{
 		// Does nothing if the setting already matches the request.
 		if (showPlayerNames == on)

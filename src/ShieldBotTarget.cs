@@ -28,12 +28,12 @@ public class ShieldBotTarget : BotTarget
     {
         // Considered only when the shield is free, or when this bot is already using it and may
         // need to keep or drop it.
-        if (shield.state == Interactable.State.disabled || shield.characterUsingObject == bot)
+        if (shield.state == Interactable.State.idle || shield.characterUsingObject == bot)
         {
             if (GameController.I.missionC.currentMission == null) return false;
 
             // Only these mission types lead bots to shield at all; any other type never does.
-            if(GameController.I.missionC.currentMission.type == Mission.Type.none || GameController.I.missionC.currentMission.type == Mission.Type.combat_challenging || GameController.I.missionC.currentMission.type == Mission.Type.survival || GameController.I.missionC.currentMission.type == Mission.Type.boss)
+            if(GameController.I.missionC.currentMission.type == Mission.Type.combat || GameController.I.missionC.currentMission.type == Mission.Type.combat_challenging || GameController.I.missionC.currentMission.type == Mission.Type.survival || GameController.I.missionC.currentMission.type == Mission.Type.boss)
             {
                 if(bot.shieldModule.intelligentShielding)
                 {

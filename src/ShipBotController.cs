@@ -96,7 +96,7 @@ public class ShipBotController : MonoBehaviourPun
         // Ships that belong to a specific faction only spawn bots specific to that faction
         // Ships that belong to no factions can spawn any faction (this is kind of like a 'wildcard' faction)
         ShipFaction factionComponent = GetComponent<ShipFaction>();
-        if (factionComponent != null && factionComponent.currentFaction != null && factionComponent.currentFaction.faction != Faction.Type.none)
+        if (factionComponent != null && factionComponent.currentFaction != null && factionComponent.currentFaction.faction != ShipFaction.Faction.none)
         {
             // Randomly select a bot frm this ship's faction pool
             CharacterSelectController.CharacterName characterName = factionComponent.currentFaction.characters[UnityEngine.Random.Range(0, factionComponent.currentFaction.characters.Length)];

@@ -38,7 +38,7 @@ public class ShipCrewController : MonoBehaviourPun
     }
 
     // Picks a crew member we haven't spawned before
-    public GameObject SelectCrewMember(List<CharacterSelectController.CharacterName> charactersToExclude)
+    public GameObject SelectCrewMember(List<CharacterSelectController.CharacterName> charactersToExclude = null)
     {
         List<CharacterSelectController.CharacterName> excludeList = new List<CharacterSelectController.CharacterName>();
 
@@ -96,7 +96,7 @@ public class ShipCrewController : MonoBehaviourPun
     // If  specific one not supplied, picks from a pool of available prefabs
     // It is ensured that crew members will always have unique prefabs
     // Sets the position of the selectable crew member character in the world depending on how many exist
-    public void SpawnCrewMember(GameObject specificCrewMemberToAdd, bool playParticles, byte[] specificStatsToApply)
+    public void SpawnCrewMember(GameObject specificCrewMemberToAdd, bool playParticles, byte[] specificStatsToApply = null)
     {
         // Only the master client spawns, so each hire creates one networked object; the RPC then
         // updates every client.

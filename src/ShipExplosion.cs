@@ -43,7 +43,7 @@ public class ShipExplosion : MonoBehaviour {
         //rumble controllers of alive players
         foreach (PlayerController player in GameController.I.variables.players) {
             // Rumbles only players who are active and standing on a safe floor.
-            if (player && player.gameObject.activeInHierarchy && player.floorCheck.state == OxygenFloorCheck.State.safe) {
+            if (player && player.gameObject.activeInHierarchy && player.floorCheck.state == FloorCheck.State.onFloor) {
                 player.input.RumbleController(PlayerInputController.RumbleIntensity.medium, PlayerInputController.RumbleDuration.low, 0);
             }
         }
@@ -58,7 +58,7 @@ public class ShipExplosion : MonoBehaviour {
 
         //rumble controllers of living players
         foreach (PlayerController player in GameController.I.variables.players) {
-            if (player && player.gameObject.activeInHierarchy && player.floorCheck.state == OxygenFloorCheck.State.safe) {
+            if (player && player.gameObject.activeInHierarchy && player.floorCheck.state == FloorCheck.State.onFloor) {
                 player.input.RumbleController(PlayerInputController.RumbleIntensity.high, PlayerInputController.RumbleDuration.medium, 0);
             }
         }

@@ -218,7 +218,7 @@ public class ShipHealth : MonoBehaviourPun {
 		_maxHealth = 0f;
 	}
 
-	public void TakeShipDamage(float damage, bool damageIsRepairable, bool canShakeCamera, Gun projectilesGun) {
+	public void TakeShipDamage(float damage, bool damageIsRepairable, bool canShakeCamera = true, Gun projectilesGun = null) {
 		// Only the owning client sends the damage; the RPC targets All, so the owner also applies
 		// it through TakeShipDamageSynced.
 		if (!photonView.IsMine) {
@@ -256,7 +256,7 @@ public class ShipHealth : MonoBehaviourPun {
 		//Controller rumble
 		if (damage > 0f && damageRumblesControllers && canShakeCamera) {
 			for (int i = 0; i < GameController.I.variables.players.Length; i++) {
-				if (GameController.I.variables.players[i] && GameController.I.variables.players[i].floorCheck.state == FloorCheck.State.ship) {
+				if (GameController.I.variables.players[i] && GameController.I.variables.players[i].floorCheck.state == FloorCheck.State.onFloor) {
 					GameController.I.variables.players[i].input.RumbleController(PlayerInputController.RumbleIntensity.medium, PlayerInputController.RumbleDuration.medium, 0f);
 				}
 			}
@@ -389,7 +389,7 @@ public class ShipHealth : MonoBehaviourPun {
 	}
 
 	//Note: Repair Damage uses photonview to check if its been run yet, and when running with AI and fixing broken interactables the photonview hasn't been set yet for my ships
-	public void RepairDamage(float repairAmount, bool fixRepairableDamage, bool updateDamageIndicators) {
+	public void RepairDamage(float repairAmount, bool fixRepairableDamage = false, bool updateDamageIndicators = false) {
 		if (isDead) {
 			return;
 		}
@@ -505,7 +505,7 @@ public class ShipHealth : MonoBehaviourPun {
 		}
 	}
 
-	public void RepairAllInteractables(bool repairHullDamage, bool repairBrokenInteractables, bool playRepairParticles) {
+	public void RepairAllInteractables(bool repairHullDamage, bool repairBrokenInteractables, bool playRepairParticles = true) {
 		for (int i = 0; i < ship.interactables.Count; i++) {
 			//Repair damaged
 			InteractableHealth interactableHealth = ship.interactables[i].interactableHealth;

@@ -131,7 +131,7 @@ public class ShipMoveIntoPosition : MonoBehaviourPun {
 	public virtual void ToggleBots(bool on) {
 		//Run ship AI so enemies can follow once connected
 		if (ship && ship.botController) {
-			for (int i = 0; i < ship.botController.bots.Length; i++) {
+			for (int i = 0; i < ship.botController.bots.Count; i++) {
 				if (ship.botController.bots[i].gameObject.activeInHierarchy) {
 					ship.botController.bots[i].tickEnabled = on;
 					if (on) {

@@ -181,7 +181,7 @@ public class ShopController : MonoBehaviour
         return null;
     }
 
-    public ShopItem GetRandomSkillItem(ShopItem skillToExclude)
+    public ShopItem GetRandomSkillItem(ShopItem skillToExclude = null)
     {
         List<ShopItem> availableSkillItems = new List<ShopItem>(skillItems);
 

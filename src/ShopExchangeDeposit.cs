@@ -53,7 +53,7 @@ public class ShopExchangeDeposit : Interactable
         base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
 
         // A negative view id means no character, so only a real player's use deposits anything.
-        if (toStateIndex == (byte)InteractableState.Use && characterPhotonViewId >= 0)
+        if (toStateIndex == (byte)State.inUse && characterPhotonViewId >= 0)
         {
             PlayerController player = PhotonView.Find(characterPhotonViewId).GetComponent<PlayerController>();
 

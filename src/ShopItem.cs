@@ -67,7 +67,7 @@ public class ShopItem : ScriptableObject
     /// Collects every rarity whose range covers the index, in array order. "Highest" means the last
     /// matching entry, so entries should be listed lowest to highest rarity.
     /// </summary>
-    public Upgrade.Rarity GetRarityByWorldIndex(int worldIndex, bool alwaysPickHighestRarity){
+    public Upgrade.Rarity GetRarityByWorldIndex(int worldIndex, bool alwaysPickHighestRarity = false){
         List<Upgrade.Rarity> availableRarities = new List<Upgrade.Rarity>();
         for(int i = 0; i < availabilityByRarity.Length; i++){ // some items will have overlapping indexes where multiple rarities are available
             if(worldIndex >= availabilityByRarity[i].worldIndexAvailability.x && worldIndex <= availabilityByRarity[i].worldIndexAvailability.y){

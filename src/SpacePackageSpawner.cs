@@ -310,7 +310,7 @@ public class SpacePackageSpawner : MonoBehaviourPun
                     {
                         package.DropAndDestroy();
                     }
-                    else if (package.floorCheck.state == FloorCheck.State.onGround)
+                    else if (package.floorCheck.state == FloorCheck.State.onFloor)
                     {
                         package.DissolveOut(0.0f);
                     }

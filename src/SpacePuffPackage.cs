@@ -107,7 +107,7 @@ public class SpacePuffPackage : Package
         else
         {
             // Landing while carried ends the puff early, giving control back.
-            if (characterHoldingPackage && characterHoldingPackage.floorCheck.state == FloorCheck.State.onGround)
+            if (characterHoldingPackage && characterHoldingPackage.floorCheck.state == FloorCheck.State.onFloor)
             {
                 EndPuff();
             }

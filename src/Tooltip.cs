@@ -60,7 +60,7 @@ public class Tooltip : MonoBehaviour
     void OnEnable()
     {
         // On any ship that is not the main player, no interactable lookup and no bobbing happen.
-        if (ship && ship.shipType != Ship.Type.mainPlayer)
+        if (ship && ship.shipType != Ship.Type.playerShip)
         {
             return;
         }

@@ -44,7 +44,7 @@ public class Upgrade : ScriptableObject
     /// A custom multiplier of 0 means use the upgrade controller's computed stat for this type and
     /// rarity; any other value is stored as given.
     /// </summary>
-    public static Upgrade CreateUpgradeInstance(Upgrade.Rarity upgradeRarity, Upgrade.Type upgradeType, float customEffectMultiplier)
+    public static Upgrade CreateUpgradeInstance(Upgrade.Rarity upgradeRarity, Upgrade.Type upgradeType, float customEffectMultiplier = 0f)
     {
         // Created at runtime, not as an asset, so each reward gets its own instance.
         Upgrade newUpgrade = ScriptableObject.CreateInstance<Upgrade>();

@@ -1,0 +1,86 @@
+// The start. Unity is the host that starts the game; this program does the host's part and no
+// more: it creates the persistent services that the main-menu scene holds, each the game's own
+// class on its own GameObject, then runs the stand-in engine's frame loop until the game calls
+// Application.Quit or standard input ends. What the game logs is printed by the stand-in Debug.
+using System;
+using System.Threading;
+using UnityEngine;
+
+public static class Services
+{
+    /// <summary>
+    /// Creates the main-menu scene's persistent services. As in a loaded scene, each object's
+    /// fields are in place before its Awake runs: the objects are built inactive, joined up,
+    /// then activated; their Start runs on the first frame.
+    /// </summary>
+    public static void Create()
+    {
+        GameObject networking = Inactive("NetworkingController");
+        networking.AddComponent<NetworkingPrefabPool>();
+        NetworkingController networkingController = networking.AddComponent<NetworkingController>();
+        networkingController.disconnectCanvas = Child<NetworkingDisconnectCanvas>(networking, "DisconnectCanvas");
+        networkingController.playerLeftCanvas = Child<NetworkingPlayerLeftCanvas>(networking, "PlayerLeftCanvas");
+
+        GameObject save = Inactive("SaveController");
+        save.AddComponent<SaveController>().autosaveController = Child<AutosaveController>(save, "AutosaveController");
+
+        GameObject audio = Inactive("AudioController");
+        audio.AddComponent<AudioController>();
+        GameObject settings = Inactive("SettingsController");
+        settings.AddComponent<SettingsController>();
+        GameObject localization = Inactive("LocalizationController");
+        localization.AddComponent<LocalizationController>();
+
+        GameObject achievements = Inactive("AchievementController");
+        AchievementController achievementController = achievements.AddComponent<AchievementController>();
+        achievementController.list = Child<AchievementList>(achievements, "AchievementList");
+        achievementController.steamAchievements = Child<AchievementSteamController>(achievements, "AchievementSteamController");
+        achievementController.playerLevel = Child<PlayerLevelController>(achievements, "PlayerLevelController");
+        achievementController.playerLevel.xpGraphs = achievementController.playerLevel.gameObject.AddComponent<XpManager>();
+
+        GameObject demo = Inactive("DemoController");
+        demo.AddComponent<DemoController>();
+        GameObject scenario = Inactive("ScenarioController");
+        scenario.AddComponent<ScenarioController>();
+        GameObject analytics = Inactive("AnalyticsController");
+        analytics.AddComponent<AnalyticsController>();
+
+        foreach (GameObject service in new[] { networking, save, audio, settings, localization, achievements, demo, scenario, analytics })
+        {
+            service.SetActive(true);
+        }
+    }
+
+    private static GameObject Inactive(string name)
+    {
+        GameObject gameObject = new GameObject(name);
+        gameObject.SetActive(false);
+        return gameObject;
+    }
+
+    private static T Child<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child.AddComponent<T>();
+    }
+}
+
+public static class Program
+{
+    public static void Main()
+    {
+        Services.Create();
+
+        bool inputEnded = false;
+        Thread input = new Thread(() => { while (Console.In.ReadLine() != null) { } inputEnded = true; });
+        input.IsBackground = true;
+        input.Start();
+
+        while (!EngineLoop.QuitRequested && !inputEnded)
+        {
+            EngineLoop.Frame();
+            Thread.Sleep(16);
+        }
+    }
+}
