@@ -94,12 +94,6 @@ namespace FMOD.Studio
         public RESULT start() { return Set(PLAYBACK_STATE.PLAYING); }
         public RESULT stop(STOP_MODE mode) { return Set(PLAYBACK_STATE.STOPPED); }
 
-        public RESULT getPlaybackState(out PLAYBACK_STATE state)
-        {
-            state = isValid() ? handle.state : PLAYBACK_STATE.STOPPED;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
         public RESULT release()
         {
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
@@ -118,14 +112,6 @@ namespace FMOD.Studio
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             return setParameterByID(PARAMETER_ID.FromName(name), value, ignoreseekspeed);
-        }
-
-        public RESULT getParameterByID(PARAMETER_ID id, out float value)
-        {
-            value = 0f;
-            if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-            handle.parameters.TryGetValue(id, out value);
-            return RESULT.OK;
         }
 
         RESULT Set(PLAYBACK_STATE state)
@@ -147,9 +133,7 @@ namespace FMOD.Studio
         internal BusState handle;
 
         public RESULT setVolume(float volume) { if (handle == null) return RESULT.ERR_INVALID_HANDLE; handle.volume = volume; return RESULT.OK; }
-        public RESULT getVolume(out float volume) { volume = handle != null ? handle.volume : 0f; return handle != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE; }
         public RESULT setPaused(bool paused) { if (handle == null) return RESULT.ERR_INVALID_HANDLE; handle.paused = paused; return RESULT.OK; }
-        public RESULT getPaused(out bool paused) { paused = handle != null && handle.paused; return handle != null ? RESULT.OK : RESULT.ERR_INVALID_HANDLE; }
     }
 
     // The Studio system object: looks events up by path.

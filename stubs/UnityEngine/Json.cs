@@ -26,10 +26,6 @@ namespace UnityEngine
             Fill(JsonNode.Parse(json) as JsonObject, obj);
             return obj;
         }
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (!string.IsNullOrEmpty(json)) Fill(JsonNode.Parse(json) as JsonObject, objectToOverwrite);
-        }
 
         static JsonNode ToNode(object v, int depth)
         {

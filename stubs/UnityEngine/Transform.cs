@@ -81,7 +81,7 @@ namespace UnityEngine
 
         // ---- hierarchy ----
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-        public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
+        internal Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
         public void SetParent(Transform p) { SetParent(p, true); }
