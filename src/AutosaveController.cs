@@ -427,12 +427,13 @@ public class AutosaveController : MonoBehaviour
     }
 
     /// <summary>
-    /// Writes hasData = false into the cached file. LoadFileToMemory then treats the file as empty
-    /// once this reaches disk, while the other keys stay in the file.
+    /// Writes hasData = false into the cached file and stores it, so LoadFileToMemory then treats
+    /// the file as empty, while the other keys stay in the file.
     /// </summary>
     public void ClearAutosaveFile()
     {
         ES3.Save("aut_hasData", false, autosaveSettings);
+        ES3.StoreCachedFile(autosaveSettings);
         currentData = null;
         currentlyLoadingFromSave = false;
     }

@@ -165,11 +165,10 @@ public class ChatController : MonoBehaviour, IChatClientListener
                 toPost = m.username + ": " + toPost;
 
                 messageHistory.Insert(0, toPost);
-                // With maxMessageCount 6, inserting the 6th entry removes index 5 right away, so
-                // at most 5 are kept.
-                if (messageHistory.Count >= maxMessageCount)
+                // Keeps the newest maxMessageCount messages.
+                if (messageHistory.Count > maxMessageCount)
                 {
-                    messageHistory.RemoveAt(maxMessageCount - 1);
+                    messageHistory.RemoveAt(maxMessageCount);
                 }
 
                 // Only the latest message is previewed; a new arrival cancels the running preview

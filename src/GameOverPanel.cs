@@ -223,7 +223,7 @@ public class GameOverPanel : MonoBehaviourPunCallbacks {
         // Demo mode values are written to the room properties before the restart so the new game
         // reads them from there.
         byte demoMode = 1; // Challenge Mode
-        int nightmare = AchievementController.I.playerLevel.demoNightmareLevel;
+        byte nightmare = (byte)AchievementController.I.playerLevel.demoNightmareLevel;
 
         ExitGames.Client.Photon.Hashtable roomPropertiesToSet = new ExitGames.Client.Photon.Hashtable {
             {"dif", dif},

@@ -84,6 +84,7 @@ public class GameSceneVariables : MonoBehaviour
             InstantiateLocalPlayers();
             GameController.I.playerShipC.LoadShipState();
             GameController.I.missionC.StartGame();
+            EnableFriendlyBots();
         }
 
         // DEBUG: Start in the chosen starting world

@@ -347,9 +347,10 @@ public class Package : MonoBehaviourPun
         canBePickedUp = false;
         if (dispenserThatSpawnedPackage)
         {
-            // The count is lowered here and again in DropAndDestroy's destroy branch, so one
-            // dissolve lowers it twice on a client that has a dispenser set.
+            // The dispenser's place is freed as the dissolve starts; forgetting the dispenser keeps
+            // DropAndDestroy below from lowering the count a second time.
             dispenserThatSpawnedPackage.UpdateActivePackageCount(dispenserThatSpawnedPackage.activePackageCount - 1);
+            dispenserThatSpawnedPackage = null;
         }
 
         if (dissolveComponents.Length > 0)

@@ -417,9 +417,7 @@ public class PlayerShipController : MonoBehaviour
                 for (int i = 0; i < lootbox.shopItemsToSpawn.Count; i++)
                 {
                     lootboxFile.shopItemNames.Add(lootbox.shopItemsToSpawn[i].name);
-                    // Shop items still inside a lootbox take their rarity from the current world
-                    // index.
-                    lootboxFile.shopItemRarities.Add(lootbox.shopItemsToSpawn[i].GetRarityByWorldIndex(WorldController.I.currentWorldIndex));
+                    lootboxFile.shopItemRarities.Add(lootbox.shopItemSavedRarities[i]);
                 }
             }
             if (lootbox.shipModsToSpawn.Count > 0)

@@ -86,6 +86,11 @@ public class PlaytestController : MonoBehaviour
             GameController.I.progressC.currentProgressLevel = startingProgressLevel;
         }
 
+        //Adjust every player's starting level (players spawned after this get the level-up panel)
+        if (startingPlayerLevel > 1) {
+            foreach (PlayerExperience playerExperience in GameController.I.experienceC.playerExperienceStats) { playerExperience.playerLevel = startingPlayerLevel; }
+        }
+
         //Set all achievements to complete for testing
         if (allAchievementsComplete) {
             AchievementController.I.CompleteAllAchievements();

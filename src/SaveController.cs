@@ -704,7 +704,7 @@ public class SaveController : MonoBehaviour
         ES3.Save("sce_enemyCrew", scenario.enemyCrew, customSaveFile);
         ES3.Save("sce_enemyMoveSpeed", scenario.enemyMoveSpeed, customSaveFile);
         ES3.Save("sce_mapSize", scenario.mapSize, customSaveFile);
-        ES3.Save("sce_playerXP", scenario.playerXP);
+        ES3.Save("sce_playerXP", scenario.playerXP, customSaveFile);
         ES3.Save("sce_permanentDamage", scenario.permanentDamage, customSaveFile);
         ES3.Save("sce_repairableDuration", scenario.repairableDuration, customSaveFile);
         ES3.Save("sce_hullBreachHealth", scenario.hullBreachHealth, customSaveFile);
@@ -748,7 +748,7 @@ public class SaveController : MonoBehaviour
         }
 
         bool isCustom = false;
-        isCustom = ES3.Load("sce_isCustom", isCustom);
+        isCustom = ES3.Load("sce_isCustom", customFileLocation, isCustom);
 
         // Custom scenarios are rebuilt field by field into a new runtime Scenario instance. Fields
         // missing from the file keep that instance's defaults.
@@ -756,20 +756,20 @@ public class SaveController : MonoBehaviour
         {
             Scenario savedCustomScenario = ScriptableObject.CreateInstance<Scenario>();
 
-            savedCustomScenario.shipHealth = ES3.Load("sce_shipHealth", savedCustomScenario.shipHealth);
-            savedCustomScenario.oxygenDrain = ES3.Load("sce_oxygenDrain", savedCustomScenario.oxygenDrain);
-            savedCustomScenario.playerDamage = ES3.Load("sce_playerDamage", savedCustomScenario.playerDamage);
-            savedCustomScenario.overheat = ES3.Load("sce_overheat", savedCustomScenario.overheat);
-            savedCustomScenario.ammoRespawn = ES3.Load("sce_ammoRespawn", savedCustomScenario.ammoRespawn);
-            savedCustomScenario.enemyHealth = ES3.Load("sce_enemyHealth", savedCustomScenario.enemyHealth);
-            savedCustomScenario.enemyCrew = ES3.Load("sce_enemyCrew", savedCustomScenario.enemyCrew);
-            savedCustomScenario.enemyMoveSpeed = ES3.Load("sce_enemyMoveSpeed", savedCustomScenario.enemyMoveSpeed);
-            savedCustomScenario.mapSize = ES3.Load("sce_mapSize", savedCustomScenario.mapSize);
-            savedCustomScenario.playerXP = ES3.Load("sce_playerXP", savedCustomScenario.playerXP);
-            savedCustomScenario.permanentDamage = ES3.Load("sce_permanentDamage", savedCustomScenario.permanentDamage);
-            savedCustomScenario.repairableDuration = ES3.Load("sce_repairableDuration", savedCustomScenario.repairableDuration);
-            savedCustomScenario.hullBreachHealth = ES3.Load("sce_hullBreachHealth", savedCustomScenario.hullBreachHealth);
-            savedCustomScenario.vulnerabilityDamage = ES3.Load("sce_vulnerabilityDamage", savedCustomScenario.vulnerabilityDamage);
+            savedCustomScenario.shipHealth = ES3.Load("sce_shipHealth", customFileLocation, savedCustomScenario.shipHealth);
+            savedCustomScenario.oxygenDrain = ES3.Load("sce_oxygenDrain", customFileLocation, savedCustomScenario.oxygenDrain);
+            savedCustomScenario.playerDamage = ES3.Load("sce_playerDamage", customFileLocation, savedCustomScenario.playerDamage);
+            savedCustomScenario.overheat = ES3.Load("sce_overheat", customFileLocation, savedCustomScenario.overheat);
+            savedCustomScenario.ammoRespawn = ES3.Load("sce_ammoRespawn", customFileLocation, savedCustomScenario.ammoRespawn);
+            savedCustomScenario.enemyHealth = ES3.Load("sce_enemyHealth", customFileLocation, savedCustomScenario.enemyHealth);
+            savedCustomScenario.enemyCrew = ES3.Load("sce_enemyCrew", customFileLocation, savedCustomScenario.enemyCrew);
+            savedCustomScenario.enemyMoveSpeed = ES3.Load("sce_enemyMoveSpeed", customFileLocation, savedCustomScenario.enemyMoveSpeed);
+            savedCustomScenario.mapSize = ES3.Load("sce_mapSize", customFileLocation, savedCustomScenario.mapSize);
+            savedCustomScenario.playerXP = ES3.Load("sce_playerXP", customFileLocation, savedCustomScenario.playerXP);
+            savedCustomScenario.permanentDamage = ES3.Load("sce_permanentDamage", customFileLocation, savedCustomScenario.permanentDamage);
+            savedCustomScenario.repairableDuration = ES3.Load("sce_repairableDuration", customFileLocation, savedCustomScenario.repairableDuration);
+            savedCustomScenario.hullBreachHealth = ES3.Load("sce_hullBreachHealth", customFileLocation, savedCustomScenario.hullBreachHealth);
+            savedCustomScenario.vulnerabilityDamage = ES3.Load("sce_vulnerabilityDamage", customFileLocation, savedCustomScenario.vulnerabilityDamage);
 
             return savedCustomScenario;
         }
@@ -778,9 +778,9 @@ public class SaveController : MonoBehaviour
             // Preset scenarios store only their name and are looked up again through
             // ScenarioController. A missing name key passes an empty name to that lookup.
             string scenarioName = "";
-            if (ES3.KeyExists("sce_name"))
+            if (ES3.KeyExists("sce_name", customFileLocation))
             {
-                scenarioName = ES3.Load<string>("sce_name");
+                scenarioName = ES3.Load<string>("sce_name", customFileLocation);
             }
             return ScenarioController.I.GetScenarioFromName(scenarioName);
         }

@@ -119,7 +119,7 @@ public class SeedController : MonoBehaviour
         set
         {
             _gameSeed = value;
-            gameRandom = new System.Random(_gameSeed.GetHashCode());
+            gameRandom = new System.Random(System.Linq.Enumerable.Aggregate(_gameSeed, 17, (hash, c) => unchecked(hash * 31 + c))); // stable across runs, unlike string.GetHashCode on .NET
             GenerateChildSeeds();
             gameSeedUpdated.Invoke();
         }

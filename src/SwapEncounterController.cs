@@ -34,9 +34,9 @@ public class SwapEncounterController : MonoBehaviour
 
         int safety = 0;
 
-        // Waits until nobody uses the item and the master owns its view, giving up after 1000
+        // Waits until nobody uses the item and the master controls its view, giving up after 1000
         // frames.
-        while((fromItem.characterUsingObject != null || fromItem.photonView.Owner != PhotonNetwork.MasterClient) && safety < 1000)
+        while((fromItem.characterUsingObject != null || fromItem.photonView.Controller != PhotonNetwork.MasterClient) && safety < 1000)
         {
             safety++;
             yield return null;

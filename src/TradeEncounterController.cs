@@ -138,13 +138,15 @@ public class TradeEncounterController : MonoBehaviourPun
         {
             safety++;
 
-            // Example: 100 over 3 active players is ceil(33.3) = 34 each; a player who can't cover
-            // a share pays what they have and later rounds ask the others for more.
+            // Example: 100 over 3 active players is ceil(33.3) = 34 each, the last share capped at
+            // what is left (32); a player who can't cover a share pays what they have and later
+            // rounds ask the others for more.
             int toSpendPerPlayer = Mathf.CeilToInt((float)totalToSpend / (float)GameController.I.variables.activePlayerCount);
 
             for(int i = 0; i < 4; i++)
             {
                 if(availableBalances[i] <= 0) continue;
+                toSpendPerPlayer = Mathf.Min(toSpendPerPlayer, totalToSpend);
 
                 if(availableBalances[i] >= toSpendPerPlayer)
                 {

@@ -82,7 +82,8 @@ public class VideoSubMenu : MonoBehaviour {
 		}
 
 		// A mode change keeps the current resolution, so mode and resolution are never changed
-		// together.
+		// together (and Confirm keeps it too).
+		upcomingResolution = currentResolution;
 		if(upcomingFullscreenChoice != currentFullscreenChoice) {
 			Screen.SetResolution((int)currentResolution.x, (int)currentResolution.y, upcomingFullscreenChoice);
 			videoSettingsChanged = true;
@@ -101,6 +102,8 @@ public class VideoSubMenu : MonoBehaviour {
 
 	public void UpdateResolution() {
 		upcomingResolution = possibleResolutions[resolutionDropdown.value];
+		// A resolution change keeps the current mode, so Confirm keeps it too.
+		upcomingFullscreenChoice = currentFullscreenChoice;
 
 		// Both this and the mode handler can fire again when the dropdowns are set during a
 		// revert; the comparison against the current values stops that from looping.

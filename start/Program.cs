@@ -20,6 +20,10 @@ public static class Services
         NetworkingController networkingController = networking.AddComponent<NetworkingController>();
         networkingController.disconnectCanvas = Child<NetworkingDisconnectCanvas>(networking, "DisconnectCanvas");
         networkingController.playerLeftCanvas = Child<NetworkingPlayerLeftCanvas>(networking, "PlayerLeftCanvas");
+        // The notices are shown only when a player disconnects or leaves; an active disconnect
+        // notice pauses the game (timeScale 0) from the first frame.
+        networkingController.disconnectCanvas.gameObject.SetActive(false);
+        networkingController.playerLeftCanvas.gameObject.SetActive(false);
 
         GameObject save = Inactive("SaveController");
         save.AddComponent<SaveController>().autosaveController = Child<AutosaveController>(save, "AutosaveController");
@@ -33,7 +37,7 @@ public static class Services
 
         GameObject achievements = Inactive("AchievementController");
         AchievementController achievementController = achievements.AddComponent<AchievementController>();
-        achievementController.list = Child<AchievementList>(achievements, "AchievementList");
+        achievementController.list = achievements.AddComponent<AchievementList>();
         achievementController.steamAchievements = Child<AchievementSteamController>(achievements, "AchievementSteamController");
         achievementController.playerLevel = Child<PlayerLevelController>(achievements, "PlayerLevelController");
         achievementController.playerLevel.xpGraphs = achievementController.playerLevel.gameObject.AddComponent<XpManager>();

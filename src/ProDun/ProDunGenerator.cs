@@ -53,6 +53,12 @@ namespace ProDun
         public void BuildDungeon()
         {
             ClearDungeon();
+            // A resumed run replays the map random to this count before rebuilding the same map.
+            GameController.I.seedC.mapSeedUsesWhenMapGenerated = GameController.I.seedC.mapSeedUseCount;
+            if (WorldController.I != null && WorldController.I.numberOfRoomsByWorldIndex != null && WorldController.I.currentWorldIndex < WorldController.I.numberOfRoomsByWorldIndex.Length)
+            {
+                numberOfRooms = WorldController.I.numberOfRoomsByWorldIndex[WorldController.I.currentWorldIndex];
+            }
 
             Vector3 start = new Vector3(Mathf.FloorToInt(gridSize.x / 2), Mathf.FloorToInt(gridSize.y / 2), Mathf.FloorToInt(gridSize.z / 2));
             AddRoom(start, "start");
@@ -268,6 +274,16 @@ namespace ProDun
 
             room.roomPrefab = roomObject;
             currentDungeonRooms.Add(roomObject);
+
+            // A prefab's triggers carry the visuals of each mission type; the start room is
+            // listed first, so the rooms beside it can be found.
+            if (prefab != null)
+            {
+                foreach (MapMissionTrigger trigger in roomObject.GetComponentsInChildren<MapMissionTrigger>(true))
+                {
+                    trigger.SetMissionType(trigger.GenerateMissionType());
+                }
+            }
         }
 
         private GameObject PickPrefab(Room room)

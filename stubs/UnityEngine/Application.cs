@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Application, SystemLanguage, PlayerPrefs and Resources (Unity engine core).
 // persistentDataPath is a real folder (UNITY_PERSISTENT_DATA_PATH overrides it); PlayerPrefs live in a JSON
-// file there; no assets exist, so Resources finds nothing.
+// file there; Resources.Load finds a ScriptableObject already in memory by its name.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -117,7 +117,8 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) { return null; }
+        /// <summary>The loaded asset (ScriptableObject) named by the path, as a Resources folder would hold it; null if none.</summary>
+        public static Object Load(string path) { foreach (Object o in Lifecycle.FindObjects(typeof(ScriptableObject))) if (o.name == path) return o; return null; }
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { progress = 1f, isDone = true }; }
     }
 }

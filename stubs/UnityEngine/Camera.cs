@@ -57,19 +57,17 @@ namespace UnityEngine
 
     public static class Screen
     {
-        static int s_Width = 1920, s_Height = 1080;
-        static FullScreenMode s_Mode = FullScreenMode.FullScreenWindow;
+        // Like the player, the chosen mode and resolution are kept across launches (in PlayerPrefs).
+        const string WidthKey = "Screen Width", HeightKey = "Screen Height", ModeKey = "Screen Mode";
 
-        static Screen() { EngineLoop.Resetting += () => { s_Width = 1920; s_Height = 1080; s_Mode = FullScreenMode.FullScreenWindow; }; }
-
-        public static int width { get { return s_Width; } }
-        public static int height { get { return s_Height; } }
-        public static FullScreenMode fullScreenMode { get { return s_Mode; } }
+        public static int width { get { return PlayerPrefs.GetInt(WidthKey, 1920); } }
+        public static int height { get { return PlayerPrefs.GetInt(HeightKey, 1080); } }
+        public static FullScreenMode fullScreenMode { get { return (FullScreenMode)PlayerPrefs.GetInt(ModeKey, (int)FullScreenMode.FullScreenWindow); } }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
-            if (width > 0 && height > 0) { s_Width = width; s_Height = height; }
-            s_Mode = fullscreenMode;
+            if (width > 0 && height > 0) { PlayerPrefs.SetInt(WidthKey, width); PlayerPrefs.SetInt(HeightKey, height); }
+            PlayerPrefs.SetInt(ModeKey, (int)fullscreenMode);
         }
     }
 

@@ -206,6 +206,7 @@ namespace UnityEngine
                 return t;
             }
             var c = Construct(type, go);
+            SerializedFields.FillNulls(c, 0);
             go.m_components.Add(c);
             if (c is MonoBehaviour mb) s_behaviours.Add(mb);
             return c;

@@ -44,6 +44,43 @@ namespace UnityEngine
                 && (t.IsDefined(typeof(SerializableAttribute), false) || (t.IsValueType && t.Assembly == typeof(Object).Assembly));
         }
 
+        /// <summary>Unity's serializer leaves no serialized field of a script null: UnityEvents and [Serializable]
+        /// classes are made (also as array or list items), arrays and lists start empty, strings "".</summary>
+        internal static void FillNulls(object obj, int depth)
+        {
+            if (depth > 7) return;
+            foreach (var f in Fields(obj.GetType()))
+            {
+                if (f.DeclaringType.Assembly == typeof(Object).Assembly) continue;
+                Type t = f.FieldType;
+                object v = f.GetValue(obj);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray && t.GetArrayRank() == 1) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (IsList(t) || IsMadeBySerializer(t)) v = New(t);
+                    else continue;
+                    f.SetValue(obj, v);
+                }
+                if (IsMadeBySerializer(t) && !typeof(Events.UnityEventBase).IsAssignableFrom(t)) FillNulls(v, depth + 1);
+                else if (v is IList items && (t.IsArray || IsList(t)))
+                {
+                    Type itemType = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+                    if (!IsMadeBySerializer(itemType)) continue;
+                    for (int i = 0; i < items.Count; i++)
+                    {
+                        if (items[i] == null) items[i] = New(itemType);
+                        FillNulls(items[i], depth + 1);
+                    }
+                }
+            }
+        }
+
+        static bool IsMadeBySerializer(Type t)
+        {
+            return !t.IsValueType && !t.IsAbstract && (typeof(Events.UnityEventBase).IsAssignableFrom(t) || IsSerializableData(t));
+        }
+
         internal static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 
         internal static object New(Type t)

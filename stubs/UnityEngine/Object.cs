@@ -73,6 +73,7 @@ namespace UnityEngine
         {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
             so.name = "";
+            SerializedFields.FillNulls(so, 0);
             Lifecycle.RegisterScriptable(so);
             return so;
         }
