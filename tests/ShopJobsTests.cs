@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Photon.Pun;
+using Photon.Realtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
@@ -101,7 +102,8 @@ internal class ShopScene
         Services.Create();
         EngineLoop.Frame();
         PhotonNetwork.OfflineMode = true;
-        PhotonNetwork.CreateRoom("x");
+        // A fixed seed, as CreateGamePanel writes it, so the seeded draws are the same every run.
+        PhotonNetwork.CreateRoom("x", new RoomOptions { CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "seed", "12345678" } } });
         EngineLoop.Frame();
         new GameObject("WorldController").AddComponent<WorldController>();
         new GameObject("PlaytestController").AddComponent<PlaytestController>();
