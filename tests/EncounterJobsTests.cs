@@ -150,10 +150,16 @@ public class EncounterJobsTests : ShipSceneTest
         foreach (string field in new[] { "crewProfileMessagePanel", "sectorChoiceMessagePanel", "tradeMessagePanel", "swapMessagePanel", "playerResponsePanel", "outcomeMessagePanel" })
         {
             DialogueMessagePanel message = Child<DialogueMessagePanel>(go, field);
-            message.messageText = Child<LocalizedText>(message.gameObject, "Text");
-            message.messageText.enabled = false;
+            foreach (string text in new[] { "messageText", "choice2DescriptionText" })
+            {
+                LocalizedText localized = Child<LocalizedText>(message.gameObject, text);
+                localized.enabled = false;
+                localized.gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+                Set(message, text, localized);
+            }
             Set(panel, field, message);
         }
+        Wire(panel.tradeMessagePanel.gameObject.AddComponent<TradeDialogueMessagePanel>());
         go.AddComponent<NorgDialogueController>().norgMessage = Child<DialogueMessagePanel>(go, "Norg");
         panel.merchantPortraitVariants = new Sprite[0];
         panel.piratePortraitVariants = new Sprite[0];
@@ -162,14 +168,18 @@ public class EncounterJobsTests : ShipSceneTest
         return panel;
     }
 
-    /// <summary>A dialogue of two choices; the second has two outcomes, one needing the killedPirate tag.</summary>
-    static DialogueObject Dialogue()
+    /// <summary>
+    /// A dialogue of two choices; the second has two outcomes: revenge (needs killedPirate, adds
+    /// offensiveLootbox) and ally (adds pirateAlly).
+    /// </summary>
+    static DialogueObject Dialogue(float allyProbability = 1f)
     {
         DialogueObject dialogue = ScriptableObject.CreateInstance<DialogueObject>();
         dialogue.name = "pirateHail";
         dialogue.introMessages = new DialogueIntroMessage[0];
         DialogueOutcome revenge = new DialogueOutcome { tagsRequired = new List<DialogueTagRequirement> { Req(DialogueController.Tag.killedPirate, true) } };
-        DialogueOutcome ally = new DialogueOutcome();
+        revenge.tagsAppliedOnOutcome.Add(DialogueController.Tag.offensiveLootbox);
+        DialogueOutcome ally = new DialogueOutcome { probability = allyProbability };
         ally.tagsAppliedOnOutcome.Add(DialogueController.Tag.pirateAlly);
         dialogue.dialogueChoices = new[]
         {
@@ -210,6 +220,36 @@ public class EncounterJobsTests : ShipSceneTest
         Assert.True(Get<bool>(panel, "dialogueChosen"));
         Assert.Equal(0, Get<int>(panel, "finalDialogueChoiceIndex"));
         Assert.False(game.dialogueC.CheckIfHasTag(new List<DialogueTagRequirement> { Req(DialogueController.Tag.pirateAlly, true) }));
+    }
+
+    [Fact]
+    public void ALoneVoteIsAMajorityOfTheVotesCastWhenTheTimerRunsOut()
+    {
+        DialoguePanel panel = DialogueScene();
+        panel.PopulateDialoguePanel(Dialogue());
+        EngineLoop.Frames(12, 0.25f);
+
+        // One of three players votes; the others stay silent, so the timer keeps its 10 seconds.
+        panel.ChooseDialogueOption(vars.players[2], 1);
+        EngineLoop.Frames(24, 0.25f);
+        Assert.False(Get<bool>(panel, "dialogueChosen"));
+        EngineLoop.Frames(6, 0.25f);
+        Assert.Equal(1, Get<int>(panel, "finalDialogueChoiceIndex"));
+        Assert.True(game.dialogueC.CheckIfHasTag(new List<DialogueTagRequirement> { Req(DialogueController.Tag.pirateAlly, true) }));
+    }
+
+    [Fact]
+    public void TheOutcomeIsDrawnByWeightAmongThoseWhoseTagsFit()
+    {
+        DialoguePanel panel = DialogueScene();
+        game.dialogueC.AddTag(DialogueController.Tag.killedPirate);
+        panel.PopulateDialoguePanel(Dialogue(0f));
+        EngineLoop.Frames(12, 0.25f);
+
+        // Both outcomes fit the tags now; the ally outcome weighs nothing.
+        foreach (PlayerController player in vars.players) { if (player) { panel.ChooseDialogueOption(player, 1); } }
+        EngineLoop.Frames(8, 0.25f);
+        Assert.True(game.dialogueC.CheckIfHasTag(new List<DialogueTagRequirement> { Req(DialogueController.Tag.offensiveLootbox, true), Req(DialogueController.Tag.pirateAlly, false) }));
     }
 
     // ---- new crew ----
@@ -326,5 +366,31 @@ public class EncounterJobsTests : ShipSceneTest
 
         LootBox box = ship.packagesParent.GetComponentInChildren<LootBox>();
         Assert.Equal(new[] { shield }, box.shopItemsToSpawn);
+    }
+
+    [Fact]
+    public void TheTradeOfferShowsItemsFromTheStockAndTheVoteChoosesOne()
+    {
+        DialoguePanel panel = DialogueScene();
+        new GameObject("WorldController").AddComponent<WorldController>();
+        game.shopC = Child<ShopController>(game.gameObject, "Shop");
+        game.upgradeC = Child<UpgradeController>(game.gameObject, "Upgrades");
+        ShopItem item = SkillItem(125);
+        item.name = "TradeGun";
+        item.type = InteractableSlot.Type.gun;
+        item.interactablePrefab = new GameObject("Gun");
+        game.shopC.allItems = new[] { item };
+        game.shopC.allItemsInStock.Add(item);
+        game.missionC.tradeMission = ScriptableObject.CreateInstance<Mission>();
+        game.missionC.currentMission = game.missionC.tradeMission;
+
+        panel.PopulateDialoguePanel(Dialogue());
+        Assert.Same(item, panel.possibleTradeItem1);
+        EngineLoop.Frames(12, 0.25f);
+        foreach (PlayerController player in vars.players) { if (player) { panel.ChooseDialogueOption(player, 0); } }
+        EngineLoop.Frames(8, 0.25f);
+
+        Assert.Same(item, panel.chosenTradeItem);
+        Assert.Equal(Upgrade.Rarity.common, panel.chosenTradeItemRarity);
     }
 }
