@@ -91,8 +91,8 @@ public class GameOverRunStats : MonoBehaviour
     }
 
     /// <summary>
-    /// Every field is overwritten with this run's value whether or not it is higher, so the stored
-    /// "bests" are only the latest run.
+    /// Every field is given this run's value; the data's setters keep it only when it is higher, so
+    /// the stored bests only rise.
     /// </summary>
     private void SavePBs()
     {

@@ -107,7 +107,7 @@ public class GameFlowJobsTests : GameTest
     }
 
     [Fact]
-    public void StartGameReadsTheRoomAndBuildsTheMapThenStartsTheIntro()
+    public void AResumedStartReadsTheRoomBuildsTheMapAndOpensIt()
     {
         BuildGame(new ExitGames.Client.Photon.Hashtable { { "seed", "12345678" }, { "dif", (byte)2 }, { "nig", (byte)1 } });
         EngineLoop.Frame();
