@@ -119,8 +119,10 @@ public class ShopReroller : Interactable
         ShopItem oldShopIntItem1 = intSlot1.GetStartingItem();
         if (oldShopIntItem1) oldShopIntItems[0] = oldShopIntItem1.name;
 
+        // Both picks check the slots' current items, so the second can match the first: it then
+        // keeps what it has.
         ShopItem oldShopIntItem2 = intSlot2.GetStartingItem();
-        if (oldShopIntItem2) oldShopIntItems[1] = oldShopIntItem2.name;
+        if (oldShopIntItem2 && oldShopIntItem2 != oldShopIntItem1) oldShopIntItems[1] = oldShopIntItem2.name;
 
         //Get new items for the slots
         int characterViewId = -1;
