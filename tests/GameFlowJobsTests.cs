@@ -16,18 +16,6 @@ public class GameFlowJobsTests : GameTest
     GameController game;
     GameSceneVariables vars;
 
-    static T Child<T>(GameObject parent, string name = null) where T : Component
-    {
-        GameObject child = new GameObject(name ?? typeof(T).Name);
-        child.transform.SetParent(parent.transform);
-        return child.AddComponent<T>();
-    }
-
-    internal static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
-    }
-
     /// <summary>Gives a component's empty panel, animator and canvas fields plain objects, as the scene would.</summary>
     static T Fill<T>(T component) where T : Component
     {

@@ -195,16 +195,6 @@ public class MenuJobsTests : GameTest
     }
 
     /// <summary>Sets an Inspector field (private [SerializeField] ones too).</summary>
-    static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
-
     static string ActiveScene { get { return SceneManager.GetActiveScene().name; } }
     static Hashtable RoomProps { get { return PhotonNetwork.CurrentRoom.CustomProperties; } }
 

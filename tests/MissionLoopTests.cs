@@ -125,13 +125,7 @@ public class MissionLoopTests : ShipSceneTest
         game.upgradeC.worldUpgradeRewards = new[] { new WorldIndexUpgradeRewards { missionRewards = new[] { new MissionUpgradeRewards {
             missionType = Mission.Type.combat, commonUpgProbabilityPerRoll = 1f, uncommonUpgNumberOfRolls = 0, rareUpgNumberOfRolls = 0, epicUpgNumberOfRolls = 0, legendaryUpgNumberOfRolls = 0 } } } };
         game.upgradeC.upgradeTypeSpawnProbabilities = new[] { new UpgradeTypeProbabilityByRarity { rarity = Upgrade.Rarity.common, damage = 1 } };
-        GameObject lootBox = ShopScene.Prefab("LootBox", Package.Type.lootBox, typeof(LootBox), typeof(LootBoxInstantiation), typeof(FloorCheck));
-        lootCrateExplosion explosion = Child<lootCrateExplosion>(lootBox, "Explosion");
-        explosion.gameObject.SetActive(false);
-        explosion.lootBox = lootBox.GetComponent<LootBox>();
-        explosion.boxCollider = lootBox.AddComponent<BoxCollider>();
-        Set(lootBox.GetComponent<LootBox>(), "explosion", explosion);
-        Set(ship.gameObject.AddComponent<LootBoxController>(), "lootBoxPrefab", lootBox);
+        ShopScene.LootBoxPrefab(ship.gameObject.AddComponent<LootBoxController>());
         Set(game.progressC, "progressIncreasesPerMissionByPlayerCount", new[] { Vector2.zero, new Vector2(10, 10), new Vector2(20, 20) });
         return combat;
     }

@@ -114,15 +114,7 @@ public class ResumeTests : ShipSceneTest
         Child<CharacterModel>(botPrefab, "Model").characterName = CharacterSelectController.CharacterName.kay;
         crew.botPrefabs = new[] { botPrefab };
         ship.gameObject.AddComponent<ShipBotController>().botParent = ship.transform;
-        LootBoxController lootC = ship.gameObject.AddComponent<LootBoxController>();
-        GameObject lootBox = ShopScene.Prefab("LootBox", Package.Type.lootBox, typeof(LootBox), typeof(LootBoxInstantiation), typeof(FloorCheck));
-        lootCrateExplosion explosion = Child<lootCrateExplosion>(lootBox, "Explosion");
-        explosion.gameObject.SetActive(false);
-        explosion.lootBox = lootBox.GetComponent<LootBox>();
-        explosion.boxCollider = lootBox.AddComponent<BoxCollider>();
-        explosion.pieces = new GameObject[0];
-        Set(lootBox.GetComponent<LootBox>(), "explosion", explosion);
-        Set(lootC, "lootBoxPrefab", lootBox);
+        ShopScene.LootBoxPrefab(ship.gameObject.AddComponent<LootBoxController>());
 
         root.SetActive(true);
         ship.gameObject.SetActive(true);

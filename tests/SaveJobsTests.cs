@@ -18,16 +18,6 @@ public class SaveJobsTests : GameTest
 {
     protected Scenario defaultScenario, customScenario, presetScenario;
 
-    protected static void Set(object o, string field, object value)
-    {
-        for (Type t = o.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            if (f != null) { f.SetValue(o, value); return; }
-        }
-        throw new ArgumentException(field);
-    }
-
     protected static T Make<T>(string name, GameObject parent = null) where T : Component
     {
         GameObject go = new GameObject(name);

@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using Xunit;
+using static GameTest;
 
 /// <summary>
 /// The fewest game-scene objects the shop, upgrade, mod and loot jobs use: the game controller
@@ -22,23 +23,6 @@ internal class ShopScene
     public LootBoxController lootC;
     public ShopItem gun;
     public Mod mod;
-
-    internal static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
-            if (f != null) { f.SetValue(target, value); return; }
-        }
-        throw new ArgumentException(field);
-    }
-
-    internal static T Child<T>(GameObject parent, string name = null) where T : Component
-    {
-        GameObject child = new GameObject(name ?? typeof(T).Name);
-        child.transform.SetParent(parent.transform);
-        return child.AddComponent<T>();
-    }
 
     /// <summary>Gives the named UI fields the objects the prefab holds (child objects of the field's type).</summary>
     internal static void Ui(Component c, params string[] fields)
@@ -64,6 +48,19 @@ internal class ShopScene
     }
 
     /// <summary>An inactive prefab with a view, the given components, registered by name in the pool.</summary>
+    /// <summary>The crate prefab with its explosion, given to the ship's loot box controller.</summary>
+    internal static void LootBoxPrefab(LootBoxController lootC)
+    {
+        GameObject lootBox = Prefab("LootBox", Package.Type.lootBox, typeof(LootBox), typeof(LootBoxInstantiation), typeof(FloorCheck));
+        lootCrateExplosion explosion = Child<lootCrateExplosion>(lootBox, "Explosion");
+        explosion.gameObject.SetActive(false);
+        explosion.lootBox = lootBox.GetComponent<LootBox>();
+        explosion.boxCollider = lootBox.AddComponent<BoxCollider>();
+        explosion.pieces = new GameObject[0];
+        Set(lootBox.GetComponent<LootBox>(), "explosion", explosion);
+        Set(lootC, "lootBoxPrefab", lootBox);
+    }
+
     internal static GameObject Prefab(string name, Package.Type packageType, params Type[] components)
     {
         GameObject prefab = new GameObject(name);
@@ -164,14 +161,7 @@ internal class ShopScene
         s.ship.packagesParent = new GameObject("Packages").transform;
         s.ship.packagesParent.SetParent(shipObject.transform);
         s.lootC = shipObject.AddComponent<LootBoxController>();
-        GameObject lootBox = Prefab("LootBox", Package.Type.lootBox, typeof(LootBox), typeof(LootBoxInstantiation), typeof(FloorCheck));
-        lootCrateExplosion explosion = Child<lootCrateExplosion>(lootBox, "Explosion");
-        explosion.gameObject.SetActive(false);
-        explosion.lootBox = lootBox.GetComponent<LootBox>();
-        explosion.boxCollider = lootBox.AddComponent<BoxCollider>();
-        explosion.pieces = new GameObject[0];
-        Set(lootBox.GetComponent<LootBox>(), "explosion", explosion);
-        Set(s.lootC, "lootBoxPrefab", lootBox);
+        LootBoxPrefab(s.lootC);
         s.vars.playerShip = s.ship;
 
         if (beforeStart != null) { beforeStart(s); }
