@@ -81,10 +81,12 @@ public static class Program
         input.IsBackground = true;
         input.Start();
 
-        while (!EngineLoop.QuitRequested && !inputEnded)
+        // At least one frame runs, so the services' Start (their loads and saves) always happens.
+        do
         {
             EngineLoop.Frame();
             Thread.Sleep(16);
         }
+        while (!EngineLoop.QuitRequested && !inputEnded);
     }
 }
