@@ -39,14 +39,6 @@ public class GameFlowJobsTests : GameTest
         return child.AddComponent(type);
     }
 
-    static Mission NewMission(string name, Mission.Type type)
-    {
-        Mission mission = ScriptableObject.CreateInstance<Mission>();
-        mission.name = name;
-        mission.type = type;
-        return mission;
-    }
-
     /// <summary>
     /// Boots the services, joins an offline room with the given properties and builds the game
     /// controller with its sub-controllers and the scene variables (left disabled, so their Start,

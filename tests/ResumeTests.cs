@@ -13,7 +13,6 @@ using Xunit;
 /// </summary>
 public class ResumeTests : ShipSceneTest
 {
-    Ship ship;
     ShopItem gunItem;
     InteractableSlot slot;
     Mod savedMod;
