@@ -14,37 +14,13 @@ public class LeftoverJobsTests : ShipSceneTest
     /// <summary>A reloaded gun with continuous fire of the given type, overheating, and one projectile.</summary>
     Gun ContinuousGun(Ship ship, GunContinuousFire.ContinuousFireType type, int capacity, float overheatPerClip, bool burst = false)
     {
-        Gun gun = Station<Gun>(0f, ship.transform);
-        gun.gameObject.SetActive(false);
-        gun.gameObject.AddComponent<GunManualReload>();
-        gun.gameObject.AddComponent<GunOverheating>();
-        GunContinuousFire fire = gun.gameObject.AddComponent<GunContinuousFire>();
-        fire.firingType = type;
-        fire.burstFire = burst;
-        gun.interactableUpgrade.baseCapacity = capacity;
-        gun.interactableUpgrade.overheatPerClip = overheatPerClip;
-        gun.interactableUpgrade.firingDuration = 1.5f;
-        Set(gun, "firingAnimationDelay", 0f);
-        gun.aimingIndicator = Child<AimingIndicator>(gun.gameObject, "Aim");
-        gun.aimingIndicator.gameObject.SetActive(false);
-        gun.aimingIndicator.projectileTargetLocation = new GameObject("Target").transform;
-        Child<LineRenderer>(gun.aimingIndicator.gameObject, "Line");
-        gun.aimingIndicator.gameObject.AddComponent<Canvas>();
-        gun.aimingIndicator.gameObject.AddComponent<CanvasScaler>();
-        gun.aimingIndicator.defaultLineColor = new Material((Shader)null);
-        gun.aimingIndicator.playerLineColors = new[] { new Material((Shader)null), new Material((Shader)null) };
-        GameObject projectile = new GameObject("Projectile");
-        projectile.SetActive(false);
-        projectile.transform.SetParent(gun.transform);
-        if (type == GunContinuousFire.ContinuousFireType.beam) { projectile.AddComponent<BeamProjectile>(); }
-        else { projectile.AddComponent<Projectile>(); }
-        gun.projectiles = new[] { projectile };
-        foreach (Component c in gun.GetComponentsInChildren<Component>(true))
+        return ReloadedGun(ship, capacity, overheatPerClip, gun =>
         {
-            if (c is MonoBehaviour) { Wire(c); }
-        }
-        gun.gameObject.SetActive(true);
-        return gun;
+            GunContinuousFire fire = gun.gameObject.AddComponent<GunContinuousFire>();
+            fire.firingType = type;
+            fire.burstFire = burst;
+            gun.interactableUpgrade.firingDuration = 1.5f;
+        }, type == GunContinuousFire.ContinuousFireType.beam ? typeof(BeamProjectile) : typeof(Projectile));
     }
 
     Gun LoadedGun(GunContinuousFire.ContinuousFireType type, int capacity, float overheatPerClip, bool burst = false)

@@ -78,15 +78,7 @@ public class ResumeTests : ShipSceneTest
         vars.enabled = false;
         vars.cam = Child<CameraController>(vars.gameObject, "Cam");
         vars.proDun = Child<ProDun.ProDunGenerator>(vars.gameObject, "Map");
-        vars.hud = Child<HUDController>(vars.gameObject, "HUD");
-        vars.hud.enabled = false;
-        Wire(vars.hud);
-        vars.hud.playerHull = Child<RectTransform>(vars.hud.gameObject, "Hull").gameObject.AddComponent<HullHealthSlider>();
-        Wire(vars.hud.playerHull);
-        OxygenMeter oxygen = Child<OxygenMeter>(vars.hud.playerHull.gameObject, "Oxygen");
-        Wire(oxygen);
-        Set(oxygen, "depletionMultipliers", new[] { 1f, 2f });
-        vars.hud.playerHull.oxygenMeter = oxygen;
+        Hud();
         vars.hud.crewPanels = new[] { Child<CrewPanel>(vars.hud.gameObject, "Crew0"), Child<CrewPanel>(vars.hud.gameObject, "Crew1") };
         foreach (CrewPanel crewPanel in vars.hud.crewPanels) { Wire(crewPanel); crewPanel.gameObject.SetActive(false); }
         vars.hud.playerPanels = new PlayerPanel[4];
