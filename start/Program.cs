@@ -28,12 +28,9 @@ public static class Services
         GameObject save = Inactive("SaveController");
         save.AddComponent<SaveController>().autosaveController = Child<AutosaveController>(save, "AutosaveController");
 
-        GameObject audio = Inactive("AudioController");
-        audio.AddComponent<AudioController>();
-        GameObject settings = Inactive("SettingsController");
-        settings.AddComponent<SettingsController>();
-        GameObject localization = Inactive("LocalizationController");
-        localization.AddComponent<LocalizationController>();
+        GameObject audio = Service<AudioController>();
+        GameObject settings = Service<SettingsController>();
+        GameObject localization = Service<LocalizationController>();
 
         GameObject achievements = Inactive("AchievementController");
         AchievementController achievementController = achievements.AddComponent<AchievementController>();
@@ -42,12 +39,9 @@ public static class Services
         achievementController.playerLevel = Child<PlayerLevelController>(achievements, "PlayerLevelController");
         achievementController.playerLevel.xpGraphs = achievementController.playerLevel.gameObject.AddComponent<XpManager>();
 
-        GameObject demo = Inactive("DemoController");
-        demo.AddComponent<DemoController>();
-        GameObject scenario = Inactive("ScenarioController");
-        scenario.AddComponent<ScenarioController>();
-        GameObject analytics = Inactive("AnalyticsController");
-        analytics.AddComponent<AnalyticsController>();
+        GameObject demo = Service<DemoController>();
+        GameObject scenario = Service<ScenarioController>();
+        GameObject analytics = Service<AnalyticsController>();
 
         foreach (GameObject service in new[] { networking, save, audio, settings, localization, achievements, demo, scenario, analytics })
         {
@@ -59,6 +53,13 @@ public static class Services
     {
         GameObject gameObject = new GameObject(name);
         gameObject.SetActive(false);
+        return gameObject;
+    }
+
+    private static GameObject Service<T>() where T : Component
+    {
+        GameObject gameObject = Inactive(typeof(T).Name);
+        gameObject.AddComponent<T>();
         return gameObject;
     }
 
