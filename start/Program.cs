@@ -3,8 +3,11 @@
 // class on its own GameObject, then runs the stand-in engine's frame loop until the game calls
 // Application.Quit or standard input ends. What the game logs is printed by the stand-in Debug.
 using System;
+using System.Reflection;
 using System.Threading;
+using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public static class Services
 {
@@ -38,6 +41,7 @@ public static class Services
         achievementController.steamAchievements = Child<AchievementSteamController>(achievements, "AchievementSteamController");
         achievementController.playerLevel = Child<PlayerLevelController>(achievements, "PlayerLevelController");
         achievementController.playerLevel.xpGraphs = achievementController.playerLevel.gameObject.AddComponent<XpManager>();
+        achievementController.popUpPanel = PopUpPanel(achievements);
 
         GameObject demo = Service<DemoController>();
         GameObject scenario = Service<ScenarioController>();
@@ -47,6 +51,42 @@ public static class Services
         {
             service.SetActive(true);
         }
+    }
+
+    /// <summary>
+    /// The achievement pop-up, a child of the persistent controller so that it shows in every
+    /// scene; inactive as the scene holds it until an achievement is shown. It has the parts that
+    /// showing a card uses: the panel's Animator, and the card's Animator, texts, images and toggles.
+    /// </summary>
+    private static AchievementPopUpPanel PopUpPanel(GameObject achievements)
+    {
+        AchievementPopUpPanel panel = Child<AchievementPopUpPanel>(achievements, "AchievementPopUpPanel");
+        panel.gameObject.SetActive(false);
+        SetInInspector(panel, "anim", panel.gameObject.AddComponent<Animator>());
+        AchievementCard card = Child<AchievementCard>(panel.gameObject, "AchievementCard");
+        card.gameObject.AddComponent<Animator>();
+        SetInInspector(panel, "achievementCard", card);
+        foreach (string image in new[] { "imageBackground", "rewardImage", "completionSlider" })
+        {
+            SetInInspector(card, image, Child<Image>(card.gameObject, image));
+        }
+        foreach (string text in new[] { "nameText", "requirementText" })
+        {
+            SetInInspector(card, text, Child<TextMeshProUGUI>(card.gameObject, text).gameObject.AddComponent<LocalizedText>());
+        }
+        foreach (string toggle in new[] { "isActiveToggle", "isInactiveToggle" })
+        {
+            SetInInspector(card, toggle, Child<Toggle>(card.gameObject, toggle));
+        }
+        SetInInspector(card, "completionPercentageText", Child<TextMeshProUGUI>(card.gameObject, "completionPercentageText"));
+        SetInInspector(card, "lockedImage", Child<Image>(card.gameObject, "lockedImage").gameObject);
+        return panel;
+    }
+
+    /// <summary>Sets a serialized field as the scene does, private ones too.</summary>
+    private static void SetInInspector(Component target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
     }
 
     private static GameObject Inactive(string name)
@@ -89,5 +129,8 @@ public static class Program
             Thread.Sleep(16);
         }
         while (!EngineLoop.QuitRequested && !inputEnded);
+
+        // Input ended: quit as closing the window does, so the services get OnApplicationQuit.
+        Application.Quit();
     }
 }

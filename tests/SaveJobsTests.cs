@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using Photon.Pun;
 using Photon.Realtime;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -48,7 +47,7 @@ public class SaveJobsTests : GameTest
 
     /// <summary>
     /// A launch: the services as the start creates them, the Inspector's achievement list (counts
-    /// from the field names, run-based ones named "InARun"), the pop-up card and the scenarios.
+    /// from the field names, run-based ones named "InARun") and the scenarios.
     /// </summary>
     protected void Launch(params Reward[] rewards)
     {
@@ -65,19 +64,6 @@ public class SaveJobsTests : GameTest
             });
         }
         AchievementController.I.allRewards.AddRange(rewards);
-
-        AchievementPopUpPanel popUp = Make<AchievementPopUpPanel>("AchievementPopUp");
-        Set(popUp, "anim", popUp.gameObject.AddComponent<Animator>());
-        AchievementCard card = Make<AchievementCard>("Card", popUp.gameObject);
-        card.gameObject.AddComponent<Animator>();
-        Set(popUp, "achievementCard", card);
-        card.gameObject.SetActive(true);
-        foreach (string image in new[] { "imageBackground", "rewardImage", "completionSlider" }) { Set(card, image, Make<Image>(image, card.gameObject)); }
-        foreach (string text in new[] { "nameText", "requirementText" }) { Set(card, text, Make<LocalizedText>(text, card.gameObject)); }
-        foreach (string toggle in new[] { "isActiveToggle", "isInactiveToggle" }) { Set(card, toggle, Make<Toggle>(toggle, card.gameObject)); }
-        Set(card, "completionPercentageText", Make<TextMeshProUGUI>("Percent", card.gameObject));
-        Set(card, "lockedImage", new GameObject("Locked"));
-        AchievementController.I.popUpPanel = popUp;
 
         defaultScenario = NewScenario("Default", "scenario_default_abbreviation", false);
         customScenario = NewScenario("Custom", "scenario_custom_abbreviation", true);

@@ -23,8 +23,7 @@ public class ShopBuyTests : ShipSceneTest
             x.game.GetComponentInChildren<ShopController>(true).allItems = items.ToArray();
         });
         shop = new GameObject("Shop").transform;
-        // The spending achievements need more than these purchases, so no popup is due.
-        Get<Achievement>(AchievementController.I.list, "completeAPurchase").valueRequiredForCompletion = 3;
+        // The spending achievements' thresholds, from their names.
         Get<Achievement>(AchievementController.I.list, "spendOver1000InARun").valueRequiredForCompletion = 1000;
         Get<Achievement>(AchievementController.I.list, "spendOver10000").valueRequiredForCompletion = 10000;
     }
@@ -90,6 +89,11 @@ public class ShopBuyTests : ShipSceneTest
         Assert.Same(s.gun, package.shopItem);
         Assert.Null(slot.currentItem);
         Assert.Equal(Interactable.State.idle, slot.state);
+        // The first purchase completes its achievement, and the start's pop-up shows it.
+        Achievement firstPurchase = Get<Achievement>(AchievementController.I.list, "completeAPurchase");
+        Assert.Equal(1, firstPurchase.currentValue);
+        Assert.True(AchievementController.I.popUpPanel.gameObject.activeSelf);
+        Assert.Same(firstPurchase, Get<Achievement>(Get<AchievementCard>(AchievementController.I.popUpPanel, "achievementCard"), "currentAchievement"));
     }
 
     [Fact]

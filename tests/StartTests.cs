@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Photon.Pun;
 using UnityEngine;
@@ -17,5 +18,16 @@ public class StartTests : GameTest
         Assert.True(File.Exists(Path.Combine(saveFolder, "SaveFile.es3")));
         Assert.True(ES3.KeyExists("ach_achievementKeys"));
         Assert.False(PhotonNetwork.IsConnected);
+    }
+
+    [Fact]
+    public void WhenInputEndsTheStartQuitsAndTheServicesSaveOnQuit()
+    {
+        Console.SetIn(new StringReader(""));
+
+        Program.Main();
+
+        Assert.True(EngineLoop.QuitRequested);
+        Assert.True(ES3.KeyExists("ana_totalPlayTime"));
     }
 }
