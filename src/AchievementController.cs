@@ -53,7 +53,36 @@ public class AchievementController : MonoBehaviour
 
     private void Start()
     {
-        // Load Achievements/Rewards
+        // Load Rewards/Achievements. Rewards come first: a loaded complete achievement unlocks
+        // (and saves) its reward as active when it is missing, which would overwrite the saved
+        // active flags before they are read.
+        if (loadRewardsOnStart)
+        {
+            var rewardData = SaveController.I.LoadRewards(); // always loads rewards, must clear them if user wants to
+
+            if(rewardData != null && rewardData.rewardNames.Count > 0)
+            {
+                for (int i = 0; i < rewardData.rewardNames.Count; i++)
+                {
+                    // Skips blank names and names with no matching active flag.
+                    if (rewardData.rewardNames[i] != null && rewardData.rewardNames[i] != "" && rewardData.rewardsActive.Count > i)
+                    {
+                        Reward rewardToAdd = GetRewardFromName(rewardData.rewardNames[i]);
+                        if (rewardToAdd != null)
+                        {
+                            RewardActive thisRewardActive = new RewardActive(rewardToAdd, rewardData.rewardsActive[i]);
+                            // Stops duplicates of a reward saved twice. In demo mode this check
+                            // always returns false, so nothing stops duplicates there.
+                            if (!CheckIfRewardUnlocked(rewardToAdd))
+                            {
+                                unlockedRewards.Add(thisRewardActive);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
         if (loadAchievementsOnStart)
         {
             var achievementData = SaveController.I.LoadAchievements();
@@ -82,34 +111,6 @@ public class AchievementController : MonoBehaviour
             totalSurvivalMissionsCompleted = achievementData.totalSurvivalMissionsCompleted;
             totalMoneySpent = achievementData.totalMoneySpent;
 
-        }
-
-        if (loadRewardsOnStart)
-        {
-            var rewardData = SaveController.I.LoadRewards(); // always loads rewards, must clear them if user wants to
-
-            if(rewardData != null && rewardData.rewardNames.Count > 0)
-            {
-                for (int i = 0; i < rewardData.rewardNames.Count; i++)
-                {
-                    // Skips blank names and names with no matching active flag.
-                    if (rewardData.rewardNames[i] != null && rewardData.rewardNames[i] != "" && rewardData.rewardsActive.Count > i)
-                    {
-                        Reward rewardToAdd = GetRewardFromName(rewardData.rewardNames[i]);
-                        if (rewardToAdd != null)
-                        {
-                            RewardActive thisRewardActive = new RewardActive(rewardToAdd, rewardData.rewardsActive[i]);
-                            // Stops duplicates, since loaded achievements above may already have
-                            // unlocked this reward. In demo mode this check always returns false,
-                            // so nothing stops duplicates there.
-                            if (!CheckIfRewardUnlocked(rewardToAdd))
-                            {
-                                unlockedRewards.Add(thisRewardActive);
-                            }
-                        }
-                    }
-                }
-            }
         }
 
         // Must run after loading, so run-only progress that was saved is cleared for the new run.

@@ -464,7 +464,7 @@ public class CreateGamePanel : MonoBehaviourPunCallbacks
                 }
             }
 
-            Scenario scenario = SaveController.I.LoadScenario("");
+            Scenario scenario = SaveController.I.autosaveController.currentData.scenario;
 
             scenarioName = scenario.abbreviationKey;
             customScenario = scenario.ConvertCustomScenarioToObjectArray();

@@ -68,7 +68,7 @@ public class GameFlowJobsTests : GameTest
         Child<ProgressionController>(root);
         Child<WalletController>(root);
         Child<DialogueController>(root);
-        Child<SectorController>(root).gameObject.AddComponent<SectorModList>();
+        Sector(root);
         ScenarioController.I.defaultScenario = ScriptableObject.CreateInstance<Scenario>();
 
         GameObject scene = new GameObject("GameScene");

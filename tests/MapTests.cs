@@ -12,8 +12,10 @@ public class MapTests : GameTest
 
     public MapTests()
     {
+        Boot();
+        ScenarioController.I.defaultScenario = ScriptableObject.CreateInstance<Scenario>();
         GameObject root = new GameObject("GameController");
-        root.AddComponent<GameController>();
+        root.AddComponent<GameController>().sectorC = Sector(root);
         GameObject seedObject = new GameObject("SeedController");
         seedObject.transform.SetParent(root.transform);
         seeds = seedObject.AddComponent<SeedController>();
@@ -82,5 +84,44 @@ public class MapTests : GameTest
         seeds.GenerateNewMapRandom(seeds.mapSeed, seeds.mapSeedUsesWhenMapGenerated);
         generator.BuildDungeon();
         Assert.Equal(later, string.Join(";", generator.currentDungeonRooms.Select(r => r.transform.position)));
+    }
+
+    [Fact]
+    public void TheScenariosMapSizeAndTheActiveMapSizeModScaleTheRoomCount()
+    {
+        ScenarioController.I.currentScenario.mapSize = 1.5f;
+        Build("11111111");
+        Assert.Equal(18, generator.currentDungeonRooms.Count);
+
+        SectorController sector = GameController.I.sectorC;
+        Set(sector.list.mapSizeMod, "_modifierPercent", 0.5f);
+        sector.currentlyActiveMod = sector.list.mapSizeMod;
+        Build("11111111");
+        Assert.Equal(9, generator.currentDungeonRooms.Count);
+    }
+
+    [Fact]
+    public void EachMinimapCellShowsTheSpriteNamedAfterItsRoomTypeElseItsOpenSides()
+    {
+        ProDunMinimap minimap = new GameObject("Minimap").AddComponent<ProDunMinimap>();
+        minimap.proDunGeneratorScript = generator;
+        minimap.canvasMinimap = new GameObject("Canvas");
+        minimap.minimapGridContainer = new GameObject("Grid");
+        minimap.minimapImagePrefab = new GameObject("Cell");
+        minimap.minimapImagePrefab.AddComponent<RectTransform>();
+        minimap.minimapImagePrefab.AddComponent<UnityEngine.UI.Image>();
+        string[] names = { "start", "up", "left", "right", "down", "upLeft", "upRight", "upDown", "leftRight", "leftDown", "rightDown", "upLeftRight", "upLeftDown", "upRightDown", "leftRightDown", "all" };
+        minimap.roomSprites = names.Select(n => new Sprite { name = n }).ToArray();
+        generator.minimap = minimap;
+
+        Build("11111111");
+
+        Room[] rooms = generator.rooms.Cast<Room>().Where(r => r != null).ToArray();
+        foreach (Room room in rooms)
+        {
+            string sides = room.zPos && room.zNeg && room.xPos && room.xNeg ? "all" : (room.zPos ? "up" : "") + (room.xNeg ? "left" : "") + (room.xPos ? "right" : "") + (room.zNeg ? "down" : "");
+            Assert.Equal(room.type == "start" ? "start" : sides, room.minimapSprite.name.ToLower());
+        }
+        Assert.Equal(rooms.Select(r => r.minimapSprite), minimap.mmListGameObjects.Select(c => c.GetComponent<UnityEngine.UI.Image>().sprite));
     }
 }

@@ -65,6 +65,22 @@ public class MissionLoopTests : ShipSceneTest
         Assert.True(game.missionC.currentMissionManager == null);
     }
 
+    [Fact]
+    public void AMissionStartRunsToItsEndAfterTheLastWorldsChairWentWithItsScene()
+    {
+        MissionScene();
+        // The last world's chair listened to the persistent mission controller's start events and
+        // was destroyed with its scene when the world change loaded this one.
+        CaptainsChair lastWorlds = Chair(ship);
+        EngineLoop.Frame();
+        UnityEngine.Object.Destroy(lastWorlds.gameObject);
+        EngineLoop.Frame();
+
+        game.missionC.StartMission(PayingCombat());
+
+        Assert.Single(Get<List<float>>(game.missionC, "missionDurations"));
+    }
+
     // ---- the game's start: the first mission ----
 
     [Fact]

@@ -23,9 +23,11 @@ public class ResumeTests : ShipSceneTest
         Boot();
         Scenario standard = ScriptableObject.CreateInstance<Scenario>();
         standard.name = "Standard";
+        standard.abbreviationKey = "std";
         ScenarioController.I.defaultScenario = standard;
         ScenarioController.I.customScenario = ScriptableObject.CreateInstance<Scenario>();
         ScenarioController.I.customScenario.name = "Custom";
+        ScenarioController.I.customScenario.abbreviationKey = "cus";
         ScenarioController.I.customScenario.isCustomScenario = true;
         Set(SaveController.I, "defaultScenario", standard);
         GameObject notice = new GameObject("AutosaveCanvas");
@@ -55,9 +57,7 @@ public class ResumeTests : ShipSceneTest
         }
         ExperienceController experience = Child<ExperienceController>(root, "Experience");
         for (int i = 0; i < 4; i++) { experience.playerExperienceStats[i] = new PlayerExperience(i, 1, 0, 0, 0, 0, 0); }
-        game.sectorC = Child<SectorController>(root, "Sector");
-        game.sectorC.list = Child<SectorModList>(game.sectorC.gameObject, "List");
-        game.sectorC.list.moveSpeedMod = ScriptableObject.CreateInstance<SectorMod>();
+        game.sectorC = Sector(root);
         ShopController shopC = Child<ShopController>(root, "Shop");
         gunItem = ShopScene.NewShopItem("TestGun", InteractableSlot.Type.gun, "Gun", ShopScene.Rarity(Upgrade.Rarity.common, 100, 0, 5));
         shopC.allItems = new[] { gunItem };
@@ -165,10 +165,13 @@ public class ResumeTests : ShipSceneTest
         canvas.SetActive(true);
         EngineLoop.Frame();
         Assert.True(resume.interactable);
+        // Another scenario picked in the menu's scenario panel and backed out of: the menu's save holds it.
+        SaveController.I.SaveScenario(ScenarioController.I.customScenario);
 
         menu.Resume();
         EngineLoop.Frames(200);
         Assert.Equal("CharacterSelect", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(("std", "Standard"), (PhotonNetwork.CurrentRoom.CustomProperties["sce"], ScenarioController.I.currentScenario.name));
 
         // ---- the game scene, as character select loads it; its start as the offline branch runs it ----
         UnityEngine.SceneManagement.SceneManager.LoadScene("Game");

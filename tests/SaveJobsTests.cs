@@ -47,7 +47,8 @@ public class SaveJobsTests : GameTest
 
     /// <summary>
     /// A launch: the services as the start creates them, the Inspector's achievement list (counts
-    /// from the field names, run-based ones named "InARun") and the scenarios.
+    /// from the field names, run-based ones named "InARun", a given reward on the achievement of
+    /// its name) and the scenarios.
     /// </summary>
     protected void Launch(params Reward[] rewards)
     {
@@ -61,6 +62,7 @@ public class SaveJobsTests : GameTest
                 requirementTextKey = f.Name,
                 valueRequiredForCompletion = count.Success ? int.Parse(count.Groups[1].Value) : 1,
                 saveProgressBetweenRuns = !f.Name.Contains("InARun"),
+                reward = Array.Find(rewards, r => r.name == f.Name),
             });
         }
         AchievementController.I.allRewards.AddRange(rewards);
@@ -180,9 +182,8 @@ public class SaveJobsTests : GameTest
     [Fact]
     public void MissionCountersCompleteAchievementsOnceUnlockTheirRewardsAndAreReadBackOnTheNextLaunch()
     {
-        Reward reward = NewReward<Reward>("FiveCombatReward");
+        Reward reward = NewReward<Reward>("complete5CombatMissionsInARun");
         Launch(reward);
-        Ach("complete5CombatMissionsInARun").reward = reward;
 
         for (int i = 0; i < 6; i++) { AchievementController.I.list.CompleteCombatMission(); }
 
@@ -190,13 +191,16 @@ public class SaveJobsTests : GameTest
         Assert.Equal(6, Ach("complete30CombatMissions").currentValue);
         Assert.Single(AchievementController.I.unlockedRewards);
         Assert.Single(AchievementController.I.list.achievementsCompletedThisRun);
+        // Switched off on its card: it stays off on the next launch, where its achievement loads complete.
+        AchievementController.I.ToggleUnlockedRewardIsActive(reward, false);
 
         EngineLoop.Reset();
-        Launch(reward = NewReward<Reward>("FiveCombatReward"));
+        Launch(reward = NewReward<Reward>("complete5CombatMissionsInARun"));
         Assert.Equal(6, AchievementController.I.totalCombatMissionsCompleted);
         Assert.Equal(6, Ach("complete30CombatMissions").currentValue);
         Assert.Equal(5, Ach("complete5CombatMissionsInARun").currentValue);
         Assert.True(AchievementController.I.CheckIfRewardUnlocked(reward));
+        Assert.False(AchievementController.I.CheckIfRewardIsActive(reward));
         Assert.Empty(AchievementController.I.list.achievementsCompletedThisRun);
     }
 

@@ -59,13 +59,15 @@ namespace ProDun
             {
                 numberOfRooms = WorldController.I.numberOfRoomsByWorldIndex[WorldController.I.currentWorldIndex];
             }
+            // The scenario's map size and the sector's map-size mod scale the count.
+            int roomCount = Mathf.RoundToInt(numberOfRooms * ScenarioController.I.currentScenario.mapSize * GameController.I.sectorC.list.mapSizeMod.GetModifierPercent());
 
             Vector3 start = new Vector3(Mathf.FloorToInt(gridSize.x / 2), Mathf.FloorToInt(gridSize.y / 2), Mathf.FloorToInt(gridSize.z / 2));
             AddRoom(start, "start");
 
             // Grow from the newest room; when it is boxed in, branch from an earlier one.
             int attempts = 0;
-            while (roomsInBuildOrder.Count < numberOfRooms && attempts < numberOfRooms * 20)
+            while (roomsInBuildOrder.Count < roomCount && attempts < roomCount * 20)
             {
                 attempts++;
                 Room from = roomsInBuildOrder[roomsInBuildOrder.Count - 1];
@@ -127,6 +129,7 @@ namespace ProDun
                 {
                     Room room = new Room(gridPos, roomObject.CompareTag("ProDunStartingRoom") ? "start" : "demo");
                     room.roomPrefab = roomObject;
+                    room.minimapSprite = PickMinimapSprite(room);
                     rooms[(int)gridPos.x, (int)gridPos.y, (int)gridPos.z] = room;
                 }
             }
@@ -273,6 +276,7 @@ namespace ProDun
             }
 
             room.roomPrefab = roomObject;
+            room.minimapSprite = PickMinimapSprite(room);
             currentDungeonRooms.Add(roomObject);
 
             // A prefab's triggers carry the visuals of each mission type; the start room is
@@ -310,6 +314,24 @@ namespace ProDun
                 if (roll <= 0) { return option.roomPrefab; }
             }
             return options[options.Count - 1].roomPrefab;
+        }
+
+        /// <summary>
+        /// The minimap's sprite named as the room's prefab list is: after the room type, else
+        /// after the sides the room opens to.
+        /// </summary>
+        private Sprite PickMinimapSprite(Room room)
+        {
+            if (minimap == null)
+            {
+                return null;
+            }
+            Sprite sprite = System.Array.Find(minimap.roomSprites, roomSprite => roomSprite.name == room.type.ToLower());
+            if (sprite == null)
+            {
+                sprite = System.Array.Find(minimap.roomSprites, roomSprite => roomSprite.name == OpenSidesName(room));
+            }
+            return sprite;
         }
 
         /// <summary>

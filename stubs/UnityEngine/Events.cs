@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Events (Unity engine core): UnityAction delegates and UnityEvent listener lists
-// invoked in the order added (runtime listeners; no serialized persistent listeners exist here).
+// invoked in the order added, skipping those whose target object has been destroyed (runtime
+// listeners; no serialized persistent listeners exist here).
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +16,7 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_calls = new List<Delegate>();
         internal void Add(Delegate call) { if (call != null) m_calls.Add(call); }
         internal void Remove(Delegate call) { m_calls.RemoveAll(d => d.Equals(call)); }
-        internal Delegate[] Snapshot() { return m_calls.ToArray(); }
+        internal Delegate[] Snapshot() { return m_calls.FindAll(d => !(d.Target is Object target) || target != null).ToArray(); }
         public void RemoveAllListeners() { m_calls.Clear(); }
     }
 
