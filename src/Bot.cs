@@ -177,7 +177,7 @@ public class Bot : Character, IPunObservable, IInRoomCallbacks
         }
 
         float sectorModifier = GameController.I.sectorC.list.moveSpeedMod.GetModifierPercent();
-        // Ships of the Base type keep their speed whatever the sector modifier is.
+        // Bots on the player's ship keep their speed whatever the sector modifier is.
         if (sectorModifier != 1 && ship.shipType != Ship.Type.playerShip) {
             ai.maxSpeed *= sectorModifier;
         }

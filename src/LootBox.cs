@@ -112,21 +112,8 @@ public class LootBox : Package
             closedModel.SetActive(false);
         }
 
-        if (explosion)
-        {
-            // Its OnEnable spawns the contents, and it destroys the crate once the pieces are gone.
-            explosion.gameObject.SetActive(true);
-        }
-        else
-        {
-            SpawnUpgrades();
-            SpawnShipMods();
-            SpawnShopItems();
-            if (PhotonNetwork.IsMasterClient)
-            {
-                PhotonNetwork.Destroy(gameObject);
-            }
-        }
+        // Its OnEnable spawns the contents, and it destroys the crate once the pieces are gone.
+        explosion.gameObject.SetActive(true);
     }
 
     public void SpawnUpgrades()
@@ -172,7 +159,7 @@ public class LootBox : Package
             for (int i = 0; i < shopItemsToSpawn.Count; i++)
             {
                 ShopItem shopItem = shopItemsToSpawn[i];
-                Upgrade.Rarity rarity = i < shopItemSavedRarities.Count ? shopItemSavedRarities[i] : shopItem.GetRarityByWorldIndex(WorldController.I.currentWorldIndex, false);
+                Upgrade.Rarity rarity = shopItemSavedRarities[i];
 
                 GameObject shopItemPackage = GameController.I.shopC.GetShopItemPackageByRarity(rarity);
                 InteractableStats interactableStats = InteractableStats.CreateInteractableStatsInstance(shopItem.interactablePrefab.name, rarity, true);

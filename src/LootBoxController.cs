@@ -12,8 +12,6 @@ public class LootBoxController : MonoBehaviour
     [SerializeField] GameObject lootBoxPrefab;
     [Tooltip("Loot box used for rewards from pirates (the normal one if empty)")]
     [SerializeField] GameObject pirateLootBoxPrefab;
-    [Tooltip("Where a new loot box appears (the ship's packages parent if empty)")]
-    [SerializeField] Transform lootBoxSpawnPoint;
 
     /// <summary>
     /// Upgrade rarities, types and effects pair by index, as do shop item names and rarities. Any
@@ -73,8 +71,7 @@ public class LootBoxController : MonoBehaviour
 
         // Otherwise spawn a new crate carrying the loot; LootBoxInstantiation unpacks it on every client
         GameObject prefab = (pirate && pirateLootBoxPrefab) ? pirateLootBoxPrefab : lootBoxPrefab;
-        Transform spawnPoint = lootBoxSpawnPoint ? lootBoxSpawnPoint : ship.packagesParent;
         object[] data = new object[] { rarities, types, effects, modNames, itemNames, itemRarities };
-        PhotonNetwork.InstantiateRoomObject(prefab.name, spawnPoint.position, Quaternion.identity, 0, data);
+        PhotonNetwork.InstantiateRoomObject(prefab.name, ship.packagesParent.position, Quaternion.identity, 0, data);
     }
 }

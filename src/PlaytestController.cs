@@ -88,7 +88,9 @@ public class PlaytestController : MonoBehaviour
 
         //Adjust every player's starting level (players spawned after this get the level-up panel)
         if (startingPlayerLevel > 1) {
-            foreach (PlayerExperience playerExperience in GameController.I.experienceC.playerExperienceStats) { playerExperience.playerLevel = startingPlayerLevel; }
+            foreach (PlayerExperience playerExperience in GameController.I.experienceC.playerExperienceStats) {
+                playerExperience.playerLevel = startingPlayerLevel;
+            }
         }
 
         //Set all achievements to complete for testing

@@ -16,16 +16,6 @@ public class LeadsTests : GameTest
         return gameObject;
     }
 
-    /// <summary>The scenario controller's Inspector references, which the autosave reader needs.</summary>
-    static void GiveScenarios()
-    {
-        ScenarioController.I.defaultScenario = ScriptableObject.CreateInstance<Scenario>();
-        ScenarioController.I.defaultScenario.name = "Normal";
-        ScenarioController.I.defaultScenario.isCustomScenario = false;
-        ScenarioController.I.customScenario = ScriptableObject.CreateInstance<Scenario>();
-        ScenarioController.I.customScenario.name = "Custom";
-    }
-
     #region Run seed
 
     [Fact]
@@ -98,51 +88,6 @@ public class LeadsTests : GameTest
         playtest.StartPlaytestController();
 
         Assert.All(experience.playerExperienceStats, stats => Assert.Equal(3, stats.playerLevel));
-    }
-
-    #endregion
-
-    #region Autosave and scenario files
-
-    [Fact]
-    public void ClearedAutosaveOffersNoResumeAfterARestart()
-    {
-        Boot();
-        GiveScenarios();
-        ES3Settings autosaveFile = new ES3Settings(ES3.Location.Cache) { path = SaveController.I.autosaveController.autosaveFileName };
-        ES3.Save("aut_hasData", true, autosaveFile);
-        ES3.StoreCachedFile(autosaveFile);
-        SaveController.I.autosaveController.LoadFileToMemory();
-        Assert.True(SaveController.I.CheckIfHasAutosaveData());
-
-        SaveController.I.autosaveController.ClearAutosaveFile(); // at game over
-
-        EngineLoop.Reset();
-        Boot();
-        GiveScenarios();
-        SaveController.I.autosaveController.LoadFileToMemory(); // as the main menu does
-        Assert.False(SaveController.I.CheckIfHasAutosaveData());
-    }
-
-    [Fact]
-    public void CustomScenarioSavedToTheAutosaveFileLoadsBackFromIt()
-    {
-        Boot();
-        GiveScenarios();
-        Scenario custom = ScriptableObject.CreateInstance<Scenario>();
-        custom.name = "Custom";
-        custom.shipHealth = 0.5f;
-        custom.playerXP = 2.5f;
-        ES3Settings autosaveFile = new ES3Settings(ES3.Location.Cache) { path = SaveController.I.autosaveController.autosaveFileName };
-
-        SaveController.I.SaveScenario(custom, autosaveFile);
-        ES3.StoreCachedFile(autosaveFile);
-        Scenario loaded = SaveController.I.LoadScenario(SaveController.I.autosaveController.autosaveFileName);
-
-        Assert.True(loaded.isCustomScenario);
-        Assert.Equal(0.5f, loaded.shipHealth);
-        Assert.Equal(2.5f, loaded.playerXP);
-        Assert.False(ES3.KeyExists("sce_playerXP"));
     }
 
     #endregion

@@ -398,6 +398,7 @@ public class SaveJobsTests : GameTest
         ES3Settings file = new ES3Settings(ES3.Location.Cache) { path = autosave.autosaveFileName };
         ES3.Save("aut_gameSeed", "12345678", file);
         ES3.Save("aut_scenarioName", customScenario.name, file);
+        customScenario.playerXP = 2.5f;
         SaveController.I.SaveScenario(customScenario, file);
         ES3.Save("aut_walletBalances", new[] { 10, 20, 0, 0 }, file);
         ES3.Save("aut_playerLevels", new[] { 2, 3 }, file);
@@ -413,7 +414,9 @@ public class SaveJobsTests : GameTest
         AutosavePersistentData data = autosave.currentData;
         Assert.Equal(("12345678", 1, 7), (data.gameSeed, data.worldIndex, data.mapSeedUses));
         Assert.Equal(new[] { 10, 20, 0, 0 }, data.walletBalances);
-        Assert.True(data.scenario.isCustomScenario);
+        // The run's custom scenario comes back from the autosave file, not the menu's save.
+        Assert.Equal((true, 2.5f), (data.scenario.isCustomScenario, data.scenario.playerXP));
+        Assert.False(ES3.KeyExists("sce_playerXP"));
         Assert.Equal(4, data.playerExperienceStats.Length);
         Assert.Null(data.playerExperienceStats[2]);
 

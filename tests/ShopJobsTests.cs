@@ -210,6 +210,7 @@ public class ShopJobsTests : GameTest
     {
         ShopScene s = ShopScene.Build(RewardTables);
         WorldController.I.currentWorldIndex = 7;
+        s.game.seedC.currentRewardsRandom = new System.Random(5); // as the map's mission trigger hands on
 
         s.game.upgradeC.CalculateUpgradeRewards(Mission.Type.combat);
         s.game.upgradeC.CalculateUpgradeRewards(Mission.Type.boss);

@@ -161,28 +161,66 @@ namespace ProDun
         /// </summary>
         private void TryBuildSpecialRoom(ProDunSpecialRoom.SpecialRoom specialRoom)
         {
-            if (specialRoom.singleplayerOnly && ActivePlayerCount() > 1) { return; }
-            if (specialRoom.requireEmptyCrewSlot && !HasEmptyCrewSlot()) { return; }
-            if (specialRoom.world0Only && WorldController.I != null && WorldController.I.currentWorldIndex > 0) { return; }
-            if (SeedRandom.Value(SeedRandom.Generator.map) > specialRoom.spawnChance) { return; }
+            if (specialRoom.singleplayerOnly && ActivePlayerCount() > 1)
+            {
+                return;
+            }
+            if (specialRoom.requireEmptyCrewSlot && !HasEmptyCrewSlot())
+            {
+                return;
+            }
+            if (specialRoom.world0Only && WorldController.I != null && WorldController.I.currentWorldIndex > 0)
+            {
+                return;
+            }
+            if (SeedRandom.Value(SeedRandom.Generator.map) > specialRoom.spawnChance)
+            {
+                return;
+            }
 
             List<Room> candidates = new List<Room>();
             if (specialRoom.alwaysLocatedOnFarRight)
             {
                 float maxX = float.MinValue;
-                foreach (Room room in roomsInBuildOrder) { maxX = Mathf.Max(maxX, room.gridPos.x); }
-                foreach (Room room in roomsInBuildOrder) { if (room.gridPos.x == maxX && IsFree(room.gridPos + Offset(Direction.right))) { candidates.Add(room); } }
-                if (candidates.Count > 0) { PlaceSpecialRoom(specialRoom, candidates, Direction.right); }
+                foreach (Room room in roomsInBuildOrder)
+                {
+                    maxX = Mathf.Max(maxX, room.gridPos.x);
+                }
+                foreach (Room room in roomsInBuildOrder)
+                {
+                    if (room.gridPos.x == maxX && IsFree(room.gridPos + Offset(Direction.right)))
+                    {
+                        candidates.Add(room);
+                    }
+                }
+                if (candidates.Count > 0)
+                {
+                    PlaceSpecialRoom(specialRoom, candidates, Direction.right);
+                }
                 return;
             }
             if (specialRoom.alwaysLocatedOnTopOrBottom)
             {
-                float minZ = float.MaxValue, maxZ = float.MinValue;
-                foreach (Room room in roomsInBuildOrder) { minZ = Mathf.Min(minZ, room.gridPos.z); maxZ = Mathf.Max(maxZ, room.gridPos.z); }
+                float minZ = float.MaxValue;
+                float maxZ = float.MinValue;
+                foreach (Room room in roomsInBuildOrder)
+                {
+                    minZ = Mathf.Min(minZ, room.gridPos.z);
+                    maxZ = Mathf.Max(maxZ, room.gridPos.z);
+                }
                 bool top = SeedRandom.Value(SeedRandom.Generator.map) < 0.5f;
                 Direction direction = top ? Direction.up : Direction.down;
-                foreach (Room room in roomsInBuildOrder) { if (room.gridPos.z == (top ? maxZ : minZ) && IsFree(room.gridPos + Offset(direction))) { candidates.Add(room); } }
-                if (candidates.Count > 0) { PlaceSpecialRoom(specialRoom, candidates, direction); }
+                foreach (Room room in roomsInBuildOrder)
+                {
+                    if (room.gridPos.z == (top ? maxZ : minZ) && IsFree(room.gridPos + Offset(direction)))
+                    {
+                        candidates.Add(room);
+                    }
+                }
+                if (candidates.Count > 0)
+                {
+                    PlaceSpecialRoom(specialRoom, candidates, direction);
+                }
                 return;
             }
 
@@ -217,10 +255,22 @@ namespace ProDun
             Room room = AddRoom(from.gridPos + Offset(direction), type);
             switch (direction)
             {
-                case Direction.right: from.xPos = true; room.xNeg = true; break;
-                case Direction.left: from.xNeg = true; room.xPos = true; break;
-                case Direction.up: from.zPos = true; room.zNeg = true; break;
-                case Direction.down: from.zNeg = true; room.zPos = true; break;
+                case Direction.right:
+                    from.xPos = true;
+                    room.xNeg = true;
+                    break;
+                case Direction.left:
+                    from.xNeg = true;
+                    room.xPos = true;
+                    break;
+                case Direction.up:
+                    from.zPos = true;
+                    room.zNeg = true;
+                    break;
+                case Direction.down:
+                    from.zNeg = true;
+                    room.zPos = true;
+                    break;
             }
             return room;
         }
@@ -302,7 +352,10 @@ namespace ProDun
                 options = roomContainer.getPrefab(OpenSidesName(room), theme);
             }
             float totalWeight = 0;
-            foreach (PrefabObject option in options) { totalWeight += option.SpawnWeight; }
+            foreach (PrefabObject option in options)
+            {
+                totalWeight += option.SpawnWeight;
+            }
             if (options.Count == 0 || totalWeight <= 0)
             {
                 return null;
@@ -311,7 +364,10 @@ namespace ProDun
             foreach (PrefabObject option in options)
             {
                 roll -= option.SpawnWeight;
-                if (roll <= 0) { return option.roomPrefab; }
+                if (roll <= 0)
+                {
+                    return option.roomPrefab;
+                }
             }
             return options[options.Count - 1].roomPrefab;
         }
@@ -340,9 +396,15 @@ namespace ProDun
         /// </summary>
         private static string OpenSidesName(Room room)
         {
-            if (room.zPos && room.zNeg && room.xPos && room.xNeg) { return "all"; }
+            if (room.zPos && room.zNeg && room.xPos && room.xNeg)
+            {
+                return "all";
+            }
             string name = (room.zPos ? "up" : "") + (room.xNeg ? "Left" : "") + (room.xPos ? "Right" : "") + (room.zNeg ? "Down" : "");
-            if (!room.zPos && name.Length > 0) { name = char.ToLower(name[0]) + name.Substring(1); }
+            if (!room.zPos && name.Length > 0)
+            {
+                name = char.ToLower(name[0]) + name.Substring(1);
+            }
             return name;
         }
 
@@ -351,7 +413,10 @@ namespace ProDun
             List<Direction> free = new List<Direction>();
             foreach (Direction direction in new[] { Direction.up, Direction.right, Direction.down, Direction.left })
             {
-                if (IsFree(room.gridPos + Offset(direction))) { free.Add(direction); }
+                if (IsFree(room.gridPos + Offset(direction)))
+                {
+                    free.Add(direction);
+                }
             }
             return free;
         }
@@ -386,7 +451,10 @@ namespace ProDun
             {
                 foreach (PlayerController player in GameController.I.variables.players)
                 {
-                    if (player != null && player.gameObject.activeInHierarchy) { playerCount += 1; }
+                    if (player != null && player.gameObject.activeInHierarchy)
+                    {
+                        playerCount += 1;
+                    }
                 }
             }
             return playerCount;

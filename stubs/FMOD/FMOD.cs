@@ -37,11 +37,8 @@ namespace FMOD.Studio
 
     public struct PARAMETER_DESCRIPTION
     {
-        public string name;
         public PARAMETER_ID id;
-        public float minimum;
         public float maximum;
-        public float defaultvalue;
     }
 
     public struct EventDescription
@@ -56,7 +53,7 @@ namespace FMOD.Studio
         {
             parameter = new PARAMETER_DESCRIPTION();
             if (!isValid()) return RESULT.ERR_INVALID_HANDLE;
-            parameter = new PARAMETER_DESCRIPTION { name = name, id = PARAMETER_ID.FromName(name), minimum = 0f, maximum = 1f, defaultvalue = 0f };
+            parameter = new PARAMETER_DESCRIPTION { id = PARAMETER_ID.FromName(name), maximum = 1f };
             return RESULT.OK;
         }
 

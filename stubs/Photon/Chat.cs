@@ -44,20 +44,12 @@ namespace Photon.Chat
         void OnUserUnsubscribed(string channel, string user);
     }
 
-    /// <summary>A subscribed channel as this client has it: the messages received, with their senders.</summary>
+    /// <summary>A channel this client has subscribed to.</summary>
     public class ChatChannel
     {
         public readonly string Name;
-        public readonly List<string> Senders = new List<string>();
-        public readonly List<object> Messages = new List<object>();
 
         public ChatChannel(string name) { Name = name; }
-
-        internal void Add(string sender, object message)
-        {
-            Senders.Add(sender);
-            Messages.Add(message);
-        }
     }
 
     public class ChatClient
@@ -110,24 +102,10 @@ namespace Photon.Chat
             var recent = history.Skip(messagesFromHistory < 0 ? 0 : Math.Max(0, history.Count - messagesFromHistory)).ToArray();
             m_incoming.Enqueue(() =>
             {
-                var joined = new ChatChannel(channel);
-                m_channels[channel] = joined;
+                m_channels[channel] = new ChatChannel(channel);
                 m_listener.OnSubscribed(new[] { channel }, new[] { true });
                 if (recent.Length == 0) return;
-                foreach (var m in recent) joined.Add(m.Key, m.Value);
                 m_listener.OnGetMessages(channel, recent.Select(m => m.Key).ToArray(), recent.Select(m => m.Value).ToArray());
-            });
-            return true;
-        }
-
-        public bool Unsubscribe(string[] channels)
-        {
-            if (!CanChat || channels == null) return false;
-            foreach (string channel in channels) ChatServer.Unsubscribe(this, channel);
-            m_incoming.Enqueue(() =>
-            {
-                foreach (string channel in channels) m_channels.Remove(channel);
-                m_listener.OnUnsubscribed(channels);
             });
             return true;
         }
@@ -161,9 +139,7 @@ namespace Photon.Chat
         {
             m_incoming.Enqueue(() =>
             {
-                ChatChannel channel;
-                if (!m_channels.TryGetValue(channelName, out channel)) return;
-                channel.Add(sender, message);
+                if (!m_channels.ContainsKey(channelName)) return;
                 m_listener.OnGetMessages(channelName, new[] { sender }, new[] { message });
             });
         }
@@ -187,12 +163,6 @@ namespace Photon.Chat
             if (!members.Contains(client)) members.Add(client);
             List<KeyValuePair<string, object>> history;
             return s_history.TryGetValue(channel, out history) ? history : new List<KeyValuePair<string, object>>();
-        }
-
-        internal static void Unsubscribe(ChatClient client, string channel)
-        {
-            List<ChatClient> members;
-            if (s_members.TryGetValue(channel, out members)) members.Remove(client);
         }
 
         internal static bool IsSubscribed(ChatClient client, string channel)

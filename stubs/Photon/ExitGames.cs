@@ -17,18 +17,16 @@ namespace ExitGames.Client.Photon
         }
     }
 
-    /// <summary>An event as received: its code, its content and the actor number of the sender.</summary>
+    /// <summary>An event as received: its code and its content.</summary>
     public class EventData
     {
         public byte Code;
         public object CustomData { get; }
-        public int Sender { get; }
 
-        public EventData(byte code, object customData, int sender)
+        public EventData(byte code, object customData)
         {
             Code = code;
             CustomData = customData;
-            Sender = sender;
         }
     }
 

@@ -174,7 +174,6 @@ namespace Photon.Pun
             }
         }
         public static bool InRoom { get { return NetworkClientState == ClientState.Joined; } }
-        public static bool InLobby { get { return NetworkClientState == ClientState.JoinedLobby; } }
         public static Room CurrentRoom { get { return s_room; } }
         public static TypedLobby CurrentLobby { get { return s_lobby; } }
         public static Player LocalPlayer { get { return s_localPlayer; } }
@@ -422,7 +421,7 @@ namespace Photon.Pun
             ReceiverGroup receivers = (raiseEventOptions ?? RaiseEventOptions.Default).Receivers;
             if (receivers == ReceiverGroup.All || (receivers == ReceiverGroup.MasterClient && IsMasterClient))
             {
-                var data = new EventData(eventCode, eventContent, s_localPlayer.ActorNumber);
+                var data = new EventData(eventCode, eventContent);
                 if (s_offline) DeliverEvent(data); else Post(() => DeliverEvent(data));
             }
             return true;

@@ -68,7 +68,6 @@ namespace Photon.Pun
         /// <summary>The actor who created the view, or 0 for a room or scene object.</summary>
         public int OwnerActorNr { get; internal set; }
         public object[] InstantiationData { get; internal set; }
-        public bool IsRoomView { get { return OwnerActorNr == 0; } }
         public Player Owner { get { return PhotonNetwork.CurrentRoom?.GetPlayer(OwnerActorNr); } }
         /// <summary>The owner while in the room, otherwise the Master Client.</summary>
         public Player Controller { get { return Owner ?? PhotonNetwork.MasterClient; } }

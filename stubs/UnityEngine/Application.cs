@@ -95,23 +95,10 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static void SetString(string key, string value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0)
         {
             return TryGet(key, JsonValueKind.Number, out var e) && e.TryGetInt32(out int v) ? v : defaultValue;
         }
-        public static float GetFloat(string key, float defaultValue = 0f)
-        {
-            return TryGet(key, JsonValueKind.Number, out var e) ? e.GetSingle() : defaultValue;
-        }
-        public static string GetString(string key, string defaultValue = "")
-        {
-            return TryGet(key, JsonValueKind.String, out var e) ? e.GetString() : defaultValue;
-        }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
