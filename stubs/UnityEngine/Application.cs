@@ -67,12 +67,12 @@ namespace UnityEngine
 
     public static class PlayerPrefs
     {
-        static Dictionary<string, JsonElement> s_values;
+        static Dictionary<string, int> s_values;
         static string s_loadedFrom;
 
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
 
-        static Dictionary<string, JsonElement> Values
+        static Dictionary<string, int> Values
         {
             get
             {
@@ -81,25 +81,23 @@ namespace UnityEngine
                 {
                     s_loadedFrom = path;
                     s_values = File.Exists(path)
-                        ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(path))
-                        : new Dictionary<string, JsonElement>();
+                        ? JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(path))
+                        : new Dictionary<string, int>();
                 }
                 return s_values;
             }
         }
 
-        static void Set(string key, object value) { Values[key] = JsonSerializer.SerializeToElement(value); Save(); }
-        static bool TryGet(string key, JsonValueKind kind, out JsonElement e)
+        public static void SetInt(string key, int value)
         {
-            return Values.TryGetValue(key, out e) && e.ValueKind == kind;
+            Values[key] = value;
+            File.WriteAllText(FilePath, JsonSerializer.Serialize(Values));
         }
 
-        public static void SetInt(string key, int value) { Set(key, value); }
         public static int GetInt(string key, int defaultValue = 0)
         {
-            return TryGet(key, JsonValueKind.Number, out var e) && e.TryGetInt32(out int v) ? v : defaultValue;
+            return Values.TryGetValue(key, out int value) ? value : defaultValue;
         }
-        public static void Save() { File.WriteAllText(FilePath, JsonSerializer.Serialize(Values)); }
     }
 
     public static class Resources
