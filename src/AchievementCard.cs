@@ -141,7 +141,7 @@ public class AchievementCard : MonoBehaviour
         if (unlockedAnnouncementText)
         {
             // Type checks run in order, so a subclass must come before its base type.
-            // AbilityReward is not listed and logs an error.
+            // Unrecognized reward types log an error.
             if(reward is CharacterReward)
             {
                 unlockedAnnouncementText.key = newCharacterKey;
@@ -169,6 +169,10 @@ public class AchievementCard : MonoBehaviour
             else if(reward is ShipSkinReward)
             {
                 unlockedAnnouncementText.key = newShipSkinKey;
+            }
+            else if(reward is AbilityReward)
+            {
+                unlockedAnnouncementText.key = newAbilityKey;
             }
             else
             {
