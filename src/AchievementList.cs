@@ -432,9 +432,12 @@ public class AchievementList : MonoBehaviour
 
         completeAPurchase.SetCurrentValue(completeAPurchase.currentValue + 1);
         spendOver1000InARun.SetCurrentValue(spendOver1000InARun.currentValue + price);
-        spendOver10000.SetCurrentValue(controller.totalMoneySpent);
+        if (spendOver10000.currentValue < controller.totalMoneySpent)
+        {
+            spendOver10000.SetCurrentValue(controller.totalMoneySpent);
 
-        controller.steamAchievements.SetStat(AchievementSteamController.Stat.amountSpent, controller.totalMoneySpent);
+            controller.steamAchievements.SetStat(AchievementSteamController.Stat.amountSpent, controller.totalMoneySpent);
+        }
         SaveController.I.SaveAchievements(allAchievements);
     }
 
