@@ -345,10 +345,12 @@ public class AimingIndicator : MonoBehaviour
         line.SetPosition(1, closestBarrel + projectilePath - offset);
 
         //scroll material offset
+        lineMat.shader = line.sharedMaterial.shader;
+        lineMat.CopyPropertiesFromMaterial(line.sharedMaterial);
         lineScrollOffset -= Time.deltaTime * lineScrollSpeed;
         lineMat.SetTextureOffset("_BaseMap", new Vector2(lineScrollOffset, 0));
-        // Reassigned every frame, which also overrides the player or default colour material set
-        // above with lineMat.
+        // Reassigned every frame; lineMat carries the properties of the player or default colour
+        // material set above.
         line.sharedMaterial = lineMat; //refresh
     }
 

@@ -169,6 +169,8 @@ public class BombAimingIndicator : AimingIndicator
 
 
         // Scrolls the line texture continuously so it appears to flow toward the target.
+        lineMat.shader = line.sharedMaterial.shader;
+        lineMat.CopyPropertiesFromMaterial(line.sharedMaterial);
         lineScrollOffset -= Time.deltaTime * lineScrollSpeed;
         lineMat.SetTextureOffset("_BaseMap", new Vector2(lineScrollOffset, 0));
         line.sharedMaterial = lineMat;

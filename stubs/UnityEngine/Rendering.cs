@@ -64,6 +64,13 @@ namespace UnityEngine
             Vector2 v;
             return m_Offsets.TryGetValue(name, out v) ? v : Vector2.zero;
         }
+
+        public void CopyPropertiesFromMaterial(Material source)
+        {
+            foreach (var kv in source.m_Values) m_Values[kv.Key] = kv.Value;
+            foreach (var kv in source.m_Offsets) m_Offsets[kv.Key] = kv.Value;
+            foreach (var kv in source.m_Scales) m_Scales[kv.Key] = kv.Value;
+        }
     }
 
     public class Renderer : Component
