@@ -16,6 +16,7 @@ public class AirlockDoorFunction : MonoBehaviour
     private float physicalDisableMax = 0.5f;
     public float physicalDisable;
     public bool doorOpen;
+    private int lastToggleFrame = -1;
 
 
     private void Update()
@@ -54,10 +55,11 @@ public class AirlockDoorFunction : MonoBehaviour
 
     void OnTriggerStay(Collider collision)
     {
-        // OnTriggerStay runs on every physics step, so a single button-down frame toggles the door
-        // once. It assumes anything tagged "Player" carries a PlayerController.
-        if (collision.gameObject.CompareTag("Player") && collision.GetComponent<PlayerController>().input.interactButtonDown)
+        // OnTriggerStay runs on every physics step, so toggling is limited to once per frame so a
+        // single button-down frame toggles the door once. It assumes anything tagged "Player" carries a PlayerController.
+        if (Time.frameCount != lastToggleFrame && collision.gameObject.CompareTag("Player") && collision.GetComponent<PlayerController>().input.interactButtonDown)
         {
+            lastToggleFrame = Time.frameCount;
             if (doorOpen)
             {
                 CloseDoor();

@@ -72,7 +72,7 @@ namespace UnityEngine
         public static float fixedTime { get { return (float)s_fixedTime; } }
         public static float fixedDeltaTime { get { return s_fixedDeltaTime; } set { s_fixedDeltaTime = Math.Max(0.0001f, value); } }
         public static float timeScale { get { return s_timeScale; } set { s_timeScale = Math.Max(0f, value); } }
-        internal static int frameCount { get; private set; }
+        public static int frameCount { get; private set; }
 
         internal static void BeginFrame(float dt)
         {
