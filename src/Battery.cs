@@ -51,10 +51,10 @@ public class Battery : MonoBehaviour
                 mesh.sharedMaterials = partialMats;
                 showingFullyChargedMat = false;
             }
-            // This uses the previous percentageCharged, not toPercent, because the field is only
-            // assigned at the end. Example: empty 0, full 0.5, previous charge 0.4 gives an offset
+            // This uses the new charge, toPercent, since percentageCharged is only assigned at the
+            // end. Example: empty 0, full 0.5, new charge 0.4 gives an offset
             // of 0.2.
-            float offset = batteryEmptyOffset + (batteryFullOffset - batteryEmptyOffset) * percentageCharged;
+            float offset = batteryEmptyOffset + (batteryFullOffset - batteryEmptyOffset) * toPercent;
             // Reading mesh.materials makes a per-renderer material instance, so the offset affects
             // only this battery.
             if (mesh.materials[0].HasProperty("_BaseMap"))
