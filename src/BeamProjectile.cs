@@ -85,7 +85,7 @@ public class BeamProjectile : Projectile
         if (repairsInteractables && targetInteractable && previousTarget != targetInteractable)
         {
             //repair
-            if ((repairCo != null))
+            if (previousTarget)
             {
                 StopRepair(previousTarget);
             }
@@ -123,7 +123,7 @@ public class BeamProjectile : Projectile
     /// </summary>
     public override void DisableProjectile()
     {
-        if ((repairCo != null))
+        if (previousTarget)
         {
             StopRepair(previousTarget);
         }
