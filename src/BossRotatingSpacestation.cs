@@ -60,7 +60,8 @@ public class BossRotatingSpacestation : MonoBehaviourPun
 
     private void ToggleArmActive(bool on, int armIndex)
     {
-        arms[armIndex].ToggleArmEnabled(on);
+        if (arms[armIndex])
+            arms[armIndex].ToggleArmEnabled(on);
     }
 
     public void RotateSpacestation()
