@@ -165,7 +165,10 @@ public class Bot : Character, IPunObservable, IInRoomCallbacks
         // Delay the first tick to stagger when the bots think throughout the game
         tickTimer += Random.Range(0f, 1f);
 
-        ai.graph = ship.GetComponent<LocalSpaceGraph>();
+        if (ship)
+        {
+            ai.graph = ship.GetComponent<LocalSpaceGraph>();
+        }
         ai.canSearch = true;
 
         // Speed modifiers multiply together; with a move modifier of 1.2 and a sector modifier of
@@ -178,7 +181,7 @@ public class Bot : Character, IPunObservable, IInRoomCallbacks
 
         float sectorModifier = GameController.I.sectorC.list.moveSpeedMod.GetModifierPercent();
         // Bots on the player's ship keep their speed whatever the sector modifier is.
-        if (sectorModifier != 1 && ship.shipType != Ship.Type.playerShip) {
+        if (sectorModifier != 1 && ship && ship.shipType != Ship.Type.playerShip) {
             ai.maxSpeed *= sectorModifier;
         }
     }

@@ -126,7 +126,7 @@ public class Character : MonoBehaviourPun
 
     public virtual void Start()
     {
-        if (sprintParticles)
+        if (sprintParticles && ship != null)
         {
             var sprintParticlesMain = sprintParticles.main;
             //keep sprint particles in ship space when moving
