@@ -44,7 +44,7 @@ public class CharacterModelAttribute
     }
 
     /// <summary>
-    /// The first check uses the ability reward while the active check uses the unlock reward.
+    /// Both the unlocked and active checks use the ability reward.
     /// </summary>
     public bool abilityIsUnlocked
     {
@@ -54,7 +54,7 @@ public class CharacterModelAttribute
             if (rewardRequiredToUnlockAbility == null)
                 return true;
 
-            return AchievementController.I.CheckIfRewardUnlocked(rewardRequiredToUnlockAbility) && AchievementController.I.CheckIfRewardIsActive(rewardRequiredToUnlock);
+            return AchievementController.I.CheckIfRewardUnlocked(rewardRequiredToUnlockAbility) && AchievementController.I.CheckIfRewardIsActive(rewardRequiredToUnlockAbility);
         }
     }
 }
