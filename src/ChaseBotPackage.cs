@@ -101,6 +101,7 @@ public class ChaseBotPackage : Package
 				allPossibleDestinations.Add(floorPoint);
 			}
 		}
+		thinkingCoroutine = null;
 		FindNextTargetPosition();
 	}
 
@@ -251,8 +252,8 @@ public class ChaseBotPackage : Package
 
             ai.SearchPath();
 
-            // Path search takes at least a frame, so this waits until the seeker reports a
-            // non-empty path.
+            // Path search takes at least a frame, so this waits until the seeker has finished
+            // the search.
             yield return null;
 
             while (seeker.GetCurrentPath() == null)
@@ -263,9 +264,14 @@ public class ChaseBotPackage : Package
             Path path = seeker.GetCurrentPath();
 
             // Search for a path toward the target destination that doesn't get too close to player characters
-            while (path.vectorPath.Count <= 0)
+            while (!seeker.IsDone())
             {
                 yield return null;
+            }
+
+            if (path.error || path.vectorPath.Count <= 0)
+            {
+                continue;
             }
 
             if (CheckIfPathIsClear(path.vectorPath))

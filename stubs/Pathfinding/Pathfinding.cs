@@ -49,12 +49,15 @@ namespace Pathfinding
     public class Path
     {
         public List<Vector3> vectorPath = new List<Vector3>();
+        public bool error;
     }
 
     public class Seeker : MonoBehaviour
     {
         internal Path currentPath;
         public Path GetCurrentPath() { return currentPath; }
+        // Searches complete at once, so the seeker is never waiting for one.
+        public bool IsDone() { return true; }
     }
 
     public class AIDestinationSetter : MonoBehaviour
