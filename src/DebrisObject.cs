@@ -89,7 +89,8 @@ public class DebrisObject : MonoBehaviour
             }
             yield return null;
         }
-        // Disabling returns the piece to the pool; its scale is left at the last shrunk value.
+        // Disabling returns the piece to the pool; its scale is restored to full size first.
+        transform.localScale = Vector3.one;
         gameObject.SetActive(false);
         shrinkCo = null;
         yield return null;
