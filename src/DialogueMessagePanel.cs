@@ -33,7 +33,7 @@ public class DialogueMessagePanel : MonoBehaviour
 
     /// <summary>
     /// An empty customSpeakerName or customMessage means the localization key is used instead. A
-    /// custom name is written straight to the TMP text, so nameText.key is left unchanged.
+    /// custom name is written straight to the TMP text, and nameText.key is cleared.
     /// </summary>
     public void UpdateMessage(string messageKey, CharacterSelectController.CharacterName speaker, string customMessage = "", string customSpeakerName = "")
     {
@@ -43,6 +43,7 @@ public class DialogueMessagePanel : MonoBehaviour
 		    // set.
 		    if(customSpeakerName != "")
 		    {
+			    nameText.key = "";
 			    if(!nameTMP) nameTMP = nameText.GetComponent<TMP_Text>();
 			    nameTMP.text = customSpeakerName.ToUpper();
 		    }
