@@ -991,6 +991,8 @@ public class DialoguePanel : MonoBehaviour, IPunObservable
     {
         finalDialogueChoiceIndex = confirmedChoiceIndex;
         timerSlider.gameObject.SetActive(false);
+        customProperties["dialogueChoicesReady"] = false;
+        PhotonNetwork.LocalPlayer.SetCustomProperties(customProperties);
 
         // Find a player who made the final choice
         PlayerController playerSpeaker = GetPlayerSpeaker();
