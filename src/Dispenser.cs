@@ -121,9 +121,10 @@ public class Dispenser : Interactable
         Character characterTryingToUse = null;
         if (characterPhotonViewId >= 0)
         {
-            // A negative id means no character. A view that is not found raises an exception here
-            // rather than reaching the null check below.
-            characterTryingToUse = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
+            // A negative id means no character. A view that is not found leaves the character null
+            // so the null check below handles it.
+            PhotonView characterView = PhotonView.Find(characterPhotonViewId);
+            characterTryingToUse = characterView != null ? characterView.GetComponent<Character>() : null;
         }
 
         bool safetyCheckFail = false;
@@ -433,7 +434,7 @@ public class Dispenser : Interactable
                 // Every special visual is reset first, and only the one matching the name is
                 // turned back on, so at most one shows.
                 specialPackageVisuals[i].SetActive(false);
-                if (defaultPackageVisuals)
+                if (defaultPackageVisuals && i == 0)
                 {
                     defaultPackageVisuals.SetActive(true);
                 }

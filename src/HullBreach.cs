@@ -143,7 +143,7 @@ public class HullBreach : Interactable
 
         Character character = null;
         // A negative view ID means no character took part in this state change.
-        if (characterPhotonViewID >= 0)
+        if (characterPhotonViewID >= 0 && PhotonView.Find(characterPhotonViewID) != null)
             character = PhotonView.Find(characterPhotonViewID).GetComponent<Character>();
 
         if (toState == State.beingRepaired)

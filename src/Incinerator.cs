@@ -46,7 +46,7 @@ public class Incinerator : Interactable
         if(toStateIndex == (byte)State.inUse)
         {
             Character character = null;
-            if (characterPhotonViewId >= 0)
+            if (characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
                 character = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
 
             // Runs on every client via RPC, so each reads the same carried package to play rewards

@@ -88,7 +88,7 @@ public class RepairPulse : Interactable
         if (toStateIndex == (byte)State.inUse)
         {
             Character character = null;
-            if(characterPhotonViewId >= 0)
+            if(characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
             {
                 character = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
             }

@@ -175,7 +175,7 @@ public class ShieldController : Interactable, IPunObservable
         if((State)toStateIndex == State.inUse)
         {
             Character characterInteracting = null;
-            if(characterPhotonViewId >= 0)
+            if(characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
             {
                 characterInteracting = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
             }
