@@ -126,7 +126,7 @@ public class DoorInteractable : Interactable
             case State.idle:
             case State.broken:
             case State.unusable:
-                fixedAnim.SetBool("forceOpen", false);
+                ToggleForceOpenSynced(false);
                 break;
         }
     }
