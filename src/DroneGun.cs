@@ -46,6 +46,7 @@ public class DroneGun : Gun
     private IEnumerator destructionCoroutine;
 
     private IEnumerator autoFireCoroutine;
+    private bool breaking;
     [HideInInspector]
     public Projectile projectileComponent;
 
@@ -172,10 +173,13 @@ public class DroneGun : Gun
     [PunRPC]
     public override void ChangeInteractableStateSynced(int characterPhotonViewId, byte toStateIndex)
     {
-        // Broken is turned into an explosion; all other states use the base behaviour.
-        if (toStateIndex == (byte)Interactable.State.broken)
+        // Broken is turned into an explosion; all other states use the base behaviour. The base
+        // BreakInteractable comes back here with broken, and that inner call takes the base path.
+        if (toStateIndex == (byte)Interactable.State.broken && !breaking)
         {
+            breaking = true;
             BreakInteractable();
+            breaking = false;
         }
         else
         {
