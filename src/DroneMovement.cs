@@ -97,6 +97,11 @@ public class DroneMovement : MonoBehaviour
                 droneGun.BreakInteractable();
             }
         }
+        else if (!targetShip)
+        {
+            // Target disappeared while circling, drone breaks the same way as before arrival
+            droneGun.BreakInteractable();
+        }
         else
         {
             Move();
