@@ -121,7 +121,7 @@ public class EnemyShipBuilder : MonoBehaviour
 
                 if (instantiateImmediately)
                 {
-                    InstantiateEnemies(enemiesToSpawn, Mathf.RoundToInt(newProgressDifficulty), enemyFaction);
+                    InstantiateEnemies(enemiesToSpawn, Mathf.RoundToInt(progressionDifficulty), enemyFaction);
                 }
 
                 return enemiesToSpawn;
@@ -129,10 +129,10 @@ public class EnemyShipBuilder : MonoBehaviour
         }
 
         // Reached when no multi-enemy battle was rolled or no ship qualified for one. This pass
-        // ignores the faction and multi-ship filters.
+        // ignores the multi-ship filter.
         for (int i = 0; i < ranges.Length; i++)
         {
-            if (progressionDifficulty >= ranges[i].progressRange.x && progressionDifficulty <= ranges[i].progressRange.y)
+            if (progressionDifficulty >= ranges[i].progressRange.x && progressionDifficulty <= ranges[i].progressRange.y && !ranges[i].unavailableToFactions.Contains(enemyFaction))
             {
                 ships.Add(ranges[i].prefab);
             }
