@@ -47,6 +47,7 @@ public class ExtinguishController : MonoBehaviourPun
     IEnumerator ExtinguishInt(InteractableFire interactableFire)
     {
         yield return new WaitForSeconds(extinguishDelay);
+        if (interactableFire == null) { extinguishCo = null; yield break; }
         interactableFire.ExtinguishFireOrPreFire(null, false, false);
         ToggleAutoExtinguish(false);
 
@@ -60,6 +61,12 @@ public class ExtinguishController : MonoBehaviourPun
         // an error and skip both the highlight and the HUD notice.
         photonView.RPC("AutoExtinguishInteractableSynced", RpcTarget.All, interactablePhotonID);
         // Cleared last, so a new extinguish can only start after this one has fully finished.
+        extinguishCo = null;
+    }
+
+    void OnDisable()
+    {
+        // Unity stops running coroutines on disable, so the pending handle is released here.
         extinguishCo = null;
     }
 
