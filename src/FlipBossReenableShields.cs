@@ -19,6 +19,12 @@ public class FlipBossReenableShields : MonoBehaviour
         health.takeDamageEvent.AddListener(ResetShields);
     }
 
+    private void OnDisable()
+    {
+        // Unity stops running coroutines on disable, so the pass is no longer in progress.
+        shieldReactivationCo = null;
+    }
+
     private void ResetShields()
     {
         // This guard stops a second hit from starting an overlapping reactivation pass while one
