@@ -139,15 +139,16 @@ public class GameOverProgress : MonoBehaviour {
     }
 
     private IEnumerator ShowLevelProgress() {
-        // A lower new level means the level wrapped round through prestige, so the target becomes
-        // 11, one step past level 10, where the prestige step runs.
+        // A lower new level means the level wrapped round through prestige, so the target is
+        // counted on past level 10, where the prestige step runs at 11.
+        int targetPlayerLevel = newPlayerLevel;
         if (newPlayerLevel < currentPlayerLevel) {
-            newPlayerLevel = 11;
+            targetPlayerLevel = newPlayerLevel + 10;
         }
 
 
         // Catch up to level if multiple levels should have been gained
-        while (currentPlayerLevel < newPlayerLevel) {
+        while (currentPlayerLevel < targetPlayerLevel) {
             // Fill up the slider
             xpSlider.value += Time.deltaTime / sliderFillDuration;
             yield return null;
@@ -159,7 +160,7 @@ public class GameOverProgress : MonoBehaviour {
                 xpSlider.value = 0;
 
                 // Going past level 10 raises prestige and shows level 1 again.
-                if (currentPlayerLevel > 10) {
+                if (currentPlayerLevel == 11) {
                     currentPlayerPrestigeLevel += 1;
                     prestigeIcon.sprite = AchievementController.I.playerLevel.GetPrestigeSprite(currentPlayerPrestigeLevel);
                     prestigeIcon.gameObject.SetActive(true);
@@ -167,13 +168,13 @@ public class GameOverProgress : MonoBehaviour {
                     levelNumberText.text = "1";
                 }
                 else {
-                    levelNumberText.text = currentPlayerLevel.ToString();
+                    levelNumberText.text = (currentPlayerLevel > 10 ? currentPlayerLevel - 10 : currentPlayerLevel).ToString();
                 }
             }
         }
 
         // Fill up to new target level
-        float leftoverXPPercent = (float)newPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", currentPlayerLevel);
+        float leftoverXPPercent = (float)newPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", newPlayerLevel);
         while (xpSlider.value < leftoverXPPercent) {
             xpSlider.value += Time.deltaTime / sliderFillDuration;
             yield return null;
