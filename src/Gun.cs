@@ -906,7 +906,8 @@ public class Gun : Interactable, IPunObservable
             int targetId = (int)stream.ReceiveNext();
             if (targetId >= 0)
             {
-                botAimTarget = PhotonView.Find(targetId).transform;
+                PhotonView targetView = PhotonView.Find(targetId);
+                botAimTarget = targetView != null ? targetView.transform : null;
             }
             else
             {
