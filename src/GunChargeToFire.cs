@@ -108,7 +108,7 @@ public class GunChargeToFire : MonoBehaviourPun
                 if (animateWhileCharging == true && gun.anim)
                     gun.anim.SetBool("FireHeld", true);
             }
-            else if (currentChargePercent > 0f && state != State.readyToFire)
+            else if ((currentChargePercent > 0f || state == State.charging) && state != State.readyToFire)
             {
                 if (gun.interactableUpgrade)
                     currentChargePercent = Mathf.Clamp(currentChargePercent - (Time.deltaTime / gun.interactableUpgrade.chargeDuration), 0f, 1f);
@@ -174,8 +174,8 @@ public class GunChargeToFire : MonoBehaviourPun
             case State.readyToFire:
                 AudioController.I.StopLoop(chargingSoundLoopInstance);
                 AudioController.I.PlayLoop(chargedSoundLoopInstance, "gun ready to fire");
-                // Uses gun.ship without a check, unlike Start.
-                AudioController.I.PlayOneShot(chargedSoundOneShot, transform, gun.ship.shipType);
+                // Falls back to Ship.Type.none when there is no ship, as in Start.
+                AudioController.I.PlayOneShot(chargedSoundOneShot, transform, gun.ship ? gun.ship.shipType : Ship.Type.none);
 
                 if (chargeParticles)
                     chargeParticles.gameObject.SetActive(false);
@@ -208,7 +208,7 @@ public class GunChargeToFire : MonoBehaviourPun
         if (state == State.charging || state == State.readyToFire)
         {
             if (unchargeSound != "")
-                AudioController.I.PlayOneShot(unchargeSound, transform, gun.ship.shipType);
+                AudioController.I.PlayOneShot(unchargeSound, transform, gun.ship ? gun.ship.shipType : Ship.Type.none);
         }
     }
 

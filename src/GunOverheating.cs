@@ -103,7 +103,7 @@ public class GunOverheating : MonoBehaviourPun
 			// twice.
 			if(gun.continuousFire && gun.continuousFire.continuousFireCoroutine != null) gun.continuousFire.DisableContinuousFire();
 			overheatParticles.Play();
-			AudioController.I.PlayOneShot(overheatedSound, transform, gun.ship.shipType);
+			AudioController.I.PlayOneShot(overheatedSound, transform, gun.ship ? gun.ship.shipType : Ship.Type.none);
 		}
 		else overheatParticles.Stop();
 	}

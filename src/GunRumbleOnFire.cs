@@ -34,7 +34,7 @@ public class GunRumbleOnFire : MonoBehaviour
 	public void ShakeAndRumble()
 	{
 		// The camera only shakes for guns on the player's ship.
-		if(shakeCameraOnFire && gun.ship.shipType == Ship.Type.playerShip)
+		if(shakeCameraOnFire && gun.ship && gun.ship.shipType == Ship.Type.playerShip)
 		{
 			GameController.I.variables.cam.ShakeCamera(CameraController.ShakeType.small);
 		}
