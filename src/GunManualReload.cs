@@ -152,8 +152,9 @@ public class GunManualReload : MonoBehaviourPun
         if (gun.continuousFire)
             gun.continuousFire.Reload();
         if(playSound)
-            AudioController.I.PlayOneShot(reloadedSound, transform, gun.ship.shipType);
-        ammoTooltip.ToggleTooltip(false);
+            AudioController.I.PlayOneShot(reloadedSound, transform, gun.ship != null ? gun.ship.shipType : Ship.Type.playerShip);
+        if (ammoTooltip != null)
+            ammoTooltip.ToggleTooltip(false);
 
         //Mission tracker
         if (reloadingCharacter && reloadingCharacter.missionStats)
