@@ -227,6 +227,7 @@ public class HUDController : MonoBehaviourPun
                 break;
 
             case HUDMode.missionComplete:
+                if (fadeCoroutine != null) { StopCoroutine(fadeCoroutine); fadeCoroutine = null; }
                 missionCompleteCanvasGroup.alpha = 1;
                 missionCompleteCanvasGroup.gameObject.SetActive(true);
                 missionCompleteTitlePanel.alpha = 1;
