@@ -33,7 +33,9 @@ public class HUDMissionCount : MonoBehaviour
         missionCountText.text = missionsComplete.ToString();
     }
 
-    private void OnDisable()
+    // Released at destroy, not on disable, so completions that happen while the map panel is
+    // hidden are still counted.
+    private void OnDestroy()
     {
         GameController.I.missionC.completeMissionEvent.RemoveListener(IncrementMissionCount);
     }
