@@ -20,9 +20,10 @@ public class HelperBotInstantiation : MonoBehaviour, IPunInstantiateMagicCallbac
         int shipID = (int)instantiationData[0];
         int launherID = (int)instantiationData[1];
 
-        Ship ship = PhotonView.Find(shipID).GetComponent<Ship>();
+        Ship ship = null;
         if (shipID >= 0)
         {
+            ship = PhotonView.Find(shipID).GetComponent<Ship>();
             helperBot.ship = ship;
         }
 
@@ -35,7 +36,8 @@ public class HelperBotInstantiation : MonoBehaviour, IPunInstantiateMagicCallbac
         // decide charging and capacity.
         helperBot.launcher.helperBots.Add(helperBot);
 
-        GetComponent<Pathfinding.Examples.LocalSpaceRichAI>().graph = ship.GetComponent<Pathfinding.LocalSpaceGraph>();
+        if (ship != null)
+            GetComponent<Pathfinding.Examples.LocalSpaceRichAI>().graph = ship.GetComponent<Pathfinding.LocalSpaceGraph>();
         
     }
 }
