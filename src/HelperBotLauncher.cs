@@ -224,7 +224,11 @@ public class HelperBotLauncher : Interactable
                 return;
             }
 
-            int shipID = ship.photonView.ViewID;
+            int shipID = -1;
+            if (ship)
+            {
+                shipID = ship.photonView.ViewID;
+            }
             object[] instantiationInfo = new object[] { shipID };
 
             GameObject packageObject = PhotonNetwork.InstantiateRoomObject(packagePrefab.name, dispenserObject.transform.position, dispenserObject.transform.rotation, 0, instantiationInfo);

@@ -36,7 +36,8 @@ public class PackageInstantiation : MonoBehaviour, IPunInstantiateMagicCallback
 
         // Slot 0 of the instantiation data must be the owning ship's photon view ID as an int.
         int playerShipPhotonID = (int) instantiationData[0];
-        Ship ship = PhotonView.Find(playerShipPhotonID).GetComponent<Ship>();
+        PhotonView shipView = PhotonView.Find(playerShipPhotonID);
+        Ship ship = shipView != null ? shipView.GetComponent<Ship>() : null;
         if (ship)
         {
             package.ship = ship;

@@ -205,7 +205,11 @@ public class RepairBot : HelperBot
         // bot.
         if (PhotonNetwork.IsMasterClient)
         {
-            int shipID = ship.photonView.ViewID;
+            int shipID = -1;
+            if (ship)
+            {
+                shipID = ship.photonView.ViewID;
+            }
             object[] instantiationInfo = new object[] { shipID };
 
             GameObject extinguisherObject = PhotonNetwork.InstantiateRoomObject(extinguisherPrefab.name, carryingPosition.position, carryingPosition.rotation, 0, instantiationInfo);
