@@ -201,6 +201,10 @@ public class InteractableBoost : MonoBehaviourPun
             {
                 isBoostedIndefinitely = true;
             }
+            else
+            {
+                isBoostedIndefinitely = false;
+            }
             
             boostEnabledEvent.Invoke();
         }
