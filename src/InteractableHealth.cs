@@ -476,7 +476,10 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 		}
 		if (!isHealthy)
         {
-			AudioController.I.PlayOneShot(breakingSound, transform, interactable.ship.shipType);
+			if (interactable.ship)
+			{
+				AudioController.I.PlayOneShot(breakingSound, transform, interactable.ship.shipType);
+			}
 		}
 		healthyModelActive = isHealthy;
 
@@ -665,7 +668,10 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 		if (repairHullDamage)
 		{
 			//This never apply to recovered hull damage for save point repairs, as it would mess with mission results really easily
-			interactable.ship.health.RepairDamage(repairAmount, true);
+			if (interactable.ship)
+			{
+				interactable.ship.health.RepairDamage(repairAmount, true);
+			}
 
 			//Mission statistics for damage repaired (for player ship repairs only)
 			if (interactable.ship && interactable.ship.shipType == Ship.Type.playerShip)
@@ -675,7 +681,10 @@ public class InteractableHealth : MonoBehaviour, IPunObservable
 		}
 		else
 		{
-			interactable.ship.health.ReduceRepairableDamage(repairAmount);
+			if (interactable.ship)
+			{
+				interactable.ship.health.ReduceRepairableDamage(repairAmount);
+			}
 		}
 
 		//Add current health by repair amount, OR If the interactable is being repaired at a save point to a partial amount, make sure that amount gets taken out of the damage

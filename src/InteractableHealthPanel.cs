@@ -408,7 +408,7 @@ public class InteractableHealthPanel : MonoBehaviour
 
         // Panel growth applies only to main ships. The damage is compared with the hull health
         // that is still repairable, meaning max hull minus grey damage.
-        if (toNumber > 0 && growPanelBasedOnDamage && interactable.ship.shipType == Ship.Type.playerShip)
+        if (toNumber > 0 && growPanelBasedOnDamage && interactable.ship && interactable.ship.shipType == Ship.Type.playerShip)
         {
             // determine max repairable based on max health
             float shipMaxRepairable = interactable.ship.health.maxHullHealth - interactable.ship.health.currentGreyDamage;
