@@ -101,6 +101,12 @@ public class InteractableHealthPanel : MonoBehaviour
             cam = Camera.main;
         }
 
+        // A countdown requested while inactive, or cut off by deactivation, resumes here
+        if (repairCountdownCoroutine != null)
+        {
+            StartCoroutine(repairCountdownCoroutine);
+        }
+
         // This is unsubscribed in OnDisable, so a disabled panel misses removal events and keeps
         // its old repairable number until it is next refreshed.
         PhotonNetwork.NetworkingClient.EventReceived += NetworkingClient_EventReceived;
@@ -281,9 +287,9 @@ public class InteractableHealthPanel : MonoBehaviour
                 if (repairCountdownCoroutine != null)
                     StopCoroutine(repairCountdownCoroutine);
 
+                repairCountdownCoroutine = CountdownCoroutine();
                 if (gameObject.activeInHierarchy)
                 {
-                    repairCountdownCoroutine = CountdownCoroutine();
                     StartCoroutine(repairCountdownCoroutine);
                 }
             }          
