@@ -18,6 +18,10 @@ public class InteractableInstantiation : MonoBehaviour, IPunInstantiateMagicCall
         }
 
         PhotonView parentPhotonView = PhotonView.Find((int)data[0]);
+        if (parentPhotonView == null)
+        {
+            return;
+        }
 
         transform.parent = parentPhotonView.transform;
     }
