@@ -190,7 +190,7 @@ public class InteractableUpgradePanel : MonoBehaviour
 			}
 
 		}
-		else if (!upgradeApplied)
+		else if (!upgradeApplied && !inspectOnly)
 		{
 			upgradeApplied = true;
 			if (buttonRadials[0].fillAmount >= 1)
