@@ -33,6 +33,7 @@ public class IntroController : MonoBehaviour
         }
 
         // Grab the starting 2 guns and lock them
+        ToggleAllInteractablesAreLocked(true);
         for (int i = 0; i < GameController.I.variables.playerShip.interactables.Count; i++)
         {
             Gun currentGun = GameController.I.variables.playerShip.interactables[i] as Gun;
@@ -41,7 +42,6 @@ public class IntroController : MonoBehaviour
                 introGuns.Add(currentGun);
             }
         }
-        ToggleAllInteractablesAreLocked(true);
 
         // Unlock the captain's chair
         GameController.I.variables.captainsChair.isLockedForPlayers = false;
@@ -524,7 +524,7 @@ public class IntroController : MonoBehaviour
     private void ToggleAllInteractablesAreLocked(bool locked)
     {
         // Builds the interactable list from the ship's children when it is empty. This matters
-        // because Start reads that list to find the guns before this is first called.
+        // because Start reads that list to find the guns right after this is first called.
         if (GameController.I.variables.playerShip.interactables.Count <= 0)
         {
             GameController.I.variables.playerShip.interactables = new List<Interactable>(GameController.I.variables.playerShip.GetComponentsInChildren<Interactable>());
@@ -691,7 +691,10 @@ public class IntroController : MonoBehaviour
         if (PhotonNetwork.IsMasterClient)
             GameController.I.variables.playerShip.health.TakeShipDamage(10, false);
 
-        ChangeStage(Stage.enemyAppears);
+        if (PhotonNetwork.IsMasterClient && currentStage == Stage.enemyAppears)
+            photonView.RPC("ChangeStageSynced", RpcTarget.All, (byte)Stage.enemyAppears);
+        else
+            ChangeStage(Stage.enemyAppears);
         NetworkingController.I.sceneController.StartSceneTransition(true, "", false);
 
         yield return null;
