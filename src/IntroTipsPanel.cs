@@ -42,6 +42,8 @@ public class IntroTipsPanel : MonoBehaviour
     {
         if (!on)
         {
+            if (showPanelCo != null) StopCoroutine(showPanelCo);
+            showPanelCo = null;
             anim.SetBool("isVisible", false);
         }
         else
