@@ -144,6 +144,12 @@ public class LocalizedText : MonoBehaviour
                 newColor.a = 1f;
                 tmpObject.color = newColor;
             }
+            else if (textObject && textObject.color.a <= 0f)
+            {
+                Color newColor = textObject.color;
+                newColor.a = 1f;
+                textObject.color = newColor;
+            }
 
             if (!currentlyPlayingTypingSoundLoop && typingSoundLoop != "")
             {
@@ -376,6 +382,7 @@ public class LocalizedText : MonoBehaviour
             tmpObject.color = newColor;
             tmpObject.text = textToType;
 
+            tmpObject.ForceMeshUpdate();
             tmpObject.enableAutoSizing = false;
         }
         currentlyTyping = true;

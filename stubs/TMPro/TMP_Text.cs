@@ -10,6 +10,8 @@ namespace TMPro
         private string m_Text = "";
         public virtual string text { get => m_Text; set => m_Text = value; }
         public bool enableAutoSizing { get; set; }
+        // Nothing is laid out here, so there is no mesh to update.
+        public void ForceMeshUpdate() { }
         public float alpha { get => color.a; set { Color c = color; c.a = value; color = c; } }
     }
 
