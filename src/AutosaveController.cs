@@ -510,7 +510,7 @@ public class AutosaveController : MonoBehaviour
                 // Each saved trigger is sent to all clients as a Vector3 plus false, so their maps
                 // disable the same mission triggers.
                 object[] content = new object[] { v, false };
-                PhotonNetwork.RaiseEvent(NetworkingController.I.disableMapMissionTrigger, content, RaiseEventOptions.Default, SendOptions.SendUnreliable);
+                PhotonNetwork.RaiseEvent(NetworkingController.I.disableMapMissionTrigger, content, RaiseEventOptions.Default, SendOptions.SendReliable);
             }
         }
 

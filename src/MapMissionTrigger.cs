@@ -267,8 +267,8 @@ public class MapMissionTrigger : MonoBehaviour
         // one.
         object[] data = new object[] { pos, true };
 
-        // Sent unreliably, so a lost event leaves the trigger active on that client.
-        PhotonNetwork.RaiseEvent(NetworkingController.I.disableMapMissionTrigger, data, RaiseEventOptions.Default, SendOptions.SendUnreliable);
+        // Sent reliably so every client disables the trigger.
+        PhotonNetwork.RaiseEvent(NetworkingController.I.disableMapMissionTrigger, data, RaiseEventOptions.Default, SendOptions.SendReliable);
 
         DisableTriggerFromEvent(true);
     }
