@@ -96,8 +96,6 @@ public class Medbed : Interactable {
 						
 						TransportCharacterToMedbed(character);
 						
-						respawnCoroutine = RespawnCharacter(character); //Invoke the respawn coroutine
-						StartCoroutine(respawnCoroutine);						
 					}
 				}
 			} else { //Otherwise character is not carrying a package
