@@ -64,8 +64,8 @@ public class MegaWeaponNuke : MegaWeapon {
     
     public override void Update () {
         // An enemy launcher with no player ship to target neither charges nor sounds its alarm; a
-        // player launcher never sets targetShip.
-        if (targetShip == false) {
+        // player launcher does not use targetShip.
+        if (ship.shipType == Ship.Type.enemyShip && targetShip == false) {
             return;
         }
         
