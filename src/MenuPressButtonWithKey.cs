@@ -27,12 +27,13 @@ public class MenuPressButtonWithKey : MonoBehaviour {
         if(!eventSystem) {
             eventSystem = UnityEngine.EventSystems.EventSystem.current;
         }
+        timer = 0f;
     }
 
     private void Update() {
         if(button.interactable && button.enabled) {
-            // Timer is clamped at 100 so it cannot grow without limit; it is not reset when the
-            // button is re-enabled.
+            // Timer is clamped at 100 so it cannot grow without limit; it is reset when the
+            // component is re-enabled.
             timer = Mathf.Clamp(timer += Time.unscaledDeltaTime, 0, 100f);
             foreach(Player player in ReInput.players.AllPlayers) {
                 if((timer >= minTimeBeforeButtonEnabled) && player.GetAnyButtonDown() && player.GetButtonDown(GetButtonDescription(controllerKey))) {
