@@ -41,14 +41,18 @@ public class MissionCompleteScreen : MonoBehaviour
             }
         }
 
-        // Crew columns are only switched on here, never off, so a crew column left active by an
-        // earlier mission stays visible.
+        // Crew columns beyond the current bot count are switched off, so a crew column left active
+        // by an earlier mission is hidden.
         for (int i = 0; i < crewEarningsTable.Length; i++)
         {
             if (GameController.I.variables.playerShip.botController.bots.Count > i)
             {
                 crewEarningsTable[i].ResetNumbers();
                 earningsColumnToActivate.Add(crewEarningsTable[i]);
+            }
+            else
+            {
+                crewEarningsTable[i].gameObject.SetActive(false);
             }
         }
 
