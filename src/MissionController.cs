@@ -756,9 +756,9 @@ public class MissionController : MonoBehaviour
         }
 
         object[] content = new object[] { isLeavingMission };
-        // The map event is sent unreliably, unlike the other mission events, so a remote client
-        // can miss it; the master opens its own map whatever happens.
-        PhotonNetwork.RaiseEvent(NetworkingController.I.openMap, content, RaiseEventOptions.Default, SendOptions.SendUnreliable);
+        // The map event is sent reliably, like the other mission events; the master opens its
+        // own map locally.
+        PhotonNetwork.RaiseEvent(NetworkingController.I.openMap, content, RaiseEventOptions.Default, SendOptions.SendReliable);
 
         StartCoroutine(OpenMapCoroutine(isLeavingMission));
     }
