@@ -200,8 +200,14 @@ public class LooboxEncounterController : MonoBehaviour {
 			upgradeModsArray = new string[modRewardsByWorldIndex[worldIndex]];
 
 			for (int i = 0; i < modRewardsByWorldIndex[worldIndex]; i++) {
-				string mod = GameController.I.modC.GetRandomMod().name;
-				upgradeModsArray[i] = mod;
+				// GetRandomMod finds no mod once every mod is active or excluded; the box then
+				// holds the mods found so far.
+				Mod mod = GameController.I.modC.GetRandomMod();
+				if (mod == null) {
+					System.Array.Resize(ref upgradeModsArray, modCount);
+					break;
+				}
+				upgradeModsArray[i] = mod.name;
 				modCount++;
 			}
 		}

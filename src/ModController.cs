@@ -164,8 +164,8 @@ public class ModController : MonoBehaviour
 
         Mod newMod = GetRandomMod();
 
-        // Assumes GetRandomMod found a mod. A null result makes newMod.name throw.
-        string[] modNames = new string[] { newMod.name, translatorMod.name };
+        // When GetRandomMod finds no mod, only the translator is given.
+        string[] modNames = newMod != null ? new string[] { newMod.name, translatorMod.name } : new string[] { translatorMod.name };
         if (GameController.I.missionC.currentMission != null && GameController.I.missionC.currentMission == GameController.I.missionC.bossMissions[GameController.I.missionC.bossMissions.Length - 1])
         {
             modNames = new string[] { translatorMod.name }; //last boss mission *will* trigger loot box, but only give translator
@@ -217,7 +217,7 @@ public class ModController : MonoBehaviour
 
     /// <summary>
     /// Each saved mod is activated and broadcast one by one. Names that don't match a mod give
-    /// null, and ActivateMod then throws on mod.canHaveMultiple.
+    /// null and are skipped.
     /// </summary>
     public void LoadSavedMods(List<string> savedModNames)
     {
@@ -226,6 +226,8 @@ public class ModController : MonoBehaviour
         for (int i=0; i< savedModNames.Count; i++)
         {
             Mod modToActivate = GetModFromName(savedModNames[i]);
+
+            if (modToActivate == null) { Debug.LogError("Couldn't find mod with name: " + savedModNames[i]); continue; }
 
             ActivateMod(modToActivate);
         }
