@@ -55,14 +55,14 @@ public class ModIconPanel : MonoBehaviourPun, IPointerEnterHandler, IPunObservab
 
             chargeRadial.fillAmount = _currentChargePercent;
 
-            // Reaching full charge fires the mod from inside the setter, so any assignment of 1
-            // triggers it, including receiving a full value from the network; modEffectActive
-            // stops it firing again every frame while it stays full.
+            // Reaching full charge fires the mod from inside the setter, so any assignment of 1 on
+            // the master client triggers it; modEffectActive stops it firing again every frame
+            // while it stays full.
             if (_currentChargePercent >= 1)
             {
                 chargingColor.a = 1;
 
-                if (!modEffectActive)
+                if (!modEffectActive && PhotonNetwork.IsMasterClient)
                 {
                     TriggerMod();
                 }
@@ -104,9 +104,25 @@ public class ModIconPanel : MonoBehaviourPun, IPointerEnterHandler, IPunObservab
 
     private IEnumerator modTriggeredCo;
 
+    private bool hasStarted;
+
     private void Start()
     {
         GameController.I.missionC.startMissionEvent.AddListener(SetMissionStartingPercents);
+        hasStarted = true;
+    }
+
+    private void OnEnable()
+    {
+        if (hasStarted)
+            GameController.I.missionC.startMissionEvent.AddListener(SetMissionStartingPercents);
+
+        // OnDisable also removed the damage listener that EnableModPanel added for the active mod.
+        if (activeMod != null && GameController.I.variables && GameController.I.variables.playerShip)
+        {
+            GameController.I.variables.playerShip.health.takeRepairableDamage.RemoveListener(AddDamageBoost);
+            GameController.I.variables.playerShip.health.takeRepairableDamage.AddListener(AddDamageBoost);
+        }
     }
 
     private void Update()
