@@ -74,9 +74,9 @@ public class MothershipBackgroundScroller : MonoBehaviourPun
     private void MoveLeftMostBackgroundPiece()
     {
         Vector3 newPos = backgroundPieces[furthestLeftBackgroundPiece].localPosition;
-        // Moving forward by one step assumes the spacing and the piece count together span the
+        // Moving forward by spacing times piece count assumes the spacing and the piece count together span the
         // trench. Any mismatch leaves gaps or overlaps.
-        newPos.z += backgroundPieceZDistance;
+        newPos.z += backgroundPieceZDistance * backgroundPieces.Length;
         backgroundPieces[furthestLeftBackgroundPiece].localPosition = newPos;
         
         MothershipDecorativeTurret[] decorativeTurrets = backgroundPieces[furthestLeftBackgroundPiece].GetComponentsInChildren<MothershipDecorativeTurret>();
