@@ -22,6 +22,7 @@ public class MothershipMoveIntoPosition : ShipMoveIntoPosition
     public override void ToggleBots(bool on)
     {
         base.ToggleBots(on);
+        if (!on) return;
         GetComponent<MothershipBackgroundScroller>().ToggleScrolling(true, false);
         
         GameController.I.variables.background.spaceFog.SetActive(false);
