@@ -193,7 +193,10 @@ public class OxygenMeter : MonoBehaviour
 			oxygenLevel -= drainAmount * Time.deltaTime;
 		}
 		oxygenSlider.value = oxygenLevel; 
-		shipHasOxygen = true; 
+		if (oxygenLevel > 0)
+		{
+			shipHasOxygen = true; 
+		}
 
 		UpdateOxygenMeterColors();
 		UpdateOxygenWarningSound();
