@@ -11,6 +11,7 @@ public class PackageSafetyChecks : MonoBehaviour
     [SerializeField] private float selfDestructZ = -100;
     [SerializeField] private bool destroyOnMissionComplete = true;
     private Package package;
+    private bool started;
 
     private void OnEnable()
     {
@@ -18,11 +19,16 @@ public class PackageSafetyChecks : MonoBehaviour
         {
             package = GetComponent<Package>();
         }
+        if (started)
+        {
+            GameController.I.missionC.completeMissionEvent.AddListener(DestroyPackageOnMissionComplete);
+        }
     }
 
     private void Start()
     {
         GameController.I.missionC.completeMissionEvent.AddListener(DestroyPackageOnMissionComplete);
+        started = true;
     }
 
     private void Update()
