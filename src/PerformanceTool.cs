@@ -33,7 +33,7 @@ public class PerformanceTool : MonoBehaviour
 		{
 			if (!mcArray[i].convex && !nonConvexMeshes.Contains(mcArray[i]))
 			{
-				Debug.Log("Non convex mesh:" + mcArray[i].gameObject.name + " (parent: " + mcArray[i].transform.parent.name + ")");
+				Debug.Log("Non convex mesh:" + mcArray[i].gameObject.name + " (parent: " + (mcArray[i].transform.parent != null ? mcArray[i].transform.parent.name : "none") + ")");
 				nonConvexMeshes.Add(mcArray[i]);
 			}
 		}
