@@ -362,7 +362,8 @@ public class PlayerController : Character
                    Vector3.Distance(transform.position, nearbyInteractables[i].transform.position) > maxInteractionDistance ||
                    !nearbyInteractables[i].gameObject.activeInHierarchy) // Interactable that have been destroyed cause issues, so remove them every frame if they appear here
                 {
-                   nearbyInteractables.Remove(nearbyInteractables[i]);
+                   nearbyInteractables.RemoveAt(i);
+                   i--;
                 }
             }
         }
@@ -373,7 +374,8 @@ public class PlayerController : Character
             {
                 if(nearbyPackages[i] == null || Vector3.Distance(transform.position, nearbyPackages[i].transform.position) > maxInteractionDistance)
                 {
-                    nearbyPackages.Remove(nearbyPackages[i]);
+                    nearbyPackages.RemoveAt(i);
+                    i--;
                 }
             }
         }
@@ -384,7 +386,8 @@ public class PlayerController : Character
             {
                 if(nearbyInteractableSlots[i] == null || Vector3.Distance(transform.position, nearbyInteractableSlots[i].transform.position) > maxInteractionDistance)
                 {
-                    nearbyInteractableSlots.Remove(nearbyInteractableSlots[i]);
+                    nearbyInteractableSlots.RemoveAt(i);
+                    i--;
                 }
             }
         }
