@@ -198,13 +198,15 @@ public class PlayerInputController : MonoBehaviour
         // also trigger an in-world interaction.
         if (rewiredPlayer.GetButton("Interact") == true)
         {
-            // Once ignored, the interact flags keep their previous values until the button is
-            // released, not reset.
+            // Once ignored, the hold flag keeps its previous value until the button is
+            // released, while the down flag is cleared.
             if (rewiredPlayer.controllers.hasMouse == false || CheckIfMouseOverButton() == false)
             {
                 interactButtonDown = rewiredPlayer.GetButtonDown("Interact");
                 interactHold = true;
             }
+            else
+                interactButtonDown = false;
         }
         else
         {
