@@ -177,10 +177,8 @@ public class Projectile : MonoBehaviour
         get
         {
             float dmg = 0f;
-            if (gunThatFiredProjectile)
+            if (gunThatFiredProjectile && gunThatFiredProjectile.interactableUpgrade)
             {
-                // Unlike damage, this branch reads interactableUpgrade without checking it, so a
-                // gun must have one here.
                 float gunDamageMultiplierBaseAddition = gunThatFiredProjectile.interactableUpgrade.baseDamage * (gunThatFiredProjectile.damageMultiplier - 1f);
                 float critBase = gunThatFiredProjectile.interactableUpgrade.baseDamage * (criticalHitMultiplier - 1f);
                 dmg = gunThatFiredProjectile.interactableUpgrade.damage + gunDamageMultiplierBaseAddition + critBase;
@@ -195,13 +193,18 @@ public class Projectile : MonoBehaviour
     }
 
     /// <summary>
-    /// Requires a gun with an upgrade; example: upgrade damage 12 times 0.2 gives 2.4 per second.
+    /// Uses the gun's upgrade damage, or the default damage with no gun; example: upgrade damage 12
+    /// times 0.2 gives 2.4 per second.
     /// </summary>
     public float fireDPS
     {
         get
         {
-            return gunThatFiredProjectile.interactableUpgrade.damage * fireDPSMultiplier;
+            if (gunThatFiredProjectile && gunThatFiredProjectile.interactableUpgrade)
+            {
+                return gunThatFiredProjectile.interactableUpgrade.damage * fireDPSMultiplier;
+            }
+            return defaultDamageIfNoGun * fireDPSMultiplier;
         }
     }
 
@@ -243,7 +246,7 @@ public class Projectile : MonoBehaviour
                 }
                 else if(targetInteractable && targetInteractable.interactable.ship == null)// Hits interactables that aren't on a ship e.g. asteroids
                 {
-                    ProjectileHit(null);
+                    ProjectileHit(shield);
                 }
                 else
                 {
