@@ -133,10 +133,8 @@ public class RoomListPanel : MonoBehaviourPunCallbacks {
             }
         }
 
-        // This checks only the rooms in this update, not every listing held, so a batch holding
-        // only closed or private rooms turns quick join off even if an earlier public room is
-        // still listed.
-        quickJoinButton.interactable = CheckIfAnyRoomJoinable(roomList);
+        // This checks every listing held, not only the rooms in this update.
+        quickJoinButton.interactable = CheckIfAnyRoomJoinable(rooms.ConvertAll(x => x.roomInfo));
 
         if (rooms.Count <= 0) {
             noRoomsAvailablePanel.SetActive(true);
