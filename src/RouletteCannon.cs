@@ -128,6 +128,7 @@ public class RouletteCannon : Gun, IPunObservable {
             AudioController.I.PlayOneShot(powerDownSound, transform, Ship.Type.enemyShip);
             pauseSliderCanvasGroup.alpha = 1;
             if (firingCoroutine != null) StopCoroutine(firingCoroutine);
+            if (fireCo != null) StopCoroutine(fireCo);
         }
 
         // The renderers and default materials are cached on the first toggle, so later swaps can
