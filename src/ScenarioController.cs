@@ -27,6 +27,7 @@ public class ScenarioController : MonoBehaviour
     /// access.
     /// </summary>
     [ReadOnly] private bool scenarioSynced;
+    private Room syncedRoom;
     /// <summary>
     /// Lazily pulls the room's scenario on first read in a room and falls back to defaultScenario
     /// when nothing is set or the abbreviation was unknown.
@@ -35,7 +36,7 @@ public class ScenarioController : MonoBehaviour
     {
         get
         {
-            if (!scenarioSynced)
+            if (!scenarioSynced || syncedRoom != PhotonNetwork.CurrentRoom)
             {
                 SyncScenario();
             }
@@ -109,6 +110,7 @@ public class ScenarioController : MonoBehaviour
         // Marked synced before reading properties, so a room without "sce" is not queried again on
         // every access.
         scenarioSynced = true;
+        syncedRoom = room;
 
         Hashtable roomProperties = room.CustomProperties;
 
