@@ -139,6 +139,7 @@ public class SettingsController : MonoBehaviour
 
 		// Get player name panels
 		List<PlayerNamePanel> allPlayerNamePanels = new List<PlayerNamePanel>();
+		List<int> panelPlayerIndices = new List<int>();
 		if (GameController.I != null && GameController.I.variables != null)
 		{
 			for (int i = 0; i < GameController.I.variables.players.Length; i++)
@@ -146,6 +147,7 @@ public class SettingsController : MonoBehaviour
 				if (GameController.I.variables.players[i] != null)
 				{
 					allPlayerNamePanels.Add(GameController.I.variables.players[i].GetComponentInChildren<PlayerNamePanel>(true));
+					panelPlayerIndices.Add(i);
 				}
 			}
 		}
@@ -171,9 +173,9 @@ public class SettingsController : MonoBehaviour
 				{
 					if (on)
 					{
-						// Index i lines up with players[i] only when no player slot is null, since
-						// null slots are skipped when the list is built.
-						allPlayerNamePanels[i].EnablePlayerName(GameController.I.variables.players[i].playerName);
+						// Null slots are skipped when the list is built, so the stored index maps
+						// each panel back to its own player.
+						allPlayerNamePanels[i].EnablePlayerName(GameController.I.variables.players[panelPlayerIndices[i]].playerName);
 					}
 					else
 					{
