@@ -304,6 +304,7 @@ public class ShieldController : Interactable, IPunObservable
     [PunRPC]
     private void ToggleShieldBubbleSynced(bool on, Vector3 bubbleLocalPos)
     {
+        bubbleIsActive = on;
         if (on)
         {
             currentTimesActivatedThisCharge++;
@@ -314,9 +315,18 @@ public class ShieldController : Interactable, IPunObservable
             if (hasBubbleDuration)
             {
                 currentBubbleDurationPercent = 1f;
-                durationSlider.value = currentBubbleDurationPercent;
+                if (durationSlider)
+                {
+                    durationSlider.value = currentBubbleDurationPercent;
+                }
             }
 
+            // A re-raise from the off branch below finds the bubble still fading out, so it is
+            // restarted; otherwise the fade would switch it off behind bubbleIsActive.
+            if (shieldBubble.gameObject.activeSelf)
+            {
+                shieldBubble.gameObject.SetActive(false);
+            }
             shieldBubble.transform.localPosition = bubbleLocalPos;
             shieldBubble.gameObject.SetActive(on);
 
@@ -355,8 +365,6 @@ public class ShieldController : Interactable, IPunObservable
                 GameController.I.variables.hud.modsPanel.ModTriggered(GameController.I.modC.shieldMod);
             }
         }
-
-        bubbleIsActive = on;
     }
 
 
