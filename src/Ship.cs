@@ -302,15 +302,21 @@ public class Ship : MonoBehaviourPun
     // This is used to help target gun fire at the ship
     private void DefineTargetingBounds()
     {
-        // Bounds start at zero and only widen, so they always contain the world origin; the
-        // else-if also skips a min update when a max one happened.
+        // Bounds start at the first interactable's position and widen to include the rest.
+        maxBounds = Vector3.zero;
+        minBounds = Vector3.zero;
+        if (interactables.Count > 0)
+        {
+            maxBounds.x = minBounds.x = interactables[0].transform.position.x;
+            maxBounds.z = minBounds.z = interactables[0].transform.position.z;
+        }
         foreach (Interactable interactable in interactables)
         {
             if (interactable.transform.position.x > maxBounds.x)
             {
                 maxBounds.x = interactable.transform.position.x;
             }
-            else if (interactable.transform.position.x < minBounds.x)
+            if (interactable.transform.position.x < minBounds.x)
             {
                 minBounds.x = interactable.transform.position.x;
             }
@@ -319,7 +325,7 @@ public class Ship : MonoBehaviourPun
             {
                 maxBounds.z = interactable.transform.position.z;
             }
-            else if (interactable.transform.position.z < minBounds.z)
+            if (interactable.transform.position.z < minBounds.z)
             {
                 minBounds.z = interactable.transform.position.z;
             }
