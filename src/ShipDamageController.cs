@@ -191,9 +191,9 @@ public class ShipDamageController : MonoBehaviourPun {
         }
         ToggleIndicatorRepairabilityFromEvent(on);
         object[] content = new object[] { ship.photonView.ViewID, on };
-        // This state is sent unreliably, unlike the per-crack toggles, so a lost packet leaves a
-        // client's repairability stale until the next toggle.
-        PhotonNetwork.RaiseEvent(NetworkingController.I.shipToggleIndicatorRepairability, content, Photon.Realtime.RaiseEventOptions.Default, ExitGames.Client.Photon.SendOptions.SendUnreliable);
+        // This state is sent reliably, like the per-crack toggles, so every client's
+        // repairability stays in step.
+        PhotonNetwork.RaiseEvent(NetworkingController.I.shipToggleIndicatorRepairability, content, Photon.Realtime.RaiseEventOptions.Default, ExitGames.Client.Photon.SendOptions.SendReliable);
     }
 
     private void ToggleIndicatorRepairabilityFromEvent(bool on) {
