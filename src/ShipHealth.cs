@@ -381,8 +381,8 @@ public class ShipHealth : MonoBehaviourPun {
 
 	//Used when picking up a health crate internal item
 	public void IncreaseMaxHealth(float toAmount) {
-		if (toAmount > currentHullHealth) { //Max health only goes up
-			healthSlider.UpdateSliders(this, true);
+		if (toAmount > maxHullHealth) { //Max health only goes up
+			maxHullHealth = toAmount;
 		} else {
 			Debug.LogError("Ship health updated but toAmount lower/equal to fromAmount");
 		}
