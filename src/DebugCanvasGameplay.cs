@@ -74,7 +74,7 @@ public class DebugCanvasGameplay : MonoBehaviourPun
 
         for (int i = 0; i < GameController.I.shopC.allItems.Length; i++)
         {
-            if(GameController.I.shopC.allItems[i].appearsInShop)
+            if(GameController.I.shopC.allItems[i] && GameController.I.shopC.allItems[i].appearsInShop)
             {
                 Dropdown.OptionData optionData = new Dropdown.OptionData(GameController.I.shopC.allItems[i].name);
                 shopItemDropdown.options.Add(optionData);

@@ -123,7 +123,7 @@ public class ShopController : MonoBehaviour
         {
             // Every item's prefab is registered, including ones left out of stock, so any of them
             // can be instantiated over the network.
-            interactablesPrefabs.Add(allItems[i].interactablePrefab);
+            if (allItems[i]) { interactablesPrefabs.Add(allItems[i].interactablePrefab); }
         }
 
         NetworkingController.I.prefabPool.AddInteractablesToPrefabPool(interactablesPrefabs);
@@ -138,7 +138,7 @@ public class ShopController : MonoBehaviour
         // allItems entry.
         for (int i = 0; i < allItems.Length; i++)
         {
-            if (allItems[i].name == itemName)
+            if (allItems[i] && allItems[i].name == itemName)
             {
                 return allItems[i];
             }
