@@ -131,8 +131,8 @@ public class ShopReroller : Interactable
         {
             characterViewId = characterUsingObject.photonView.ViewID;
         }
-        // oldShopGunItem is not null-checked, so a gun slot with nothing available throws here.
-        photonView.RPC(nameof(RerollShopSynced), RpcTarget.All, characterViewId, oldShopGunItem.name, oldShopIntItems);
+        // A gun slot with nothing available sends null, like the interactable entries.
+        photonView.RPC(nameof(RerollShopSynced), RpcTarget.All, characterViewId, oldShopGunItem ? oldShopGunItem.name : null, oldShopIntItems);
     }
 
     /// <summary>
