@@ -232,14 +232,15 @@ public class SpacePackageSpawner : MonoBehaviourPun
 
     Vector3 SelectSpawnPosition(Transform spawnArea)
     {
-        // The area's world position and local scale mark a rectangle, the result is then used as a
-        // local point through TransformPoint.
-        Vector2 xRange = new Vector2(spawnArea.transform.position.x - spawnArea.transform.localScale.x / 2.0f, spawnArea.transform.position.x + spawnArea.transform.localScale.x / 2.0f);
-        Vector2 zRange = new Vector2(spawnArea.transform.position.z - spawnArea.transform.localScale.z / 2.0f, spawnArea.transform.position.z + spawnArea.transform.localScale.z / 2.0f);
+        // The area's position in this spawner's space and its local scale mark a rectangle, the
+        // result is then used as a local point through TransformPoint.
+        Vector3 areaPosition = transform.InverseTransformPoint(spawnArea.transform.position);
+        Vector2 xRange = new Vector2(areaPosition.x - spawnArea.transform.localScale.x / 2.0f, areaPosition.x + spawnArea.transform.localScale.x / 2.0f);
+        Vector2 zRange = new Vector2(areaPosition.z - spawnArea.transform.localScale.z / 2.0f, areaPosition.z + spawnArea.transform.localScale.z / 2.0f);
         float yValue = 0.0f;
         if (!lockSpawnPointsToZeroY)
         {
-            yValue = spawnArea.transform.position.y;
+            yValue = areaPosition.y;
         }
         float xValue = Random.Range(xRange.x, xRange.y);
         float zValue = Random.Range(zRange.x, zRange.y);
