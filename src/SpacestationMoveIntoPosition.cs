@@ -40,10 +40,9 @@ public class SpacestationMoveIntoPosition : ShipMoveIntoPosition
             {
                 for (int i = 0; i < spacestation.arms.Length; i++)
                 {
-                    if (spacestation.arms != null)
+                    if (spacestation.arms[i] != null)
                     {
-                        // An arm slot that is still empty throws here, because the check above is
-                        // on the array, not on the element.
+                        // An arm slot that is still empty is skipped and logged below.
                         foreach (Bot b in spacestation.arms[i].ship.botController.bots)
                         {
                             if (b.gameObject.activeInHierarchy)
