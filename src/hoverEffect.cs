@@ -119,10 +119,10 @@ public class hoverEffect : MonoBehaviour
     void Hover()
     {
         //this offsets the object along each axis by a sine wave over time
-        temporaryPosition = transform.position;
+        temporaryPosition = startingPosition;
         temporaryPosition.x += Mathf.Sin(Time.fixedTime * Mathf.PI * directionChange) * amplitude.x;
         temporaryPosition.y += Mathf.Sin(Time.fixedTime * Mathf.PI * directionChange) * amplitude.y;
         temporaryPosition.z += Mathf.Sin(Time.fixedTime * Mathf.PI * directionChange) * amplitude.z;
-        transform.position = temporaryPosition;
+        transform.localPosition = temporaryPosition;
     }
 }
