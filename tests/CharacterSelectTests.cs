@@ -427,6 +427,22 @@ public class CharacterSelectTests : ShipSceneTest
     }
 
     [Fact]
+    public void ThePlayerShipDyingWhileTheEnemyAppearsBringsAFreshEnemy()
+    {
+        BuildIntro();
+        SceneFade();
+        intro.SkipToEnemyShip();
+        EngineLoop.Frame();
+        int EnemiesSpawned() => System.Array.FindAll(UnityEngine.Object.FindObjectsOfType<GameObject>(), g => g.name == "IntroEnemyShip(Clone)").Length;
+        Assert.Equal(1, EnemiesSpawned());
+
+        vars.playerShip.health.shipStartDeath.Invoke();
+        EngineLoop.Frames(20, 1f);
+        Assert.Equal(IntroController.Stage.enemyAppears, Stage);
+        Assert.Equal(2, EnemiesSpawned());
+    }
+
+    [Fact]
     public void SkippingTheWholeIntroGivesControlBackAndTheIntroCameraGlidesOut()
     {
         BuildIntro();

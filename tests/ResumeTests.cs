@@ -201,6 +201,25 @@ public class ResumeTests : ShipSceneTest
     }
 
     [Fact]
+    public void ARoomJoinedAfterLeavingAnotherTakesItsOwnScenario()
+    {
+        Services();
+        Scenario other = ScriptableObject.CreateInstance<Scenario>();
+        other.abbreviationKey = "oth";
+        ScenarioController.I.scenarios.Add(other);
+        PhotonNetwork.OfflineMode = true;
+        PhotonNetwork.CreateRoom("first", new RoomOptions { CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "sce", "oth" } } });
+        EngineLoop.Frame();
+        Assert.Same(other, ScenarioController.I.currentScenario);
+
+        PhotonNetwork.LeaveRoom();
+        EngineLoop.Frame();
+        PhotonNetwork.CreateRoom("second", new RoomOptions { CustomRoomProperties = new ExitGames.Client.Photon.Hashtable { { "sce", "std" } } });
+        EngineLoop.Frame();
+        Assert.Same(ScenarioController.I.defaultScenario, ScenarioController.I.currentScenario);
+    }
+
+    [Fact]
     public void TheShipNameOnTheHudReplacesTheShipMarkInLookedUpTextsOnlyInTheGameScene()
     {
         Services();

@@ -336,6 +336,23 @@ public class SaveJobsTests : GameTest
         Assert.Equal(english, label.text);
     }
 
+    [Fact]
+    public void ATextThatFitsItsBoxAndTypesItselfOutIsVisibleWhileItTypes()
+    {
+        Launch();
+        GameObject canvas = new GameObject("Canvas");
+        canvas.AddComponent<Canvas>();
+        LocalizedText shown = Make<LocalizedText>("Label", canvas);
+        Text label = shown.gameObject.AddComponent<Text>();
+        label.resizeTextForBestFit = true;
+        shown.typeTextOverTime = true;
+        Set(shown, "_key", "upgrade_health");
+        shown.gameObject.SetActive(true);
+        EngineLoop.Frames(5);
+        Assert.Equal(1f, label.color.a);
+        Assert.NotEqual("", label.text);
+    }
+
     // ---- 6. Scenarios ----
 
     [Fact]

@@ -265,6 +265,26 @@ public class ShopJobsTests : GameTest
     }
 
     [Fact]
+    public void WithEveryModActiveTheBossRewardIsTheTranslatorAndAnUnknownSavedModIsSkipped()
+    {
+        ShopScene s = ShopScene.Build();
+        s.game.modC.ActivateMod(s.mod);
+        s.game.modC.CalculateModReward();
+        Assert.Equal(new[] { "TranslatorMod" }, Assert.Single(s.Packages<LootBox>()).shipModsToSpawn.ConvertAll(m => m.name));
+
+        s.game.modC.activeMods.Clear();
+        s.game.modC.LoadSavedMods(new List<string> { "RenamedMod", "TestMod" });
+        Assert.True(s.mod.CheckIfActive());
+    }
+
+    [Fact]
+    public void AnEmptyShopItemEntryLeavesTheOthersInTheNetworkPool()
+    {
+        ShopScene s = ShopScene.Build(x => x.game.GetComponentInChildren<ShopController>(true).allItems = new ShopItem[] { null, x.gun });
+        Assert.True(((DefaultPool)PhotonNetwork.PrefabPool).ResourceCache.ContainsKey("Gun"));
+    }
+
+    [Fact]
     public void ShopStockIsDrawnFromTheSeedAndASlotTakesAnItemOfItsTypeForTheWorld()
     {
         ShopItem late = ShopScene.NewShopItem("LateGun", InteractableSlot.Type.gun, "Gun", ShopScene.Rarity(Upgrade.Rarity.epic, 400, 3, 5));
