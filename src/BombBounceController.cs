@@ -37,30 +37,30 @@ public class BombBounceController : MonoBehaviourPun
             return;
         }
 
-        int soILoveNames = bomb.photonView.ViewID;
-        int theShip = -1;
-        Vector3 yourSpace = Vector3.zero;
-        Vector3 mySpace = Vector3.zero;
+        int bombID = bomb.photonView.ViewID;
+        int targetShipID = -1;
+        Vector3 targetPosWorldSpace = Vector3.zero;
+        Vector3 targetPosRelativeToShip = Vector3.zero;
         BombLauncher launcher = bomb.bombLauncherThatSpawnedPackage;
 
         // Nothing is sent if the launcher or its ship is gone. With no floor points available, the
         // target falls back to the zero vector.
         if (launcher != null && launcher.ship != null)
         {
-            theShip = launcher.ship.photonView.ViewID;
+            targetShipID = launcher.ship.photonView.ViewID;
 
             if (launcher.ship.interiorFloorPointsParent && launcher.ship.interiorFloorPointsParent.childCount > 0)
             {
                 // Both the local and world positions come from the same child, so the two targets
                 // describe one point.
                 int index = Random.Range(0, launcher.ship.interiorFloorPointsParent.childCount);
-                mySpace = launcher.ship.interiorFloorPointsParent.GetChild(index).localPosition;
-                yourSpace = launcher.ship.interiorFloorPointsParent.GetChild(index).position;
+                targetPosRelativeToShip = launcher.ship.interiorFloorPointsParent.GetChild(index).localPosition;
+                targetPosWorldSpace = launcher.ship.interiorFloorPointsParent.GetChild(index).position;
             }
 
             // Sends the ViewIDs plus both positions so every client redirects the same bomb to the
             // same point.
-            photonView.RPC("BounceBombSynced", RpcTarget.All, soILoveNames, theShip, mySpace, yourSpace);
+            photonView.RPC("BounceBombSynced", RpcTarget.All, bombID, targetShipID, targetPosRelativeToShip, targetPosWorldSpace);
         }
     }
 

@@ -518,8 +518,8 @@ public class DifficultyController : MonoBehaviour
 
             if (networkNightmareLevel != null)
             {
-                byte syncedDifficulty = (byte)networkNightmareLevel;
-                _currentNightmareLevel = syncedDifficulty;
+                byte syncedNightmareLevel = (byte)networkNightmareLevel;
+                _currentNightmareLevel = syncedNightmareLevel;
             }
 
         } 

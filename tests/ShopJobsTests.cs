@@ -139,7 +139,7 @@ internal class ShopScene
         translator.canHaveMultiple = translator.removeFromRandomModList = true;
         foreach (FieldInfo f in typeof(ModController).GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
-            if (f.FieldType == typeof(Mod)) { f.SetValue(modC, f.Name == "translatorMod" ? translator : f.Name == "cooldownMod" ? s.mod : Ui2Mod(f.Name)); }
+            if (f.FieldType == typeof(Mod)) { f.SetValue(modC, f.Name == "translatorMod" ? translator : f.Name == "cooldownMod" ? s.mod : UnlistedMod(f.Name)); }
         }
         modC.modPackagePrefab = Prefab("ModPackage", Package.Type.mod, typeof(ModPackage), typeof(ModPackageInstantiation), typeof(FloorCheck), typeof(PackageFlyToDestination));
 
@@ -171,7 +171,7 @@ internal class ShopScene
         return s;
     }
 
-    static Mod Ui2Mod(string name)
+    static Mod UnlistedMod(string name)
     {
         Mod m = ScriptableObject.CreateInstance<Mod>();
         m.name = name;
