@@ -58,7 +58,7 @@ public class GameOverProgress : MonoBehaviour {
         
         levelNumberText.text = currentPlayerLevel.ToString();
         // The slider shows XP as a fraction of the XP this level needs.
-        xpSlider.value = (float)currentPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", currentPlayerLevel);
+        xpSlider.value = currentPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", currentPlayerLevel);
         if (currentPlayerPrestigeLevel > 0) {
             prestigeIcon.sprite = AchievementController.I.playerLevel.GetPrestigeSprite(currentPlayerPrestigeLevel);
             prestigeIcon.gameObject.SetActive(true);
@@ -174,7 +174,7 @@ public class GameOverProgress : MonoBehaviour {
         }
 
         // Fill up to new target level
-        float leftoverXPPercent = (float)newPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", newPlayerLevel);
+        float leftoverXPPercent = newPlayerXP / AchievementController.I.playerLevel.xpGraphs.GetXPValue("xpRequiredPerLevel", newPlayerLevel);
         while (xpSlider.value < leftoverXPPercent) {
             xpSlider.value += Time.deltaTime / sliderFillDuration;
             yield return null;

@@ -548,7 +548,7 @@ public class IntroController : MonoBehaviour
             GameObject botGO = null;
             // The instantiation data passes the ship's ViewID and a zero float for the spawned bot
             // to read.
-            object[] instantiationData = new object[] { GameController.I.variables.playerShip.photonView.ViewID, (float)0};
+            object[] instantiationData = new object[] { GameController.I.variables.playerShip.photonView.ViewID, 0f};
             // The fourth position, index 3, spawns the captain prefab. The array therefore needs
             // at least four entries for a captain to appear.
             if (i == 3)

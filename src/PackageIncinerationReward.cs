@@ -36,10 +36,8 @@ public class PackageIncinerationReward : MonoBehaviourPun
         if (PhotonNetwork.IsMasterClient)
         {
             // Only players are paid; any other holder type gets nothing.
-            if (package.characterHoldingPackage is PlayerController pc)
+            if (package.characterHoldingPackage is PlayerController player)
             {
-                PlayerController player = pc;
-
                 GameController.I.walletC.SetPlayerBalance(player.playerId, GameController.I.walletC.GetPlayerBalance(player.playerId) + incinerationPayout);
             }
         }

@@ -115,7 +115,7 @@ public class WalletController : MonoBehaviour
             if (mission.splitMissionRewardEvenly)
             {
                 // Example: a 1000 reward split between 3 active players gives each 333.
-                reward = Mathf.RoundToInt((float)mission.missionCompleteReward / (float)GameController.I.variables.activePlayerCount);
+                reward = Mathf.RoundToInt((float)mission.missionCompleteReward / GameController.I.variables.activePlayerCount);
             }
             else
             {

@@ -94,7 +94,7 @@ public class CharacterSelectTests : ShipSceneTest
         Set(top, "room", room);
         Set(top, "difficultySprites", new Sprite[4]);
         Wire(top);
-        ((GameObject)Get<GameObject>(top, "startGamePanel")).AddComponent<Animator>();
+        Get<GameObject>(top, "startGamePanel").AddComponent<Animator>();
         return top;
     }
 
