@@ -77,7 +77,7 @@ public class Airlock : Interactable {
         base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
 
         //If the interactible is being activated
-        if (toStateIndex == 1) {
+        if (toStateIndex == (byte)State.inUse) {
             // Opening
             if (!outerDoorOpen) {
                 outerDoorAnim.SetBool("DoorOpen", true);

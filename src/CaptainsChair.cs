@@ -364,7 +364,7 @@ public class CaptainsChair : Interactable, IPunObservable
     {
         foreach (Interactable interactable in GameController.I.variables.playerShip.interactables)
         {
-            if (interactable is HullBreach && (((HullBreach)interactable)._breachState != 0))
+            if (interactable is HullBreach && (((HullBreach)interactable)._breachState != HullBreach.BreachState.noBreach))
             {
                 return false;
             }

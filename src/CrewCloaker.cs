@@ -45,9 +45,8 @@ public class CrewCloaker : Interactable
     public override void ChangeInteractableStateSynced(int characterPhotonViewId, byte toStateIndex)
     {
         base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
-        // Index 1 is treated as the in-use state. Using the cloaker starts the cloak and then
-        // releases the user right away.
-        if (toStateIndex == 1) // in use
+        // Using the cloaker starts the cloak and then releases the user right away.
+        if (toStateIndex == (byte)State.inUse)
         {
             ToggleCloaking(true);
             Deactivate();

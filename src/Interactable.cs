@@ -237,8 +237,8 @@ public abstract class Interactable : MonoBehaviourPun
 		{
 			return false;
 		}
-		// Only ships whose shipType is 0 can be used by players.
-		if ((bool)ship && ship.shipType != 0)
+		// Only the player ship's interactables can be used by players.
+		if ((bool)ship && ship.shipType != Ship.Type.playerShip)
 		{
 			return false;
 		}
@@ -550,7 +550,7 @@ public abstract class Interactable : MonoBehaviourPun
 			{
 				viewID = characterUsingObject.photonView.ViewID;
 			}
-			ChangeInteractableStateSynced(viewID, 2);
+			ChangeInteractableStateSynced(viewID, (byte)State.broken);
 			if ((bool)interactableBoost)
 			{
 				interactableBoost.ToggleBoost(on: false, 0f, Upgrade.Type.damage, 0f);

@@ -161,7 +161,7 @@ public class InteractableSlot : MonoBehaviourPun
         newInteractable.transform.parent = this.transform;
 
         //Check for standard guns (since left guns have been flipped in x axis)
-        if(ship && (int)ship.shipType == 0)
+        if(ship && ship.shipType == Ship.Type.playerShip)
         {
             InteractableUpgrade newInteractableUpgrade = newInteractable.GetComponent<InteractableUpgrade>();
 

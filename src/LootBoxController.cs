@@ -50,7 +50,7 @@ public class LootBoxController : MonoBehaviour
             else
             {
                 ShopItem shopItem = GameController.I.shopC.GetShopItemFromName(itemNames[i]);
-                itemRarities[i] = shopItem ? (byte)shopItem.GetRarityByWorldIndex(WorldController.I.currentWorldIndex, false) : (byte)0;
+                itemRarities[i] = shopItem ? (byte)shopItem.GetRarityByWorldIndex(WorldController.I.currentWorldIndex, false) : (byte)Upgrade.Rarity.common;
             }
         }
 

@@ -59,7 +59,7 @@ public class ShopExchangeWithdraw : Interactable
     public override void ChangeInteractableStateSynced(int characterPhotonViewId, byte toStateIndex){
         base.ChangeInteractableStateSynced(characterPhotonViewId, toStateIndex);
 
-        if(toStateIndex == (byte)1){
+        if(toStateIndex == (byte)State.inUse){
             PlayerController character = null;
 
             // A negative view id leaves character null, and the reward and player particles below
