@@ -161,7 +161,7 @@ public class CharacterSelectTests : ShipSceneTest
         return go.AddComponent<T>();
     }
 
-    // ---- job 5: character select to the game scene ----
+    // ---- character select to the game scene ----
 
     [Fact]
     public void TwoPlayersJoinConfirmAndTheHostsStartLoadsMissionLoadThenTheGame()
@@ -327,7 +327,7 @@ public class CharacterSelectTests : ShipSceneTest
         Assert.False(NetworkingController.I.disconnectCanvas.gameObject.activeSelf);
     }
 
-    // ---- job 10 (part): the intro tutorial and quitting to the main menu ----
+    // ---- the intro tutorial and quitting to the main menu ----
 
     IntroController intro;
     Dispenser toolbox, ammo;

@@ -198,7 +198,7 @@ public class MenuJobsTests : GameTest
     static string ActiveScene { get { return SceneManager.GetActiveScene().name; } }
     static Hashtable RoomProps { get { return PhotonNetwork.CurrentRoom.CustomProperties; } }
 
-    // ---- 1. play single / local / online ----
+    // ---- play single / local / online ----
 
     [Theory]
     [InlineData("single", 1)]
@@ -259,7 +259,7 @@ public class MenuJobsTests : GameTest
         Assert.Equal(PhotonNetwork.LocalPlayer.NickName, RoomProps["cap"]);
     }
 
-    // ---- 2. lobby ----
+    // ---- lobby ----
 
     [Fact]
     public void QuickJoinJoinsTheListedPublicRoom()
@@ -332,7 +332,7 @@ public class MenuJobsTests : GameTest
         Assert.Empty(lobby.allRoomNames);
     }
 
-    // ---- 3. private rooms ----
+    // ---- private rooms ----
 
     [Fact]
     public void APrivateRoomIsJoinedOnlyWithItsIDAsPassword()
@@ -364,7 +364,7 @@ public class MenuJobsTests : GameTest
         Assert.Equal(roomID, PhotonNetwork.CurrentRoom.Name);
     }
 
-    // ---- 4. chat ----
+    // ---- chat ----
 
     /// <summary>The room's chat as the character select scene holds it, started in an online room.</summary>
     ChatController OnlineChat()

@@ -93,7 +93,7 @@ public class SaveJobsTests : GameTest
         Launch();
     }
 
-    // ---- 1. Settings ----
+    // ---- Settings ----
 
     [Fact]
     public void SettingsChangedInThePanelAreSavedOnCloseAndRestoredOnTheNextLaunch()
@@ -177,7 +177,7 @@ public class SaveJobsTests : GameTest
         Assert.Equal((1280, 720, FullScreenMode.Windowed), (Screen.width, Screen.height, Screen.fullScreenMode));
     }
 
-    // ---- 2. Achievements ----
+    // ---- Achievements ----
 
     [Fact]
     public void MissionCountersCompleteAchievementsOnceUnlockTheirRewardsAndAreReadBackOnTheNextLaunch()
@@ -237,7 +237,7 @@ public class SaveJobsTests : GameTest
         Assert.True(AchievementController.I.CheckIfAchievementComplete(list.demoPrologueComplete));
     }
 
-    // ---- 3. Player level and prestige ----
+    // ---- Player level and prestige ----
 
     [Fact]
     public void GameOverXpRaisesSeveralLevelsInOneGainAndIsReadBackOnTheNextLaunch()
@@ -280,7 +280,7 @@ public class SaveJobsTests : GameTest
         Assert.Equal(10, level.playerXP);
     }
 
-    // ---- 4. Rewards ----
+    // ---- Rewards ----
 
     [Fact]
     public void RewardsUnlockOnceToggleActiveAndGateCharactersWhileDemoModeReportsThemLocked()
@@ -313,7 +313,7 @@ public class SaveJobsTests : GameTest
         Assert.False(AchievementController.I.CheckIfRewardIsActive(ability));
     }
 
-    // ---- 5. Language ----
+    // ---- Language ----
 
     [Fact]
     public void LookUpsFallBackToEnglishAndReportMissingKeysAndAChangeRefreshesShownTexts()
@@ -353,7 +353,7 @@ public class SaveJobsTests : GameTest
         Assert.NotEqual("", label.text);
     }
 
-    // ---- 6. Scenarios ----
+    // ---- Scenarios ----
 
     [Fact]
     public void ACustomScenarioFromTheRoomConvertsBackIsSavedAndLoadsAfterRelaunch()
@@ -401,7 +401,7 @@ public class SaveJobsTests : GameTest
         Assert.Equal(1f, short_.shipHealth);
     }
 
-    // ---- 7. Autosave and resume ----
+    // ---- Autosave and resume ----
 
     [Fact]
     public void ResumeIsOfferedOnlyWhileAnAutosaveHoldsDataAndARunThatEndedLeavesNone()
@@ -444,7 +444,7 @@ public class SaveJobsTests : GameTest
         Assert.False(SaveController.I.CheckIfHasAutosaveData());
     }
 
-    // ---- 8. Analytics stats, wallet ----
+    // ---- Analytics stats, wallet ----
 
     [Fact]
     public void RunsPlayTimeTutorialAndHighestLevelAreCountedAndReadBackAndTheWalletMovesMoney()

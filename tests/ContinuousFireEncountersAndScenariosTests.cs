@@ -4,10 +4,10 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Jobs left over: continuous fire, the encounter loot and save, the temple, and the scenario
-/// start, each run from the call that starts it on the fewest objects the path touches.
+/// Continuous fire, the encounter loot and save, the temple, and the scenario start, each run from
+/// the call that starts it on the fewest objects the path touches.
 /// </summary>
-public class LeftoverJobsTests : ShipSceneTest
+public class ContinuousFireEncountersAndScenariosTests : ShipSceneTest
 {
     // ---- continuous fire ----
 

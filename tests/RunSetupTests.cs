@@ -4,10 +4,10 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Leads from reading the code (values that don't meet, parts nothing starts, slips), each
-/// checked through the game's own classes, grouped by the job they belong to.
+/// Setting up a run: the run seed, challenge mode's difficulty and the debug starting level, each
+/// checked through the game's own classes.
 /// </summary>
-public class LeadsTests : GameTest
+public class RunSetupTests : GameTest
 {
     static GameObject Inactive(string name)
     {
