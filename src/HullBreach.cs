@@ -143,8 +143,11 @@ public class HullBreach : Interactable
 
         Character character = null;
         // A negative view ID means no character took part in this state change.
-        if (characterPhotonViewID >= 0 && PhotonView.Find(characterPhotonViewID) != null)
-            character = PhotonView.Find(characterPhotonViewID).GetComponent<Character>();
+        if (characterPhotonViewID >= 0)
+        {
+            PhotonView characterView = PhotonView.Find(characterPhotonViewID);
+            character = characterView != null ? characterView.GetComponent<Character>() : null;
+        }
 
         if (toState == State.beingRepaired)
         {

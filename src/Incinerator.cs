@@ -46,8 +46,11 @@ public class Incinerator : Interactable
         if(toStateIndex == (byte)State.inUse)
         {
             Character character = null;
-            if (characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
-                character = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
+            if (characterPhotonViewId >= 0)
+            {
+                PhotonView characterView = PhotonView.Find(characterPhotonViewId);
+                character = characterView != null ? characterView.GetComponent<Character>() : null;
+            }
 
             // Runs on every client via RPC, so each reads the same carried package to play rewards
             // and effects locally.

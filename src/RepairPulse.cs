@@ -88,9 +88,10 @@ public class RepairPulse : Interactable
         if (toStateIndex == (byte)State.inUse)
         {
             Character character = null;
-            if(characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
+            if(characterPhotonViewId >= 0)
             {
-                character = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
+                PhotonView characterView = PhotonView.Find(characterPhotonViewId);
+                character = characterView != null ? characterView.GetComponent<Character>() : null;
             }
 
             // Repair

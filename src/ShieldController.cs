@@ -175,9 +175,10 @@ public class ShieldController : Interactable, IPunObservable
         if((State)toStateIndex == State.inUse)
         {
             Character characterInteracting = null;
-            if(characterPhotonViewId >= 0 && PhotonView.Find(characterPhotonViewId) != null)
+            if(characterPhotonViewId >= 0)
             {
-                characterInteracting = PhotonView.Find(characterPhotonViewId).GetComponent<Character>();
+                PhotonView characterView = PhotonView.Find(characterPhotonViewId);
+                characterInteracting = characterView != null ? characterView.GetComponent<Character>() : null;
             }
 
             // Read before the base call, which may consume the carried package; an upgrade
