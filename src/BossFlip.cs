@@ -43,6 +43,8 @@ public class BossFlip : MonoBehaviourPun
 
     private void Start()
     {
+        ship = GetComponent<Ship>();
+
         if (_currentFlipState == FlipState.shielded)
             currentActiveBattery = shieldedBattery;
         else if (_currentFlipState == FlipState.nonShielded)
@@ -63,7 +65,6 @@ public class BossFlip : MonoBehaviourPun
 			currentActiveBattery.UpdateBatteryCharge(startingChargePercent);
 		}
 
-        ship = GetComponent<Ship>();
         ship.health.shipStartDeath.AddListener(DeactivateFlipping);
     }
 
