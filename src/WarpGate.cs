@@ -103,17 +103,17 @@ public class WarpGate : MonoBehaviour
     }
 
     /// <summary>
-    /// When worlds remain, the current world is marked complete; on the last world the index is
-    /// left alone and FadeOut shows the win screen.
+    /// The current world is marked complete before FadeOut reads the index, even when FadeOut
+    /// has no delay, so completing the last world shows the win screen.
     /// </summary>
     public void WarpSceneComplete()
     {
-        StartCoroutine(FadeOut());
-
         if(WorldController.I.currentWorldIndex < WorldController.I.totalNumberOfWorlds)
         {
             WorldController.I.CompleteWorld(WorldController.I.currentWorldIndex);
         }
+
+        StartCoroutine(FadeOut());
     }
 
     public void WarpGateEngaged()

@@ -171,6 +171,8 @@ public class GameFlowJobsTests : GameTest
         Assert.Equal(1, WorldController.I.currentWorldIndex);
         Assert.False(game.gameHasEnded);
 
+        // The last world is completed before the fade reads it, even with no fade delay.
+        Set(gate, "fadeOutDelay", 0f);
         gate.WarpSceneComplete();
         EngineLoop.Frames(130);
         Assert.True(game.gameHasEnded && game.gameComplete);
