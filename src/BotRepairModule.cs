@@ -100,8 +100,8 @@ public class BotRepairModule : MonoBehaviour
         {
             return false;
         }
-        // This check runs before the broken check. CanBeRepaired itself returns true for any
-        // broken item first, so broken items always get past it.
+        // This check runs before the broken check, so a broken item that is burning or in use is
+        // not repaired either.
         if (!target.botTarget.CanBeRepaired(bot, false))
         {
             return false;

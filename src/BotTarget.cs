@@ -72,14 +72,6 @@ public class BotTarget : MonoBehaviourPun
     // returns whether a bot can repair this target
     public virtual bool CanBeRepaired(Bot bot, bool requireToolbox = true)
     {
-        // Broken items are accepted before any other check, even inactive, burning or unhealthy
-        // ones, and even when a toolbox is required. This check also reads interactable before its
-        // null check below.
-        if (interactable.state == Interactable.State.broken)
-        {
-            return true;
-        }
-
         if (interactable == null || !interactable.gameObject.activeInHierarchy)
         {
             return false;
@@ -102,6 +94,13 @@ public class BotTarget : MonoBehaviourPun
         if(interactable.state == Interactable.State.beingRepaired || interactable.state == Interactable.State.inUse)
         {
             return false;
+        }
+
+        // Broken items are accepted once they are active, not burning and free, even when a
+        // toolbox is required.
+        if (interactable.state == Interactable.State.broken)
+        {
+            return true;
         }
         
         // check if bot is carrying a toolbox because some isBroken interactables does not require a toolbox, ie: lowGravityGenerator, nuclearReactor
