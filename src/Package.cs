@@ -180,7 +180,7 @@ public class Package : MonoBehaviourPun
     /// <summary>
     /// Only a package lying unheld on a ship of type none accumulates timeout. Every client counts,
     /// but only the owner starts the dissolve, and only once, since the coroutine reference stays
-    /// set until the dissolve finishes.
+    /// set until the dissolve finishes or the package is picked up.
     /// </summary>
     protected virtual void Update()
     {
@@ -426,7 +426,11 @@ public class Package : MonoBehaviourPun
         // Set the FloorCheck mode
         if (floorCheck) floorCheck.ChangeState(FloorCheck.State.beingCarried);
         // Take out any self-destruct activity
-        if (dissolvingOutCoroutine != null) StopCoroutine(dissolvingOutCoroutine);
+        if (dissolvingOutCoroutine != null)
+        {
+            StopCoroutine(dissolvingOutCoroutine);
+            dissolvingOutCoroutine = null;
+        }
 
         /////////////////////
         // PICK UP THE PACKAGE
