@@ -414,10 +414,11 @@ public class Package : MonoBehaviourPun
         {
             photonView.TransferOwnership(PhotonNetwork.LocalPlayer);
         }
-        // Drop other package
+        // Drop other package. Every client runs this pickup, so each drops it locally rather than
+        // sending its own destroying drop to all.
         if(character && character.packageBeingCarried && character.packageBeingCarried != this)
         {
-            character.packageBeingCarried.DropAndDestroy();
+            character.packageBeingCarried.DropSynced(-1, character.packageBeingCarried.transform.position, true, false);
         }
         // Stop checking floor
         if (floorCheck && floorCheck.pushCoroutine != null) StopCoroutine(floorCheck.pushCoroutine);
