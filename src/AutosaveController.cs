@@ -310,7 +310,7 @@ public class AutosaveController : MonoBehaviour
         }
         try
         {
-            ES3.KeyExists("aut_hasData");
+            ES3.KeyExists("aut_hasData", autosaveFileName);
         }
         catch (Exception e)
         {

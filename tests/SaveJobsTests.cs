@@ -442,6 +442,12 @@ public class SaveJobsTests : GameTest
         Relaunch();
         SaveController.I.autosaveController.LoadFileToMemory();
         Assert.False(SaveController.I.CheckIfHasAutosaveData());
+
+        // An autosave that can't be read offers no resume either.
+        System.IO.File.WriteAllText(System.IO.Path.Combine(saveFolder, autosave.autosaveFileName), "{ \"aut_hasData\": tr");
+        Relaunch();
+        SaveController.I.autosaveController.LoadFileToMemory();
+        Assert.False(SaveController.I.CheckIfHasAutosaveData());
     }
 
     // ---- Analytics stats, wallet ----
